@@ -1,0 +1,154 @@
+using System.Reflection;
+
+namespace Welvidex.AIAssistant.WPF;
+
+public sealed class AssemblyResolver: IDisposable
+{
+    private List<string> paths;
+    public AssemblyResolver()
+    {
+        bool x64 = false;
+        bool Serverx64 = false;
+
+        var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+        var hcTOPPath = Path.Combine(programFiles, "WELVIDEX");
+        var welvidexCtoolsPath = Path.Combine(hcTOPPath, "welvidex-ctools");
+
+        paths = new List<string>();
+        if (x64)
+        {
+            paths.Add(welvidexCtoolsPath);
+        }
+
+        var programDataWelvidexServer = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        if (programDataWelvidexServer != null)
+        {
+            paths.Add(programDataWelvidexServer);
+        }
+
+        var programFilesWelvidexServer = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+
+        if (Serverx64) 
+        {
+            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales.net"));
+            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "Welvidex.OpenAccess.PreSales.net"));
+        }
+        else
+        {
+            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales"));
+            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "Welvidex.OpenAccess.PreSales"));
+        }
+
+        paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX"));
+
+        Initialize();
+    }
+
+    public void Initialize()
+    {
+        var currentPath = Environment.GetEnvironmentVariable("PATH");
+        var pathsToAdd = string.Empty;
+        foreach (var path in paths)
+        {
+            pathsToAdd = pathsToAdd + path + ';';
+        }
+        pathsToAdd = pathsToAdd + currentPath;
+
+        AppDomain.CurrentDomain.AssemblyResolve += ResolveEventHandler;
+
+        Environment.SetEnvironmentVariable("PATH", pathsToAdd);
+    }
+
+    public void Dispose()
+    {
+        AppDomain.CurrentDomain.AssemblyResolve -= ResolveEventHandler;
+    }
+
+    private Assembly? ResolveEventHandler(object? sender, ResolveEventArgs args)
+    {
+        if (args == null || string.IsNullOrEmpty(args.Name))
+            return null;
+
+        var assemblyInfo = args.Name.Split([','], StringSplitOptions.RemoveEmptyEntries);
+
+        if (assemblyInfo.Length <= 2)
+            return null;
+
+        var assemblyName = assemblyInfo[0].Trim();
+
+        foreach (var path in paths)
+        {
+            var assemblyPath = Path.Combine(path, assemblyName + ".dll");
+
+            if (!File.Exists(assemblyPath))
+                continue;
+
+            var loadedAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => x != null && x.Location != null && x.Location.EndsWith(assemblyName + ".dll"));
+            if (loadedAssembly != null)
+                return loadedAssembly;
+
+            loadedAssembly = Assembly.LoadFrom(assemblyPath);
+            if (loadedAssembly == null)
+                continue;
+
+            var eventAssemblyName = loadedAssembly.GetName();
+            var foundAssemblyVersion = eventAssemblyName?.Version?.ToString() ?? string.Empty;
+
+            var eventAssemblyVersion = assemblyInfo[1]
+                .Substring(0, 9);
+
+            if (!foundAssemblyVersion.Equals(eventAssemblyVersion)
+                && assemblyName != "Newtonsoft.Json"
+                && assemblyName != "Newtonsoft.Json.Internal")
+            {
+                continue;
+            }
+
+            return loadedAssembly;
+        }
+        return null;
+    }
+
+    public void AddPath(string assemblyPath)
+    {
+        if (string.IsNullOrEmpty(assemblyPath))
+            return;
+
+        try
+        {
+            string pathToStore = "";
+            var attrs = File.GetAttributes(assemblyPath);
+            if ((attrs & FileAttributes.Directory) == FileAttributes.Directory)
+            {
+                pathToStore = assemblyPath;
+            }
+            else
+            {
+                var directoryPath = Path.GetDirectoryName(assemblyPath);
+                if (!string.IsNullOrEmpty(directoryPath))
+                    pathToStore = directoryPath;
+            }
+
+            if (string.IsNullOrEmpty(pathToStore))
+                return;
+
+            // On avoid les doublons
+            var exists = false;
+            foreach (var p in paths)
+            {
+                if (p is not null && string.Equals(p.TrimEnd('\\'), pathToStore.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                {
+                    exists = true;
+                    break;
+                }
+            }
+
+            if (!exists)
+                paths.Add(pathToStore);
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System.Windows;
+using Welvidex.AIAssistant.Contracts;
+using Welvidex.AIAssistant.WPF.Controls;
+
+namespace Welvidex.AIAssistant.WPF;
+
+internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
+{
+    private readonly ChatControl _control;
+    private readonly IAIAssistantConfig _config;
+    private bool _disposed;
+
+    public ChatControlWrapper(ChatControl control, IAIAssistantConfig config)
+    {
+        _control = control ?? throw new ArgumentNullException(nameof(control));
+        _config = config ?? throw new ArgumentNullException(nameof(config));
+    }
+
+    public FrameworkElement GetRootElement() => _control;
+
+    public bool SetLanguage(int langCode)
+    {
+        if (_disposed) throw new ObjectDisposedException(nameof(ChatControlWrapper));
+
+        // Validate langCode against known LanguageCodes
+        int safeCode = langCode;
+        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
+        {
+            safeCode = (int)LanguageCodes.English;
+        }
+
+        // Update config so assistant uses this language
+        try
+        {
+            _config.Language = (LanguageCodes)safeCode;
+        }
+        catch
+        {
+            // ignore failures to update runtime config
+        }
+
+        return _control.RefreshLanguage(safeCode);
+    }
+
+    public void Dispose()
+    {
+        if (_disposed) return;
+        _disposed = true;
+        _control.Dispose();
+    }
+}

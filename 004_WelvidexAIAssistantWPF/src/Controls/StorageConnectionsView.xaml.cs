@@ -1,0 +1,64 @@
+using System;
+using System.Windows.Controls;
+using Welvidex.AIAssistant.Core.Models;
+using Welvidex.AIAssistant.Core;
+using Welvidex.AIAssistant.Translations;
+
+namespace Welvidex.AIAssistant.WPF.Controls;
+
+internal sealed class ConnectionViewModel
+{
+    private readonly UserStorageConnection _c;
+
+    private string _connectedText        = string.Empty;
+    private string _daysText             = string.Empty;
+    private string _hoursText            = string.Empty;
+    private string _justConnectedText    = string.Empty;
+
+    public ConnectionViewModel(UserStorageConnection c)
+    {
+        _c = c;
+        Localizer.e(StringDecryptor.DecodeString("", 63526), StringDecryptor.DecodeString("", 58610), 10000L, ref _connectedText);
+        Localizer.e(StringDecryptor.DecodeString("", 63577), StringDecryptor.DecodeString("", 62054), 10000L, ref _daysText);
+        Localizer.e(StringDecryptor.DecodeString("", 61780), StringDecryptor.DecodeString("", 58196), 10000L, ref _hoursText);
+        Localizer.e(StringDecryptor.DecodeString("", 60885), StringDecryptor.DecodeString("", 59490), 10000L, ref _justConnectedText);
+    }
+
+    public string SourceType   => ConnectionProviderGetter.e(_c);
+    public string DisplayName  => StringDecryptor.DecodeString("", 57521);
+    public string Status       => ConnectionStatusGetter.e(_c).ToString();
+
+    public string StatusText
+    {
+        get
+        {
+            if (LastConnectedReader.e(_c) == default) return string.Empty;
+            TimeSpan elapsed = GaleGateway.e() - LastConnectedReader.e(_c);
+            if (elapsed.TotalDays >= 1) {
+	            string prefix = _connectedText;
+	            var builder = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(2, 1);
+	            builder.AppendLiteral(StringDecryptor.DecodeString("borderline", 63597));
+	            builder.AppendFormatted<int>((int)elapsed.TotalDays);
+	            builder.AppendLiteral(StringDecryptor.DecodeString("revision", 63597));
+	            return prefix + builder.ToStringAndClear() + _daysText;
+            }
+            if (elapsed.TotalHours >= 1) {
+	            string prefix = _connectedText;
+	            var builder = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(2, 1);
+	            builder.AppendLiteral(StringDecryptor.DecodeString("borderline", 63597));
+	            builder.AppendFormatted<int>((int)elapsed.TotalHours);
+	            builder.AppendLiteral(StringDecryptor.DecodeString("revision", 63597));
+	            return prefix + builder.ToStringAndClear() + _hoursText;
+            }
+            return _justConnectedText;
+        }
+    }
+
+    public string StatusColor => ConnectionStatusGetter.e(_c) switch
+    {
+        ConnectionStatus.Connected    => StringDecryptor.DecodeString("ut", 60005),
+        ConnectionStatus.Error        => StringDecryptor.DecodeString("straiten", 58864),
+        ConnectionStatus.Disconnected => StringDecryptor.DecodeString("drawl", 59076),
+        _                             => StringDecryptor.DecodeString("borderline", 60489),
+    };
+}

@@ -1,0 +1,6 @@
+namespace Welvidex.AIAssistant.Contracts;
+
+public interface IAIAssistantFactory
+{
+    IAIAssistantControl Create(IAIAssistantConfig config);
+}

@@ -1,0 +1,30 @@
+namespace Welvidex.AIAssistant.Contracts;
+
+public enum LanguageCodes
+{
+    BG = 1026,
+    CN = 2052,
+    CN_TW = 1028,
+    CZ = 1029,
+    DEV = 0,
+    ENG_INT = 9,
+    ENG_UK = 2057,
+    ES = 1034,
+    FR = 1036,
+    FR_CA = 3084,
+    GE = 1031,
+    GR = 1032,
+    HU = 1038,
+    IT = 1040,
+    JP = 1041,
+    KO = 1042,
+    NL = 1043,
+    PL = 1045,
+    PT = 2070,
+    PT_BR = 1046,
+    RO = 1048,
+    RU = 1049,
+    SK = 1051,
+    TR = 1055,
+    US = 1033,
+};
