@@ -47,10 +47,10 @@ partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool ParseImperialText(
       [In] Unit* _This,
-      [In] std.bj* strText,
+      [In] std.wstring* strText,
       [In] int nPrecision,
       [Out] double* dfValueSI,
-      [Out] std.bj* strTextVisualisation)
+      [Out] std.wstring* strTextVisualisation)
     {
         return Module1.bie(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.Imperial);
     }
@@ -58,15 +58,15 @@ partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool ParseImperialDecimalText(
       [In] Unit* _This,
-      [In] std.bj* strText,
+      [In] std.wstring* strText,
       [In] int nPrecision,
       [Out] double* dfValueSI,
-      [Out] std.bj* strTextVisualisation)
+      [Out] std.wstring* strTextVisualisation)
     {
         return Module1.bie(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.ImperialDecimal);
     }
 
-    internal unsafe static void FormatFeetAndDecimalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.bj* strTextImperial, [MarshalAs(UnmanagedType.U1)] [In] bool bRemoveTrailingZeros)
+    internal unsafe static void FormatFeetAndDecimalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial, [MarshalAs(UnmanagedType.U1)] [In] bool bRemoveTrailingZeros)
     {
       string text = *dfValueSI < 0.0 ? "-" : string.Empty;
       // Metres to feet, 1 / 0.3048. Sign is written separately above, so the rest works on the
@@ -74,6 +74,13 @@ partial class Module1
       double totalFeet = Math.Abs(*dfValueSI * 3.2808398950131235);
       int feet = (int) totalFeet;
       double inches = (totalFeet - (double) feet) * 12.0;
+      // Inches that round up to 12 at this precision become a whole foot, so the text never
+      // reads 5' 12".
+      if (Math.Round(inches, nPrecision) >= 12.0)
+      {
+        inches = 0.0;
+        ++feet;
+      }
       if (feet > 0)
       {
         text += $"{feet.ToString()}'";
@@ -98,7 +105,7 @@ partial class Module1
       Module1.blg(text, strTextImperial);
     }
 
-    internal unsafe static void FormatFeetAndFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.bj* strTextImperial)
+    internal unsafe static void FormatFeetAndFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial)
     {
       string actualFeetAndInches = *dfValueSI >= 0.0 ? string.Empty : "-";
       double totalFeet = Math.Abs(*dfValueSI * 3.2808398950131235);
@@ -150,12 +157,13 @@ partial class Module1
       {
         actualFeetAndInches += "\"";
       }
-      if (actualFeetAndInches.Equals(string.Empty))
+      // A negative value that rounds to zero has only its sign and reads as zero too.
+      if (actualFeetAndInches.Equals(string.Empty) || actualFeetAndInches.Equals("-"))
         actualFeetAndInches = "0'";
       Module1.blg(actualFeetAndInches, strTextImperial);
     }
 
-    internal unsafe static void FormatFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.bj* strTextImperial)
+    internal unsafe static void FormatFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial)
     {
       string text = *dfValueSI < 0.0 ? "-" : string.Empty;
       // Metres straight to inches, 1 / 0.0254; there is no feet part and no carry beyond the inch
@@ -189,12 +197,12 @@ partial class Module1
       {
         text += "\"";
       }
-      if (text.Equals(string.Empty))
+      if (text.Equals(string.Empty) || text.Equals("-"))
         text = "0\"";
       Module1.blg(text, strTextImperial);
     }
 
-    internal unsafe static void FormatScaledValueWithUnit([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.bj* strScaleName, [In] double* dfMetricsFactor, [Out] std.bj* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
+    internal unsafe static void FormatScaledValueWithUnit([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strScaleName, [In] double* dfMetricsFactor, [Out] std.wstring* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
     {
       double value = *dfValueSI * *dfMetricsFactor;
       // Slope mode overrides the linear product computed just above.
@@ -212,7 +220,7 @@ partial class Module1
       Module1.blg(text, strText);
     }
 
-    internal unsafe static void FormatScaledValue([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] double* dfMetricsFactor, [Out] std.bj* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
+    internal unsafe static void FormatScaledValue([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] double* dfMetricsFactor, [Out] std.wstring* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
     {
       double value = *dfValueSI * *dfMetricsFactor;
       string messageData = value.ToString($"F{nPrecision.ToString()}");
@@ -230,7 +238,7 @@ partial class Module1
     internal unsafe static int GreatestCommonDivisor([In] Unit* _This, [In] int numerator, [In] int denominator) => denominator != 0 ? Module1.GreatestCommonDivisor(_This, denominator, numerator % denominator) : numerator;
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool CheckAndRemoveFeetAndInchesChars(std.bj* strText, [Out] bool* bContainsFeet)
+    internal unsafe static bool CheckAndRemoveFeetAndInchesChars(std.wstring* strText, [Out] bool* bContainsFeet)
     {
       string str1 = (string) null;
       *bContainsFeet = false;

@@ -245,8 +245,7 @@ namespace Welvidex.Bim.Tools.Managed
             string strFilePath = null;
 
             strFilePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            // The trimmed result is discarded, so strFilePath is left unchanged.
-            strFilePath.TrimEnd(new char[] { '\\' });
+            strFilePath = strFilePath.TrimEnd(new char[] { '\\' });
             strFilePath = strFilePath + "\\Welvidex\\RecentFiles\\";
             // File.Exists returns false for a directory, so CreateDirectory runs on every call. It
             // does nothing when the folder already exists.

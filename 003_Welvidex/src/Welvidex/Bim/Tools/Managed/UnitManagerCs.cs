@@ -13,7 +13,7 @@ namespace Welvidex.Bim.Tools.Managed
         #region PrivateMembers
 
         /// <summary>
-        /// Holds the single GUI instance; nothing here assigns it.
+        /// Holds the single GUI instance, made by the first GetGuiUnitManager.
         /// </summary>
         private static UnitManagerCs guiUnitManagerCs = null;
 
@@ -34,6 +34,23 @@ namespace Welvidex.Bim.Tools.Managed
         #endregion Constructor&Destructor
 
         #region Methods
+
+        public static UnitManagerCs GetGuiUnitManager()
+        {
+            if (guiUnitManagerCs == null)
+            {
+                guiUnitManagerCs = new UnitManagerCs();
+            }
+            return guiUnitManagerCs;
+        }
+
+        /// <summary>
+        /// The generic visual unit: a value without unit, in SI.
+        /// </summary>
+        public VisualUnitCs GetVisualUnit()
+        {
+            return GetVisualUnit(VisualUnitTypeCs.eAdim);
+        }
 
         /// <summary>
         /// Replaces the caller's list contents with every visual unit type in a fixed order.
