@@ -1,4 +1,3 @@
-using AlveRo.GuiExtensions;
 using AlveRo.PolyglotSvc;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web.Script.Serialization;
+using System.Text.Json;
 using System.Windows;
 
 namespace AlveRo.Gui
@@ -128,12 +127,12 @@ namespace AlveRo.Gui
 
 		public static async Task<bool> CreateAndCheckProxy()
 		{
-			const string s_SVCToStartWith = "http://translation.example/Polyglot2.svc";
+			string s_SVCToStartWith = Environment.GetEnvironmentVariable("POLYGLOT_SERVICE_URL") ?? "http://translation.example/Polyglot2.svc";
 			bool proxyCreated = CreateProxy(s_SVCToStartWith);
 			if (!proxyCreated)
 			{
 				//Fallback solution if the client cannot resolve the server's host name
-				const string s_SVCFallback = "http://203.0.113.10/Polyglot2.svc";
+				string s_SVCFallback = Environment.GetEnvironmentVariable("POLYGLOT_SERVICE_FALLBACK_URL") ?? "http://203.0.113.10/Polyglot2.svc";
 				proxyCreated = CreateProxy(s_SVCFallback);
 			}
 
@@ -211,13 +210,12 @@ namespace AlveRo.Gui
 				request.UserEmail = userEmail;
 				request.AuthCode = passwordSha;
 				string jsonRequest = string.Empty;
-				var json = new System.Web.Script.Serialization.JavaScriptSerializer();
-				jsonRequest = json.Serialize(request);
+				jsonRequest = JsonSerializer.Serialize(request);
 
 				var jsonResponse = await proxy.CommandAsync(jsonRequest);
 				lastServiceCall = DateTime.Now;
 
-				Tresp deserializedResponse = json.Deserialize<Tresp>(jsonResponse);
+				Tresp deserializedResponse = JsonSerializer.Deserialize<Tresp>(jsonResponse);
 
 				//If showError is true, the method ProxyCall will check if the Errors property is 
 				//valid and will display a MessageBox to the user

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Input;
-using AlveRo.AcadGui.Helpers;
-using AlveRo.Logging;
 
 namespace AlveRo.Gui {
 

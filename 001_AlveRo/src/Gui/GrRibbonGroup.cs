@@ -1,7 +1,6 @@
 using System.Windows.Controls.Ribbon;
 using System.Windows;
 using System.Windows.Controls;
-using AlveRo.Global;
 
 namespace AlveRo.Gui
 {

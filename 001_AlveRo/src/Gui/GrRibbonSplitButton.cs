@@ -1,4 +1,3 @@
-using AlveRo.Bal.Utils;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 

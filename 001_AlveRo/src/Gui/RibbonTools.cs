@@ -1,4 +1,3 @@
-using AlveRo.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

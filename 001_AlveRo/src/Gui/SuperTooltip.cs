@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Threading;
-using Welvidex.GTools;
 using System;
 
 namespace AlveRo.Gui

@@ -757,14 +757,14 @@ namespace AlveRo.Gui
             {
                 case "LangPivot1":
                     pivot1LanguageName = selectedItemTag;
-                    // Only this dialog's translator changes pivot here, while
-                    // UpdateColumnLanguages reads shared rows from the base translator.
                     translator.ChangePivot(pivot1LanguageName, 1);
+                    baseTranslator?.ChangePivot(pivot1LanguageName, 1);
                     UpdateColumnLanguages(1);
                     break;
                 case "LangPivot2":
                     pivot2LanguageName = selectedItemTag;
                     translator.ChangePivot(pivot2LanguageName, 2);
+                    baseTranslator?.ChangePivot(pivot2LanguageName, 2);
                     UpdateColumnLanguages(2);
                     break;
             }

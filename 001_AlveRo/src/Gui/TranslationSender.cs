@@ -7,7 +7,6 @@ using AlveRo.PolyglotSvc;
 using System.Windows;
 using System.Security.Cryptography;
 using System.IO;
-using GTools;
 using System.Windows.Forms;
 using System.Linq;
 using System.Text;
@@ -80,12 +79,12 @@ namespace AlveRo.Gui
 		// create and check proxy connection
 		public static async Task<bool> CreateAndCheckProxy()
 		{
-			string uriSVC = "http://translation.service.example/Polyglot2.svc";
+			string uriSVC = Environment.GetEnvironmentVariable("POLYGLOT_SERVICE_URL") ?? "http://translation.service.example/Polyglot2.svc";
 			bool proxyCreated = CreateProxy(uriSVC);
 
 			if (proxyCreated == false)
 			{
-				uriSVC = "http://203.0.113.10/Polyglot2.svc";
+				uriSVC = Environment.GetEnvironmentVariable("POLYGLOT_SERVICE_FALLBACK_URL") ?? "http://203.0.113.10/Polyglot2.svc";
 				proxyCreated = CreateProxy(uriSVC);
 			}
 
@@ -510,7 +509,7 @@ namespace AlveRo.Gui
 			StringTranslatorCs stream = StringTranslatorCs.GetInstance(translatorId);
 			stream.UpdateTranslation(TranslationTypeCs.SuperToolTips, automationId, strTranslation);
 
-			return false;
+			return true;
 
 		}
 
