@@ -788,7 +788,7 @@ namespace AlveRo.Gui
                     // Hidden buttons lose their keytip and do not consume a number.
                     ribbonButton.KeyTip = null;
 
-                    if (panel.Visibility == Visibility.Visible && panel.Visibility == Visibility.Visible)
+                    if (panel.Visibility == Visibility.Visible && ribbonButton.Visibility == Visibility.Visible)
                     {
                         if (string.IsNullOrEmpty(Prefix))
                             ribbonButton.KeyTip = nGroupNumber++.ToString() + keytipLetter;
