@@ -87,6 +87,8 @@ namespace Welvidex.AIAssistant.Translations
   /// </summary>
   internal class EfTranslator : ITranslator
   {
+    public TranslatorType TranslatorType => TranslatorType.MdbTranslator;
+
     private readonly Dictionary<int, string> _translationCache;
     private readonly LanguageId _languageId;
     private readonly System.Reflection.PropertyInfo _languageProperty;
@@ -184,6 +186,8 @@ namespace Welvidex.AIAssistant.Translations
   /// </summary>
   internal class MultiDatabaseTranslator : ITranslator
   {
+    public TranslatorType TranslatorType => TranslatorType.MdbTranslator;
+
     private readonly Dictionary<TranslatorId, ITranslator> _translators;
     private readonly CoreTranslationDbContextFactory _coreDbContextFactory = new CoreTranslationDbContextFactory();
 
@@ -218,6 +222,8 @@ namespace Welvidex.AIAssistant.Translations
   /// </summary>
   internal class MultiLanguageEfTranslator : ITranslator
   {
+    public TranslatorType TranslatorType => TranslatorType.MdbTranslator;
+
     private readonly Func<TranslationDbContext> _dbContextFactory;
     private readonly CultureToLanguageMapper _cultureMapper;
     private readonly Dictionary<LanguageId, ITranslator> _translatorsByLanguage;
