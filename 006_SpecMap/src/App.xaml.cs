@@ -12,16 +12,16 @@ using Utility;
 namespace SpecMap
 {
     /// <summary>
-    /// Interaction logic for App.xaml
+    /// The start arguments, kept apart from App so they can be read without WPF.
     /// </summary>
-    public partial class App : Application
+    public static class AppArguments
     {
         /// <summary>
         /// Only arguments shaped "--name=value" are kept; a value containing a second '=' splits
         /// into three parts and the whole argument is dropped. A repeated name keeps its last
         /// value.
         /// </summary>
-        private Dictionary<string, string> ParseArguments(string[] args)
+        public static Dictionary<string, string> ParseArguments(string[] args)
         {
             Dictionary<string, string> argsDict = new Dictionary<string, string>();
             foreach (string arg in args)
@@ -37,7 +37,13 @@ namespace SpecMap
             }
             return argsDict;
         }
+    }
 
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
         private SpecMapLogger _logger;
         private AssemblyResolver _resolver;
 
@@ -47,7 +53,7 @@ namespace SpecMap
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            var args = ParseArguments(e.Args);
+            var args = AppArguments.ParseArguments(e.Args);
             // This is set before the resolver is created, because the resolver reads the install
             // directory for this version in its constructor.
             if (args.TryGetValue("acadVersion", out var acadVersion))

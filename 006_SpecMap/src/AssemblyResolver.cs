@@ -102,7 +102,7 @@ namespace SpecMap
                 string fileVersion = FileVersionInfo.GetVersionInfo(fullPath).FileVersion;
 
                 // match (sometimes there are weird issues with the requested version).
-                if (dllsToVerify.FirstOrDefault(x => x.Equals(assemblyName)) == null)
+                if (dllsToVerify.FirstOrDefault(x => x.Equals($"{assemblyName}.dll", StringComparison.OrdinalIgnoreCase)) == null)
                 {
                     var receivedVer = recVersion.Split('.');
                     var version = assemblyVersion.Split('.');

@@ -15,8 +15,8 @@ namespace SpecMap
     {
         /// <summary>
         /// Builds a new record from one engineering-item row, keeping the catalog flag of the given
-        /// component; null row gives null. Path fields set on the given component are not copied,
-        /// and the name is read back from it for catalog records.
+        /// component and its path fields; null row gives null. The name is read back from it for
+        /// catalog records.
         /// </summary>
         private static SpecComponent RowToSpecComponent(this SpecComponent specComponent, PnPRow? row)
         {
@@ -27,6 +27,8 @@ namespace SpecMap
 
             var obj = new SpecComponent(specComponent.IsFromCatalog())
             {
+                FilePath = specComponent.FilePath,
+                FileName = specComponent.FileName,
                 PnPID = row["PnPID"].ToString(),
                 ClassName = row["PnPClassName"].ToString(),
                 ItemCode = row["ItemCode"].ToString(),                
@@ -86,7 +88,7 @@ namespace SpecMap
             "Strainer", "BlindFlange", "Cap", "Coupling", "Support"
         };
 
-        public static bool IsValidClassName(string className)
+        public static bool IsValidClassName(this string className)
         {
             return _allowedClassNames.Contains(className);
         }
@@ -222,7 +224,7 @@ namespace SpecMap
                     FileName = Path.GetFileNameWithoutExtension(file)
                 };
 
-                // The record returned here replaces the one holding FilePath and FileName.
+                // The record returned here takes over FilePath and FileName.
                 component = component.RowToSpecComponent(row);
 
                 if (!IsValidClassName(component.ClassName))
@@ -264,9 +266,9 @@ namespace SpecMap
                     }
                     else
                     {
-                        // Otherwise the same port record is added once per matching row in the
-                        // Port table, each time overwriting SizeRecordId, so every added entry
-                        // ends with the last row's value.
+                        // Otherwise the port record is added once per matching row in the Port
+                        // table; it is a value type, so each added entry keeps its row's
+                        // SizeRecordId.
                         foreach (var testRow in testRows)
                         {
                             if (ProgressBarController.IsCancellationRequested)

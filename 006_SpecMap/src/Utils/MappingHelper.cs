@@ -364,13 +364,13 @@ namespace SpecMap.Utils
             {
                 mappingItem.Target = targetSpecComp;
 
-                // This loop goes over the target's port count and expects the existing
-                // SizeMappings and the source ports to have at least that many entries.
-                for (int index = 0; index < targetSpecComp.Ports.Count; ++index)
+                // This loop goes over the source's ports, as the existing SizeMappings were built
+                // from them, and expects the target to have at least as many ports.
+                for (int index = 0; index < srcSpecComp.Ports.Count; ++index)
                 {
-                    // The pair size carries the source unit suffix, not the target's, so it reads
-                    // like "4in" even when the target is metric.
-                    mappingItem.SizeMappings[index].SizePair = targetSpecComp.Ports[index].NominalValue + srcSpecComp.Ports[index].Units;
+                    // The pair size carries the target's unit suffix.
+                    mappingItem.SizeMappings[index].SizePair = targetSpecComp.Ports[index].NominalValue + targetSpecComp.Ports[index].Units;
+                    mappingItem.SizeMappings[index].PortIdPair = targetSpecComp.Ports[index].PortId;
                     mappingItem.SizeMappings[index].SizeRecordIdPair = targetSpecComp.Ports[index].SizeRecordId;
                 }
             }
@@ -388,7 +388,7 @@ namespace SpecMap.Utils
                         SizeRecordId = srcSpecComp.Ports[index].SizeRecordId,
                         PortIdPair = targetSpecComp.Ports[index].PortId,
                         SizeRecordIdPair = targetSpecComp.Ports[index].SizeRecordId,
-                        SizePair = targetSpecComp.Ports[index].NominalValue + srcSpecComp.Ports[index].Units
+                        SizePair = targetSpecComp.Ports[index].NominalValue + targetSpecComp.Ports[index].Units
                     };
 
                     sizes.Add(tmp);

@@ -3,7 +3,6 @@ using DevExpress.Mvvm.Native;
 using PP4P3D_Business_Logic.Controls.ProgressBar;
 using SpecAPI;
 using SpecAPI.MappingUtils;
-using SpecAPI.SpecCatalog;
 using SpecMap.Dialogs.MainDialog;
 using System.Collections.Generic;
 using System.Linq;

@@ -90,9 +90,9 @@ namespace SpecMap.Dialogs.CatalogManager
             if (_currentState.Equals(ActionState.kADD) || 
                 _currentState.Equals(ActionState.kREMOVE))
             {
-                // This only rebinds the private field; the list the caller passed in is not
-                // reassigned here.
-                _loadedCatalogs = _temporaryCatalogs;
+                // The caller's list takes the edited catalogs.
+                _loadedCatalogs.Clear();
+                _loadedCatalogs.AddRange(_temporaryCatalogs);
             }
 
             _view.Close();

@@ -7,8 +7,6 @@ using SpecAPI.MappingUtils;
 using SpecAPI.Utils;
 using SpecMap.Commands;
 using SpecMap.Controls.CatalogInteraction;
-using SpecMap.Controls.DialogHeader;
-using SpecMap.Dialogs.About;
 using SpecMap.Dialogs.CatalogInteraction;
 using SpecMap.Dialogs.CatalogManager;
 using SpecMap.Utils;
@@ -463,6 +461,8 @@ namespace SpecMap.Dialogs.MainDialog
             {
                 row.OpenCatalogInteraction = new MyICommand(OnBtnMapClick);
                 row.DeleteCurrentMapping = new MyICommand(OnBtnClearMappingClick);
+                // A change of the row's selected pairs re-enables or disables Map Selected.
+                row.PropertyChanged += (_, _) => MapSelectedItemsClick.RaiseCanExecuteChanged();
             });
         }
 
