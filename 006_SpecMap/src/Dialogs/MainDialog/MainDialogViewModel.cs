@@ -462,7 +462,7 @@ namespace SpecMap.Dialogs.MainDialog
                 row.OpenCatalogInteraction = new MyICommand(OnBtnMapClick);
                 row.DeleteCurrentMapping = new MyICommand(OnBtnClearMappingClick);
                 // A change of the row's selected pairs re-enables or disables Map Selected.
-                row.PropertyChanged += (_, _) => MapSelectedItemsClick.RaiseCanExecuteChanged();
+                row.PropertyChanged += (_, _) => MapSelectedItemsClick?.RaiseCanExecuteChanged();
             });
         }
 
