@@ -23,7 +23,7 @@ internal static class Data
         new Item("Elbow", "S9", "ELSW", "ELBOW", "in", 2, 2) { Angle = "90" },
         new Item("Elbow", "S9", "ELSW", "ELBOW", "in", 4, 4) { Angle = "90" },
         new Item("Tee", "R9", "TEBW", "TEE", "in", 4, 4, 2),
-        new Item("Tee", "MT", "TEBW", "TEE", "mm", 100, 100, 50),
         new Item("Tee", "MT", "TEBW", "TEE", "mm", 100, 100, 80),
-        new Item("Tee", "MT", "TEBW", "TEE", "mm", 100, 100, 100));
+        new Item("Tee", "MT", "TEBW", "TEE", "mm", 100, 100, 100),
+        new Item("Tee", "MT", "TEBW", "TEE", "mm", 100, 100, 50));
 }
