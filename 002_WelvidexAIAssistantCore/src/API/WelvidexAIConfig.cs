@@ -227,16 +227,16 @@ namespace Welvidex.AIAssistant.Core.API
             }
         }
 
-        ApplicationType IAIAssistantConfig.ApplicationType 
+        Contracts.ApplicationType IAIAssistantConfig.ApplicationType 
         { 
-            get => _applicationType; 
-            set { EnsureNotLocked(); _applicationType = value; } 
+            get => (Contracts.ApplicationType)_applicationType; 
+            set { EnsureNotLocked(); _applicationType = (ApplicationType)value; } 
         }
 
-        LanguageCodes IAIAssistantConfig.LanguageCode 
+        Contracts.LanguageCodes IAIAssistantConfig.LanguageCode 
         { 
-            get => _languageCode; 
-            set { EnsureNotLocked(); _languageCode = value; } 
+            get => (Contracts.LanguageCodes)_languageCode; 
+            set { EnsureNotLocked(); _languageCode = (LanguageCodes)value; } 
         }
 
         bool IAIAssistantConfig.ToolsVerbose 
@@ -272,11 +272,11 @@ namespace Welvidex.AIAssistant.Core.API
             get => _featureName;
             set { EnsureNotLocked(); _featureName = value; }
         }
-        void IAIAssistantConfig.AddTool(IAgentToolDescriptor tool) => AddTool(new WelvidexAITool(tool.Name, tool.Description, tool.Function));
+        void IAIAssistantConfig.AddTool(IAgentToolDescriptor tool) => AddTool(new WelvidexAITool(tool.Method, tool.Name, tool.Description));
 
         void IAIAssistantConfig.AddAgent(IAgentDescriptor agent)
         {
-            var tools = agent.Tools.Select(t => new WelvidexAITool(t.Name, t.Description, t.Function)).ToList();
+            var tools = agent.Tools.Select(t => new WelvidexAITool(t.Method, t.Name, t.Description)).ToList();
             AddAgent(new WelvidexAgent(agent.Name, agent.Instructions, tools));
         }
     }

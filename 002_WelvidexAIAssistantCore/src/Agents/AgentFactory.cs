@@ -1,11 +1,14 @@
 using Azure.AI.OpenAI;
-using Welvidex.AIAssistant.Contracts.Base;
 using Welvidex.AIAssistant.Core.API;
+using Welvidex.AIAssistant.Core.Tools;
 using Microsoft.Agents.AI;
 using Microsoft.Extensions.AI;
 using OpenAI;
+using OpenAI.Audio;
 using OpenAI.Chat;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.ClientModel;
 using System.Threading.Tasks;
 
@@ -54,6 +57,37 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             return Task.FromResult<AIAgent>(agent);
         }
+
+        /// <summary>
+        /// Create an agent that can call the given tools
+        /// </summary>
+        public Task<AIAgent> CreateAgentAsync(string name, string instructions, IEnumerable<AITool> tools)
+        {
+            if (String.IsNullOrEmpty(name))
+                throw new ArgumentNullException(nameof(name));
+
+            if (String.IsNullOrEmpty(instructions))
+                throw new ArgumentNullException(nameof(instructions));
+
+            IChatClient client = new ChatClient(_model, _apiKey).AsIChatClient().AsBuilder().UseFunctionInvocation().Build();
+            var agentOptions = new ChatClientAgentOptions
+            {
+                Name = name,
+                ChatOptions = new ChatOptions { Instructions = instructions, Tools = tools?.ToList() }
+            };
+            return Task.FromResult<AIAgent>(new ChatClientAgent(client, agentOptions));
+        }
+
+        /// <summary>
+        /// Create the knowledge agent: it answers with the tools the host registered
+        /// </summary>
+        public Task<AIAgent> CreateKnowledgeAgentAsync()
+        {
+            var tools = WelvidexAIConfig.Instance.Tools.Select(tool => (AITool)tool.CreateAIFunction());
+            return CreateAgentAsync("KnowledgeAgent", WelvidexSystemMessages.DataRetriever, tools);
+        }
+
+        public AudioClient GetAudioClient() => new AudioClient(Global.WelvidexAIConfig.AudioModel, _apiKey);
 
         /// <summary>
         /// Create a WELVIDEX assistant agent

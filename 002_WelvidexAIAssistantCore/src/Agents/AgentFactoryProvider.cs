@@ -10,7 +10,7 @@ public static class AgentFactoryProvider
     {
         return agentType switch
         {
-            AgentTypes.OpenAI => new OpenAIAgentFactory(),
+            AgentTypes.OpenAI => new AgentFactory(),
             AgentTypes.AzureOpenAI => new AzureOpenAIAgentFactory(),
             AgentTypes.Proxy => new ProxyAgentFactory(),
             _ => throw new ArgumentException($"Unsupported agent type: {agentType}", nameof(agentType))

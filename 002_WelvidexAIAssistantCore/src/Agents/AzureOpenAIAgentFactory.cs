@@ -14,6 +14,9 @@ using Welvidex.AIAssistant.Core.Connectors;
 using Welvidex.AIAssistant.Core.Services;
 using Welvidex.AIAssistant.Core.Models;
 using Welvidex.AIAssistant.Core.Utilities;
+using Welvidex.AIAssistant.Core.Observability;
+using Welvidex.AIAssistant.Core.Resources;
+using Welvidex.AIAssistant.Core.Tools;
 
 namespace Welvidex.AIAssistant.Core.Agents
 {
@@ -104,7 +107,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             var chatClient = new Microsoft.Extensions.AI.ChatClientBuilder(
                     azureClient.GetChatClient(_modelId).AsIChatClient())
                 .UseOpenTelemetry(sourceName: "Welvidex.AIAssistant.AzureOpenAI", configure: cfg => cfg.EnableSensitiveData = DeploymentSettings.Instance.ShouldEnableTracing())
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .Build();
             var chatClientAgent = new ChatClientAgent(chatClient, agentOptions);
 
@@ -123,24 +126,24 @@ namespace Welvidex.AIAssistant.Core.Agents
                             .UseOpenTelemetry(
                                 sourceName: "Welvidex.AIAssistant.AzureOpenAI",
                                 configure: cfg => cfg.EnableSensitiveData = DeploymentSettings.Instance.ShouldEnableTracing())
-                            .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
-                            .ConfigureOptions(options => options.Instructions = Prompts.SummarizationPrompt)
+                            .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
+                            .ConfigureOptions(options => options.Instructions = WelvidexSystemMessages.ConversationSummarizer)
                             .Build();
             var keywordModelClient = new Microsoft.Extensions.AI.ChatClientBuilder(
                 azureClient.GetChatClient(_modelId).AsIChatClient())
                 .UseOpenTelemetry(
                     sourceName: "Welvidex.AIAssistant.AzureOpenAI",
                     configure: cfg => cfg.EnableSensitiveData = DeploymentSettings.Instance.ShouldEnableTracing())
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
-                .ConfigureOptions(options => options.Instructions = Prompts.KeywordExtractionPrompt)
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
+                .ConfigureOptions(options => options.Instructions = WelvidexSystemMessages.KeywordExtractor)
                 .Build();
 
             summarizingChatHistoryProvider = new SummarizingChatHistoryProvider(
-                 internalChatClient: chatClientKw,
-                 userAgentClient: keywordModelClient,
-                 null,               // default state key
-                 summarizationThreshold: 10,
-                 trimmingTriggerThreshold: 5000
+                 chatClient: chatClientKw,
+                 summarizationClient: keywordModelClient,
+                 null,               // default user
+                 checkpointInterval: 10,
+                 maxHistoryTokens: 5000
             );
 
             ChatHistoryProvider = summarizingChatHistoryProvider;
@@ -221,15 +224,15 @@ namespace Welvidex.AIAssistant.Core.Agents
             // Skills available to the orchestrator, without the disabled ones.
             var orchestratorDisabledStore = new DisabledSkillsStore();
             var orchestratorSkills = GetSkillRootPaths()
-                .SelectMany(root => SkillDiscovery.DiscoverSkills(root))
-                .Where(s => !orchestratorDisabledStore.DisabledNames.Contains(s.Item1))
+                .SelectMany(root => DisabledSkillsStore.DiscoverSkills(root))
+                .Where(s => !orchestratorDisabledStore.GetDisabledSkills().Contains(s.Item1))
                 .Select(s => (s.Item1, s.Item3))
                 .ToList();
-            var orchestratorInstructions = Prompts.BuildOrchestratorInstructions(orchestratorSkills);
+            var orchestratorInstructions = Instructions.BuildOrchestratorInstructions(orchestratorSkills);
 
             var orchChatClient = new Microsoft.Extensions.AI.ChatClientBuilder(
                 azureClient.GetChatClient(_modelId).AsIChatClient())
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .ConfigureOptions(options => options.Instructions = "keyword_extractor_v5")
                 .Build();
 
@@ -247,7 +250,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                             fic.MaximumIterationsPerRequest = 15;
                             fic.IncludeDetailedErrors = true;
                         })
-                        .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                        .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                         .Build();
 
             var aiContextProviders = new List<AIContextProvider>();
@@ -284,7 +287,7 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             var chatClientResearch = new Microsoft.Extensions.AI.ChatClientBuilder(innerClient)
                 .UseOpenTelemetry(sourceName: "Welvidex.AIAssistant.AzureOpenAI", configure: cfg => cfg.EnableSensitiveData = DeploymentSettings.Instance.ShouldEnableTracing())
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .Build();
 
             // Create a KnowledgeBase context provider
@@ -295,7 +298,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             {
                 ChatOptions = new ChatOptions
                 {
-                    Instructions = Prompts.ResearchAgentPrompt,
+                    Instructions = Instructions.ResearchAgentInstructions,
                 }
                 ,
                 AIContextProviders = new List<AIContextProvider> { researchKnowledgeBaseContextProvider }
@@ -320,7 +323,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             var toolsToProcess = config?.AzureTools ?? Array.Empty<WelvidexAITool>();
             foreach (var tool in toolsToProcess)
             {
-                actionTools.Add(tool.AsAIFunction().AsAITool());
+                actionTools.Add(tool.CreateAIFunction());
             }
 
             // Advanced local functions
@@ -331,7 +334,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                 {
                     Description = "Generate a chart with the w3-charts open-source library. This tool creates a SVG file with a bar/pie chart. The path is sent in the response."
                 }
-            ).AsAITool());
+            ));
             
             var innerClient = chatClient.GetChatClient(_modelId).AsIChatClient();
 
@@ -342,7 +345,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                             fic.MaximumIterationsPerRequest = 60;
                             fic.IncludeDetailedErrors = true;
                         })
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .Use(inner => new LoggingDelegatingChatClient(inner))
                 .Build();
 
@@ -351,7 +354,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             {
                 ChatOptions = new ChatOptions
                 {
-                    Instructions = Prompts.ActionAgentPrompt,
+                    Instructions = Instructions.ActionAgentInstructions,
                     ToolMode = ChatToolMode.Auto,
                     Tools = actionTools,
                     MaxOutputTokens = 100000,
@@ -369,7 +372,7 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             var chatClientPlanning = new Microsoft.Extensions.AI.ChatClientBuilder(innerClient)
                 .UseOpenTelemetry(sourceName: "Welvidex.AIAssistant.AzureOpenAI", configure: cfg => cfg.EnableSensitiveData = DeploymentSettings.Instance.ShouldEnableTracing())
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .Build();
 
             // Build ChatClientAgentOptions for the planning agent
@@ -377,7 +380,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             {
                 ChatOptions = new ChatOptions
                 {
-                    Instructions = Prompts.PlanningAgentPrompt
+                    Instructions = Instructions.PlanningAgentInstructions
                 }
             };
 
@@ -396,9 +399,9 @@ namespace Welvidex.AIAssistant.Core.Agents
             // Filter to only include read-only tools
             foreach (var tool in toolsToProcess)
             {
-                var aiFunction = tool.AsAIFunction();
+                var aiFunction = tool.CreateAIFunction();
                 if (IsReadOnlyTool(aiFunction))
-                    verificationTools.Add(aiFunction.AsAITool());
+                    verificationTools.Add(aiFunction);
             }
 
             var innerClient = chatClient.GetChatClient(_modelId).AsIChatClient();
@@ -410,7 +413,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                     fic.MaximumIterationsPerRequest = 15;
                     fic.IncludeDetailedErrors = true;
                 })
-                .Use(inner => new UserMetricsTrackingChatClient(inner, _userId, _modelId))
+                .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
                 .Build();
 
             // Build ChatClientAgentOptions for the verification agent
@@ -418,7 +421,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             {
                 ChatOptions = new ChatOptions
                 {
-                    Instructions = Prompts.VerificationAgentPrompt,
+                    Instructions = Instructions.VerificationAgentInstructions,
                     ToolMode = verificationTools.Count > 0 ? ChatToolMode.Auto : null,
                     Tools = verificationTools.Count > 0 ? verificationTools : null
                 }
@@ -480,7 +483,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             var tools = new List<AITool>();
             foreach (var tool in toolsToProcess)
             {
-                tools.Add(tool.AsAIFunction().AsAITool());
+                tools.Add(tool.CreateAIFunction());
             }
 
             // Advanced local functions
@@ -491,20 +494,20 @@ namespace Welvidex.AIAssistant.Core.Agents
                 {
                     Description = "Generate a chart with the w3-charts open-source library. This tool does not create any data - you must pass it directly to the function. This tool creates a SVG file with a bar/pie chart. The path is sent in the response."
                 }
-            ).AsAITool());
+            ));
 
             var options = new ChatClientAgentOptions
             {
                 ChatOptions = new ChatOptions()
                 {
-                    Instructions = Prompts.ToolsAgentPrompt,
+                    Instructions = Instructions.AlveRoInstructions,
                     Tools = tools
                 }
             };
 
-            IChatClient chatClient = new UserMetricsTrackingChatClient(
+            IChatClient chatClient = new TokenTrackingChatClient(
                 azureClient.GetChatClient(_modelId).AsIChatClient(), _userId, _modelId);
-            chatClient = chatClient.WithFunctionInvocation(tools, 6);
+            chatClient = chatClient.AsBuilder().UseFunctionInvocation(configure: fic => fic.MaximumIterationsPerRequest = 6).Build();
 
             var agent = new ChatClientAgent(chatClient, options);
             return Task.FromResult<AIAgent>(agent);
@@ -523,10 +526,10 @@ namespace Welvidex.AIAssistant.Core.Agents
                 var chunker = new ChunkingService(4000, 200);
                 var connectors = new IStorageConnector[]
                 {
-                    new UserSharePointConnector(uscStore)
+                    new SharePointConnector(uscStore)
                 };
 
-                var onDemandRagService = new OnDemandRagService(connectors, uscStore, textService, chunker, topK: 5, topRetrieve: 3);
+                var onDemandRagService = new OnDemandRagService(connectors, uscStore, textService, chunker, maxFilesToFetch: 5, maxChunksToReturn: 3);
                 var currentUserId = Environment.UserName;
                 return new UserStorageContextProvider(onDemandRagService, uscStore, keywordClient, currentUserId);
             }
@@ -555,7 +558,7 @@ namespace Welvidex.AIAssistant.Core.Agents
         /// </summary>
         public void SetCurrentAttachments(IList<AttachedFile> attachments)
         {
-            _delegates?.SetCurrentAttachments(attachments);
+            _delegates?.CurrentAttachments = attachments;
         }
     }
 }

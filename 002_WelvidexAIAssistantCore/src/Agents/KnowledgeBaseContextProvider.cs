@@ -8,8 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Welvidex.AIAssistant.Core.Services;
-using Welvidex.AIAssistant.Localization;
-using Welvidex.AIAssistant.Services;
+using Welvidex.AIAssistant.Translations;
 
 namespace Welvidex.AIAssistant.Core.Agents;
 
@@ -53,11 +52,10 @@ internal sealed class KnowledgeBaseContextProvider : AIContextProvider
 
         try
         {
-            string cacheHash = Encipher.HashWithoutSalt(ProgressContext.Instance.TaskType.ToString());
             string queryStr = query ?? "";
-            string results = await _searchService.SearchFormattedAsync(queryStr, _topResults, cacheHash);
+            string results = await _searchService.SearchAsync(queryStr, _topResults);
             AIContext ragContext = new AIContext();
-            ragContext.Instructions = $"{Localizer.Strings.UseSourceWithAnswer}:\n\n{results}";
+            ragContext.Instructions = $"{Translator.t("UseSourceWithAnswer")}:\n\n{results}";
             return ragContext;
         }
         catch (Exception ex)

@@ -136,7 +136,7 @@ internal sealed class OrchestratorAgentDelegates
 
         // Composite result summary
         var sb = new StringBuilder();
-        var successCount = results.Count(r => r.Success);
+        var successCount = results.Count(r => r.IsSuccess);
         sb.AppendLine($"[Parallel execution: {successCount}/{tasks.Count} succeeded]");
 
         for (int i = 0; i < results.Length; i++)
@@ -182,7 +182,7 @@ internal sealed class OrchestratorAgentDelegates
         var results = await Task.WhenAll(workerTasks).ConfigureAwait(false);
 
         var sb = new StringBuilder();
-        var successCount = results.Count(r => r.Success);
+        var successCount = results.Count(r => r.IsSuccess);
         sb.AppendLine($"[Chunked execution: {successCount}/{chunks.Count} chunks succeeded]");
 
         for (int i = 0; i < results.Length; i++)
@@ -284,8 +284,8 @@ internal sealed class OrchestratorAgentDelegates
         var supervisorRetries = 0;
         while (ReferenceEquals(agent, _actionAgent)
             && supervisorRetries < MaxSupervisorRetries
-            && result.Success
-            && DetectPrematureStop(result.Response))
+            && result.IsSuccess
+            && DetectPrematureStop(result.Result))
         {
             supervisorRetries++;
             Debug.WriteLine(
@@ -299,15 +299,15 @@ internal sealed class OrchestratorAgentDelegates
         if (supervisorRetries > 0)
         {
             Debug.WriteLine(
-                $"[Supervisor] {description}: nudges exhausted, final response length={result.Response?.Length ?? 0}.");
+                $"[Supervisor] {description}: nudges exhausted, final response length={result.Result?.Length ?? 0}.");
         }
 
         // Track action context for forwarding to later action workers
-        if (ReferenceEquals(agent, _actionAgent) && result.Response is not null)
+        if (ReferenceEquals(agent, _actionAgent) && result.Result is not null)
         {
-            _lastActionContext = result.Response.Length > 2000
-                ? result.Response[..2000] + "…"
-                : result.Response;
+            _lastActionContext = result.Result.Length > 2000
+                ? result.Result[..2000] + "…"
+                : result.Result;
         }
 
         _activeWorkers[session.WorkerId] = session;
@@ -350,17 +350,17 @@ internal sealed class OrchestratorAgentDelegates
     private static string FormatWorkerResult(SubAgentResult result)
     {
         var sb = new StringBuilder();
-        if (result.Success)
+        if (result.IsSuccess)
         {
-            sb.Append(result.Response);
+            sb.Append(result.Result);
             sb.AppendLine();
-            sb.Append($"[worker {result.WorkerId} completed in {result.ElapsedTime.TotalSeconds:F1}s]");
+            sb.Append($"[worker {result.WorkerId} completed in {result.Duration.TotalSeconds:F1}s]");
         }
         else
         {
-            sb.AppendLine($"[Worker failed: {result.AgentName}]");
+            sb.AppendLine($"[Worker failed: {result.Description}]");
             sb.AppendLine($"Error: {result.ErrorMessage ?? "(none)"}");
-            sb.Append($"[worker {result.WorkerId} completed in {result.ElapsedTime.TotalSeconds:F1}s with errors — you may retry with ContinueWorker using this worker ID]");
+            sb.Append($"[worker {result.WorkerId} completed in {result.Duration.TotalSeconds:F1}s with errors — you may retry with ContinueWorker using this worker ID]");
         }
         return sb.ToString();
     }

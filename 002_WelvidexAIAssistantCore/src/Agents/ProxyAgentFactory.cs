@@ -1,6 +1,7 @@
 using Welvidex.AIAssistant.Core.Connectors;
 using Welvidex.AIAssistant.Core.API;
 using Welvidex.AIAssistant.Core.Models;
+using Welvidex.AIAssistant.Core.Resources;
 using Welvidex.AIAssistant.Core.Services;
 using Welvidex.AIAssistant.Core.Tools;
 using Welvidex.AIAssistant.Core.Utilities;
@@ -74,14 +75,14 @@ public class ProxyAgentFactory : IAgentFactory
         AIAgent verificationAgent = CreateVerificationAgent(proxyClient);
         OrchestratorAgentDelegates delegates = new(researchAgent, actionAgent, planningAgent, verificationAgent);
         _delegates = delegates;
-        delegates.ToolCallStarted += (s, e) => SubAgentToolCallStarted?.Invoke(this, e);
-        delegates.ToolCallCompleted += (s, e) => SubAgentToolCallCompleted?.Invoke(this, e);
+        delegates.SubAgentToolCallStarted += (s, e) => SubAgentToolCallStarted?.Invoke(this, e);
+        delegates.SubAgentToolCallCompleted += (s, e) => SubAgentToolCallCompleted?.Invoke(this, e);
         // Tools needed for orchestration
         List<AITool> orchestratorTools = [AIFunctionFactory.Create(delegates.Research, new AIFunctionFactoryOptions() { Name = "research" }), AIFunctionFactory.Create(delegates.ExecuteAction, new AIFunctionFactoryOptions() { Name = "execute_action" }), AIFunctionFactory.Create(delegates.Plan, new AIFunctionFactoryOptions() { Name = "plan" }), AIFunctionFactory.Create(delegates.Verify, new AIFunctionFactoryOptions() { Name = "verify" }), AIFunctionFactory.Create(delegates.RunParallel, new AIFunctionFactoryOptions() { Name = "run_parallel" }), AIFunctionFactory.Create(delegates.ExecuteChunked, new AIFunctionFactoryOptions() { Name = "execute_chunked" }), AIFunctionFactory.Create(delegates.ContinueWorker, new AIFunctionFactoryOptions() { Name = "continue_worker" })];
         // Build skills list, excluding disabled skills.
-        DisabledSkillsStore orchestratorDisabledStore = AnnotationsManager.LoadSkillDisabledStore();
-        List<(string, string)> enabledSkills = [.. GetSkillRootPaths().SelectMany((string root) => AnnotationsManager.DiscoverSkillsWithNames(root)).Where(s => !orchestratorDisabledStore.IsDisabled(s.Item1)).Select(s => (s.Item1, s.Item3))];
-        string sharedSkillsSection = OrchestratorInstructionsFactory.BuildSkillsSection(enabledSkills);
+        DisabledSkillsStore orchestratorDisabledStore = new();
+        List<(string, string)> enabledSkills = [.. GetSkillRootPaths().SelectMany((string root) => DisabledSkillsStore.DiscoverSkills(root)).Where(s => !orchestratorDisabledStore.GetDisabledSkills().Contains(s.Item1)).Select(s => (s.Item1, s.Item3))];
+        string sharedSkillsSection = Instructions.BuildOrchestratorInstructions(enabledSkills);
         IChatClient orchestratorChatClient = proxyClient.AsBuilder().Use(inner => new PerUserRateLimitChatClient(inner, _userId, "keywords")).ConfigureOptions(options =>
         {
             options.Instructions = "Select one or multiple tools, but always select the best tool possible for the task.";
@@ -124,7 +125,7 @@ public class ProxyAgentFactory : IAgentFactory
 
     public void SetCurrentAttachments(IList<AttachedFile> attachments)
     {
-        _delegates?.SetAttachments(attachments);
+        _delegates?.CurrentAttachments = attachments;
     }
 
     private ProxyChatClient CreateProxyChatClient()
@@ -165,8 +166,8 @@ public class ProxyAgentFactory : IAgentFactory
         IReadOnlyList<WelvidexAITool> verificationTools = WelvidexAIConfigExtensions.Default()?.GetAllToolsByCategory() ?? Array.Empty<WelvidexAITool>();
         foreach (WelvidexAITool toolEntry in verificationTools)
         {
-            AIFunction verificationFunction = toolEntry.Function;
-            if (IsReadOnlyTool(verificationFunction)) verificationReadOnlyInvokableTools.Add(verificationFunction.AsInvokable());
+            AIFunction verificationFunction = toolEntry.CreateAIFunction();
+            if (IsReadOnlyTool(verificationFunction)) verificationReadOnlyInvokableTools.Add(verificationFunction);
         }
 
         IChatClient verificationChatClient = chatClient.AsBuilder().UseOpenTelemetry(null, "Verification", cfg => cfg.EnableSensitiveData = TelemetrySettings.EnableSensitiveData).UseFunctionInvocation(null, (FunctionInvokingChatClient fic) =>
@@ -187,13 +188,13 @@ public class ProxyAgentFactory : IAgentFactory
     private AIAgent CreateActionAgent(IChatClient baseClient)
     {
         List<string> actionSkillRoots = GetSkillRootPaths();
-        DisabledSkillsStore actionDisabledStore = AnnotationsManager.LoadSkillDisabledStore();
-        List<string> actionExternalPaths = AnnotationsManager.GetEnabledExternalSkillPaths(actionDisabledStore, actionSkillRoots);
-        AgentSkillsProvider actionSkillsProvider = new AgentSkillsProviderBuilder().WithFileScriptRunner(SubprocessScriptRunner.RunAsync).AddPaths(actionExternalPaths).Build();
+        DisabledSkillsStore actionDisabledStore = new();
+        List<string> actionExternalPaths = actionDisabledStore.GetEnabledSkillPaths(actionSkillRoots);
+        AgentSkillsProvider actionSkillsProvider = new AgentSkillsProviderBuilder().UseFileScriptRunner(SubprocessScriptRunner.RunAsync).UseFileSkills(actionExternalPaths).Build();
         List<AITool> tools = [];
         IReadOnlyList<WelvidexAITool> actionTools = WelvidexAIConfigExtensions.Default()?.GetAllToolsByCategory() ?? Array.Empty<WelvidexAITool>();
-        foreach (WelvidexAITool toolEntry in actionTools) tools.Add(toolEntry.Function.AsInvokable());
-        tools.Add(AIFunctionFactory.Create(ChartGenerationTool.GenerateChart, new AIFunctionFactoryOptions() { Name = "generate_chart" }).AsInvokable());
+        foreach (WelvidexAITool toolEntry in actionTools) tools.Add(toolEntry.CreateAIFunction());
+        tools.Add(AIFunctionFactory.Create(ChartGenerationTool.GenerateChart, new AIFunctionFactoryOptions() { Name = "generate_chart" }));
         IChatClient actionChatClient = baseClient.AsBuilder().UseOpenTelemetry(null, "ActionAgent", cfg => cfg.EnableSensitiveData = TelemetrySettings.EnableSensitiveData).UseFunctionInvocation(null, (FunctionInvokingChatClient fic) =>
         {
             fic.MaximumIterationsPerRequest = 60;
@@ -228,7 +229,7 @@ public class ProxyAgentFactory : IAgentFactory
         string searchEndpoint = AIAssistantManagerSettings.SearchEndpoint();
         string searchKey = AIAssistantManagerSettings.SearchKey();
         string indexName = AIAssistantManagerSettings.SearchIndexName();
-        return new(searchEndpoint, searchKey, indexName);
+        return new(searchEndpoint, indexName, searchKey);
     }
 
     /// <summary>Gets skill root paths: configured skills path, CommonProgramFiles Welvidex Skills, and assembly Skills folder.</summary>
@@ -236,7 +237,7 @@ public class ProxyAgentFactory : IAgentFactory
     private static List<string> GetSkillRootPaths()
     {
         List<string> skillRoots = [];
-        if (!String.IsNullOrWhiteSpace(WelvidexAIConfigExtensions.Default()?.SkillsPath)) skillRoots.Add(AnnotationsManager.GetSkillsPath(WelvidexAIConfigExtensions.Default()));
+        if (!String.IsNullOrWhiteSpace(WelvidexAIConfigExtensions.Default()?.SkillsPath)) skillRoots.Add(WelvidexAIConfigExtensions.Default().SkillsPath);
         string commonProgramFilesSkills = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Welvidex", "Skills", "ADS-MEP");
         skillRoots.Add(commonProgramFilesSkills);
         string assemblySkillsPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Skills");
@@ -255,7 +256,7 @@ public class ProxyAgentFactory : IAgentFactory
             UserStorageConnectionStore userStorageStore = new();
             TextExtractionService textExtractionService = new();
             ChunkingService chunkingService = new(4000, 200);
-            OnDemandRagService ragService = new([new Welvidex.AIAssistant.Core.Connectors.SharePointStorageConnector(userStorageStore)], userStorageStore, textExtractionService, chunkingService, 5, 3);
+            OnDemandRagService ragService = new([new Welvidex.AIAssistant.Core.Connectors.SharePointConnector(userStorageStore)], userStorageStore, textExtractionService, chunkingService, 5, 3);
             string azureUserId = B2CAzureUserIdHelper.GetAzureUserId();
             UserStorageContextProvider provider = new(ragService, userStorageStore, keywordClient, azureUserId);
             return provider;

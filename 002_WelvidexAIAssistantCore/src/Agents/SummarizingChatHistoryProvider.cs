@@ -60,7 +60,7 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
     public event EventHandler<string>? MemoryUpdated;
 
     // Gets the current user's memory JSON
-    public string? CurrentMemoryText => _memoryStore.MemoryText;
+    public string? CurrentMemoryText => _memoryStore.Load();
 
     public SummarizingChatHistoryProvider(
         IChatClient? chatClient = null,
@@ -68,7 +68,7 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
         string? userName = null,
         int checkpointInterval = 10,
         int maxHistoryTokens = 5000)
-        : base(provideOutputMessageFilter: null, storeInputMessageFilter: null, storeInputRequestMessageFilter: null)
+        : base(provideOutputMessageFilter: null, storeInputRequestMessageFilter: null, storeInputResponseMessageFilter: null)
     {
         _checkpointInterval = checkpointInterval > 0 ? checkpointInterval : 10;
         _maxHistoryTokens = maxHistoryTokens > 0 ? maxHistoryTokens : 5000;
@@ -90,7 +90,7 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
         var outputMessages = new List<ChatMessage>();
 
         // 1. Inject user memory (attributed profile with [User Memory] tag)
-        var memText = _memoryStore.MemoryText;
+        var memText = _memoryStore.Load();
         if (!string.IsNullOrEmpty(memText))
         {
             outputMessages.Add(new ChatMessage(ChatRole.System, $"[User Memory]\n{memText}"));
@@ -244,10 +244,10 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
 
         try
         {
-            var currentMemoryJson = _memoryStore.MemoryText;
+            var currentMemoryJson = _memoryStore.Load();
             var profile = await _extractionService.ExtractMemoriesAsync(snapshot, currentMemoryJson, cancellationToken).ConfigureAwait(false);
 
-            _memoryStore.UpdateMemoryText(profile);
+            _memoryStore.Save(profile);
             MemoryUpdated?.Invoke(this, profile);
         }
         catch (Exception)
@@ -269,7 +269,7 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
             foreach (var msg in messages)
             {
                 var role = msg.IsUser ? ChatRole.User : ChatRole.Assistant;
-                _conversationHistory.Add(new ChatMessage(role, msg.UserPrompt));
+                _conversationHistory.Add(new ChatMessage(role, msg.Content));
             }
         }
     }
@@ -395,10 +395,10 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
 
         try
         {
-            var currentMemoryJson = _memoryStore.MemoryText;
+            var currentMemoryJson = _memoryStore.Load();
             var profile = await _extractionService!.ExtractMemoriesAsync(snapshot, currentMemoryJson, cancellationToken).ConfigureAwait(false);
 
-            _memoryStore.UpdateMemoryText(profile);
+            _memoryStore.Save(profile);
             MemoryUpdated?.Invoke(this, profile);
         }
         catch (Exception)

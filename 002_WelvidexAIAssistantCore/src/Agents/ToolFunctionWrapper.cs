@@ -50,7 +50,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                 }
                 catch (Exception ex)
                 {
-                    toolResult = new ToolResult { Success = false, Status = ToolStatus.Failed, Error = ex.Message };
+                    toolResult = new ToolResult { Status = ToolStatus.Failed, Error = ex.Message };
                     return toolResult;
                 }
                 finally
@@ -87,7 +87,7 @@ namespace Welvidex.AIAssistant.Core.Agents
                     if (toolResult?.Data != null)
                     {
                         var resultType = toolResult.Data.GetType().Name;
-                        var shortDesc = toolResult.Description is { Length: > 0 } d
+                        var shortDesc = toolResult.Data.ToString() is { Length: > 0 } d
                             ? (d.Length > 80 ? d[..80] + "..." : d)
                             : resultType;
                         sb.Append($" [Tool: {toolResult.Status}] {shortDesc}");

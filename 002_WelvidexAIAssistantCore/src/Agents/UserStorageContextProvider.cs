@@ -44,7 +44,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             CancellationToken cancellationToken = default)
         {
             // Skip if user has no active connections
-            var connections = _connectionStore.GetForUser(_userId);
+            var connections = _connectionStore.GetAll(_userId);
             if (connections == null || !connections.Any(c => c.Status == ConnectionStatus.Active))
             {
                 return new AIContext();
@@ -73,10 +73,10 @@ namespace Welvidex.AIAssistant.Core.Agents
                 }
 
                 // Search within the user's OnDemand pool scope
-                var contextText = await _ragService.SearchAsync(
+                var contextText = await _ragService.QueryAsync(
                     _userId,
                     searchQuery,
-                    cancellationToken: cancellationToken).ConfigureAwait(false);
+                    ct: cancellationToken).ConfigureAwait(false);
 
                 if (string.IsNullOrEmpty(contextText) ||
                     contextText.Contains(Constant.NO_DOCUMENTS_FOUND) ||
@@ -105,7 +105,7 @@ namespace Welvidex.AIAssistant.Core.Agents
         {
             try
             {
-                var keywordMessages = new List<ChatMessage>
+                var keywordMessages = new List<Microsoft.Extensions.AI.ChatMessage>
                 {
                     new(ChatRole.User, message)
                 };

@@ -59,11 +59,11 @@ public class SharePointConnector : IStorageConnector
 
         using var httpClient = new HttpClient();
         httpClient.DefaultRequestHeaders.Authorization =
-            new AuthenticationHeaderValue("Bearer", connection.AccessToken);
+            new AuthenticationHeaderValue("Bearer", connection.EncryptedAccessToken);
 
         var requestContent = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
 
-        var response = await httpClient.PostAsync("https://graph.microsoft.com/v1.0/search/query",
+        var response = await httpClient.PostAsync(ConfigHelper.GraphBaseUrl + "/search/query",
             requestContent, ct).ConfigureAwait(false);
 
         var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -104,9 +104,13 @@ public class SharePointConnector : IStorageConnector
                         var id = resource.TryGetProperty("id", out var hId) ? hId.GetString() : null;
 
                         string? folder = null;
+                        string? driveId = null;
                         if (resource.TryGetProperty("parentReference", out var hParent) &&
                             hParent.ValueKind == JsonValueKind.Object)
+                        {
                             folder = hParent.TryGetProperty("name", out var hsName) ? hsName.GetString() : null;
+                            driveId = hParent.TryGetProperty("driveId", out var hDrive) ? hDrive.GetString() : null;
+                        }
 
                         string? location = null;
                         if (resource.TryGetProperty("sharepointIds", out var hIds) &&
@@ -134,14 +138,13 @@ public class SharePointConnector : IStorageConnector
 
                         results.Add(new FileReference
                         {
-                            FilePath = !string.IsNullOrWhiteSpace(folder) ? folder + "/" + name : name,
+                            Title = !string.IsNullOrWhiteSpace(folder) ? folder + "/" + name : name,
                             SourceType = SourceType,
-                            StorageWebUrl = webUrl,
-                            StorageFileId = id,
-                            StorageLocation = location,
+                            OriginalUrl = webUrl,
+                            FileId = driveId != null ? driveId + "|" + id : id,
                             SizeBytes = sizeBytes,
-                            ModifiedDate = modifiedAt,
-                            CoarseRelevanceScore = score
+                            LastModified = modifiedAt,
+                            RelevanceScore = score
                         });
 
                         if (results.Count >= maxResults) break;
@@ -212,7 +215,7 @@ public class SharePointConnector : IStorageConnector
 
     public async Task<DiscoveryResult> DiscoverResourcesAsync(string userId, CancellationToken ct)
     {
-        var connection = _connectionStore.Load(userId, SourceType);
+        var connection = _connectionStore.Get(userId, SourceType);
         if (connection == null)
             throw new InvalidOperationException("No SharePoint connection found. Please connect first.");
 
@@ -229,12 +232,12 @@ public class SharePointConnector : IStorageConnector
             foreach (var site in sitesResponse.Value)
             {
                 var displayName = site.DisplayName ?? site.Name ?? "(Unnamed Site)";
-                result.AccessibleResources.Add(new DiscoveredResource
+                result.Resources.Add(new DiscoveredResource
                 {
                     Id = site.Id,
                     Name = displayName,
-                    ResourceType = "Site",
-                    IsAccessible = true
+                    Type = "Site",
+                    SelectedForIndexing = true
                 });
             }
         }
@@ -242,13 +245,13 @@ public class SharePointConnector : IStorageConnector
         var drive = await graphClient.Me.Drive.GetAsync(cancellationToken: ct).ConfigureAwait(false);
         if (drive != null)
         {
-            result.AccessibleResources.Add(new DiscoveredResource
+            result.Resources.Add(new DiscoveredResource
             {
                 Id = drive.Id,
                 Name = string.Format("{0} (Personal)", drive.Owner?.User?.DisplayName ?? "OneDrive"),
-                ResourceType = "Drive",
-                IsAccessible = true,
-                StorageQuotaBytes = drive.Quota?.Total
+                Type = "Drive",
+                SelectedForIndexing = true,
+                SizeBytes = drive.Quota?.Total
             });
         }
 
@@ -261,14 +264,14 @@ public class SharePointConnector : IStorageConnector
 
     private async Task<UserStorageConnection?> GetValidConnectionAsync(string userId, CancellationToken ct)
     {
-        var connection = _connectionStore.Load(userId, SourceType);
+        var connection = _connectionStore.Get(userId, SourceType);
         if (connection == null)
             return null;
 
-        if (!connection.ExpiresAt.HasValue || connection.ExpiresAt.Value > DateTime.UtcNow.AddMinutes(2))
+        if (!connection.TokenExpiresAt.HasValue || connection.TokenExpiresAt.Value > DateTime.UtcNow.AddMinutes(2))
             return connection;
 
-        if (string.IsNullOrWhiteSpace(connection.RefreshToken))
+        if (string.IsNullOrWhiteSpace(connection.EncryptedRefreshToken))
             return null;
 
         var clientId = GetSharePointClientId();
@@ -284,7 +287,7 @@ public class SharePointConnector : IStorageConnector
         {
             new("grant_type", "refresh_token"),
             new("client_id", clientId),
-            new("refresh_token", connection.RefreshToken),
+            new("refresh_token", connection.EncryptedRefreshToken),
             new("scope", "Files.Read.All Sites.Read.All User.Read Sites.Search.All")
         };
         if (!string.IsNullOrWhiteSpace(clientSecret))
@@ -292,14 +295,14 @@ public class SharePointConnector : IStorageConnector
 
         var content = new FormUrlEncodedContent(body);
         var response = await httpClient.PostAsync(
-            "https://login.microsoftonline.com/common/oauth2/v2.0/token",
+            ConfigHelper.SignInBaseUrl + "/common/oauth2/v2.0/token",
             content, ct).ConfigureAwait(false);
 
         var responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
         if (!response.IsSuccessStatusCode)
         {
-            connection.Status = ConnectionStatus.Expired;
+            connection.Status = Models.ConnectionStatus.Expired;
             _connectionStore.Save(connection);
             return null;
         }
@@ -307,14 +310,14 @@ public class SharePointConnector : IStorageConnector
         using var doc = JsonDocument.Parse(responseBody);
         var root = doc.RootElement;
 
-        connection.AccessToken = root.GetProperty("access_token").GetString()!;
-        connection.ExpiresAt = DateTime.UtcNow.AddSeconds(
+        connection.EncryptedAccessToken = root.GetProperty("access_token").GetString()!;
+        connection.TokenExpiresAt = DateTime.UtcNow.AddSeconds(
             root.TryGetProperty("expires_in", out var exp) ? exp.GetInt32() : 3600);
 
         if (root.TryGetProperty("refresh_token", out var refresh) &&
             refresh.ValueKind == JsonValueKind.String)
         {
-            connection.RefreshToken = refresh.GetString();
+            connection.EncryptedRefreshToken = refresh.GetString();
         }
 
         _connectionStore.Save(connection);
@@ -323,8 +326,8 @@ public class SharePointConnector : IStorageConnector
 
     private GraphServiceClient CreateGraphClient(UserStorageConnection connection)
     {
-        var authProvider = new StorageTokenAuthProvider(connection.AccessToken);
-        return new GraphServiceClient(authProvider);
+        var authProvider = new StorageTokenAuthProvider(connection.EncryptedAccessToken);
+        return new GraphServiceClient(authProvider, ConfigHelper.GraphBaseUrl);
     }
 
     private static string GetSharePointClientId()

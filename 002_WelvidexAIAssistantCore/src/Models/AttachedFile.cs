@@ -15,4 +15,7 @@ public class AttachedFile
     public bool IsImage => MediaType.StartsWith("image/", StringComparison.OrdinalIgnoreCase);
 
     public bool HasExtractedText => !string.IsNullOrWhiteSpace(ExtractedText);
+
+    /// <summary>A document the model reads as it is (PDF), sent as data rather than text.</summary>
+    public bool IsDataContent => MediaType.Equals("application/pdf", StringComparison.OrdinalIgnoreCase);
 }

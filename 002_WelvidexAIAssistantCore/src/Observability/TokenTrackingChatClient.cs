@@ -79,20 +79,20 @@ internal sealed class TokenTrackingChatClient : IChatClient
 
         if (hasUsage)
         {
-            TokenMetrics.RecordTokens(inputTokens, outputTokens, _userId, model);
-            TokenMetrics.RecordRequest(cachedInputTokens, _userId, model);
+            TokenConsumptionMetrics.RecordUsage(inputTokens, outputTokens, _userId, model);
+            TokenConsumptionMetrics.RecordCachedInput(cachedInputTokens, _userId, model);
 
             var efficiency = inputTokens > 0
                 ? (double)cachedInputTokens / inputTokens
                 : 0.0;
-            TokenMetrics.RecordEfficiency(efficiency, _userId, model);
+            TokenConsumptionMetrics.RecordCacheHitRatio(efficiency, _userId, model);
 
             // Per-function dimension — fires only when the agent invoked at least one tool.
             foreach (var fn in seenFunctions)
             {
-                TokenMetrics.RecordTokens(inputTokens, outputTokens, _userId, model, fn);
-                TokenMetrics.RecordRequest(cachedInputTokens, _userId, model, fn);
-                TokenMetrics.RecordEfficiency(efficiency, _userId, model, fn);
+                TokenConsumptionMetrics.RecordUsage(inputTokens, outputTokens, _userId, model, fn);
+                TokenConsumptionMetrics.RecordCachedInput(cachedInputTokens, _userId, model, fn);
+                TokenConsumptionMetrics.RecordCacheHitRatio(efficiency, _userId, model, fn);
             }
 
             TokenUsageReported?.Invoke(this, new TokenUsageReportedEventArgs(
@@ -115,13 +115,13 @@ internal sealed class TokenTrackingChatClient : IChatClient
 
         if (inputTokens <= 0 && outputTokens <= 0) return;
 
-        TokenMetrics.RecordTokens(inputTokens, outputTokens, _userId, model);
-        TokenMetrics.RecordRequest(cachedInputTokens, _userId, model);
+        TokenConsumptionMetrics.RecordUsage(inputTokens, outputTokens, _userId, model);
+        TokenConsumptionMetrics.RecordCachedInput(cachedInputTokens, _userId, model);
 
         var efficiency = inputTokens > 0
             ? (double)cachedInputTokens / inputTokens
             : 0.0;
-        TokenMetrics.RecordEfficiency(efficiency, _userId, model);
+        TokenConsumptionMetrics.RecordCacheHitRatio(efficiency, _userId, model);
 
         // Per-function dimension on the non-streaming path: tag each unique function the response invoked.
         var functionNames = response.Messages?
@@ -135,9 +135,9 @@ internal sealed class TokenTrackingChatClient : IChatClient
         {
             foreach (var fn in functionNames)
             {
-                TokenMetrics.RecordTokens(inputTokens, outputTokens, _userId, model, fn);
-                TokenMetrics.RecordRequest(cachedInputTokens, _userId, model, fn);
-                TokenMetrics.RecordEfficiency(efficiency, _userId, model, fn);
+                TokenConsumptionMetrics.RecordUsage(inputTokens, outputTokens, _userId, model, fn);
+                TokenConsumptionMetrics.RecordCachedInput(cachedInputTokens, _userId, model, fn);
+                TokenConsumptionMetrics.RecordCacheHitRatio(efficiency, _userId, model, fn);
             }
         }
 

@@ -187,22 +187,26 @@ public partial class AssistantService
    }
 
    /// <summary>
-   /// Injects deserialized chat history into a live LLM session via reflection.
+   /// Injects deserialized chat history into the agent's chat history for the live session.
    /// </summary>
    private void InjectMessagesIntoSession(IList<ChatMessage> messages)
    {
-      var propInfo = _session!.GetType().GetProperty("_chatHistoryProvider");
+      var provider = (_agent as ChatClientAgent)?.ChatHistoryProvider;
 
-      if (propInfo == null) return;
+      if (provider is Agents.SummarizingChatHistoryProvider summarizing)
+      {
+         summarizing.RestoreConversationHistory(messages);
+         return;
+      }
+      if (provider is not InMemoryChatHistoryProvider inMemory) return;
 
-      var provider = propInfo.GetValue(_session) as IList<Microsoft.Extensions.AI.ChatMessage>;
-      if (provider == null) return;
-
+      var history = new List<Microsoft.Extensions.AI.ChatMessage>();
       foreach (var msg in messages)
       {
-         var role = msg.IsUserMessage ? Microsoft.Extensions.AI.ChatRole.User : Microsoft.Extensions.AI.ChatRole.Assistant;
-         provider.Add(new Microsoft.Extensions.AI.ChatMessage(role, msg.MessageContent));
+         var role = msg.IsUser ? Microsoft.Extensions.AI.ChatRole.User : Microsoft.Extensions.AI.ChatRole.Assistant;
+         history.Add(new Microsoft.Extensions.AI.ChatMessage(role, msg.Content));
       }
+      inMemory.SetMessages(_session!, history);
    }
 
    /// <summary>
@@ -266,8 +270,8 @@ public partial class AssistantService
       var userMsg = new ChatMessage
       {
          Id = _messageIdCounter++,
-         MessageContent = attachmentSection.ToString().Trim(),
-         IsUserMessage = true,
+         Content = attachmentSection.ToString().Trim(),
+         IsUser = true,
          Timestamp = DateTime.UtcNow
       };
       _conversationHistory.Add(userMsg);
@@ -278,8 +282,8 @@ public partial class AssistantService
          var noFeatureMsg = new ChatMessage
          {
             Id = pairedId,
-            MessageContent = "Token consumption is not available for this application.",
-            IsUserMessage = false,
+            Content = "Token consumption is not available for this application.",
+            IsUser = false,
             Timestamp = DateTime.UtcNow
          };
          _conversationHistory.Add(noFeatureMsg);
@@ -288,13 +292,13 @@ public partial class AssistantService
          else
             OnMessageReceived(noFeatureMsg);
       }
-      else if (_quotaExceeded && _isTrackingCosts && (InspectQuota() is { IsAllowed: false }))
+      else if (_quotaExceeded && _isTrackingCosts && (InspectQuota() is not { IsAllowed: true }))
       {
          var quotaMsg = new ChatMessage
          {
             Id = pairedId,
-            MessageContent = _quotaLimitStr,
-            IsUserMessage = false,
+            Content = _quotaLimitStr,
+            IsUser = false,
             Timestamp = DateTime.UtcNow
          };
          _conversationHistory.Add(quotaMsg);
@@ -348,8 +352,8 @@ public partial class AssistantService
       var assistantMsg = new ChatMessage
       {
          Id = pairedId,
-         MessageContent = responseText,
-         IsUserMessage = false,
+         Content = responseText,
+         IsUser = false,
          Timestamp = DateTime.UtcNow
       };
       _conversationHistory.Add(assistantMsg);
@@ -375,7 +379,7 @@ public partial class AssistantService
          Interlocked.Add(ref totalCached, e.CachedInputTokens);
          Interlocked.Add(ref totalOutput, e.OutputTokens);
       });
-      Observability.TokenTracking.Reported += usageHandler;
+      TokenTrackingChatClient.TokenUsageReported += usageHandler;
 
       try
       {
@@ -416,8 +420,8 @@ public partial class AssistantService
                      else if (result.Result is Welvidex.AIAssistant.Core.Models.ToolResult typed)
                      {
                         isSuccess = string.Equals(typed.Status, "ok", StringComparison.Ordinal);
-                        exceptionMessage = isSuccess ? null : typed.Message;
-                        errorMessage = isSuccess ? null : typed.Message;
+                        exceptionMessage = isSuccess ? null : typed.Error;
+                        errorMessage = isSuccess ? null : typed.Error;
                      }
                      else
                      {
@@ -447,8 +451,8 @@ public partial class AssistantService
             var partialMsg = new ChatMessage
             {
                Id = pairedId,
-               MessageContent = accumulated,
-               IsUserMessage = false,
+               Content = accumulated,
+               IsUser = false,
                Timestamp = DateTime.UtcNow
             };
             _conversationHistory.Add(partialMsg);
@@ -457,15 +461,15 @@ public partial class AssistantService
       }
       finally
       {
-         Observability.TokenTracking.Reported -= usageHandler;
+         TokenTrackingChatClient.TokenUsageReported -= usageHandler;
       }
 
       // Save complete message
       var assistantMsg = new ChatMessage
       {
          Id = pairedId,
-         MessageContent = accumulated,
-         IsUserMessage = false,
+         Content = accumulated,
+         IsUser = false,
          Timestamp = DateTime.UtcNow
       };
       _conversationHistory.Add(assistantMsg);
@@ -497,31 +501,31 @@ public partial class AssistantService
 
       foreach (var att in attachments)
       {
-         var attachmentLabel = string.IsNullOrWhiteSpace(att.FilePath)
-            ? $"\n--- Attachment: {att.FileName} (MIME: {att.MediaType}) ---\nContent:\n{att.ExtractedContent}\n----------------------\n"
-            : $"\n--- Attachment: {att.FileName} (MIME: {att.MediaType}) ---\nPath: {att.FilePath}\n----------------------\n";
+         var attachmentLabel = string.IsNullOrWhiteSpace(att.SourcePath)
+            ? $"\n--- Attachment: {att.FileName} (MIME: {att.MediaType}) ---\nContent:\n{att.ExtractedText}\n----------------------\n"
+            : $"\n--- Attachment: {att.FileName} (MIME: {att.MediaType}) ---\nPath: {att.SourcePath}\n----------------------\n";
 
-         if (att.AttachmentIsImage)
+         if (att.IsImage)
          {
             contents.Add(new TextContent(attachmentLabel));
-            contents.Add(new DataContent(att.BinaryContent!, att.MediaType!));
-            if (att.HasExtractableText)
+            contents.Add(new DataContent(att.Data!, att.MediaType!));
+            if (att.HasExtractedText)
             {
-               contents.Add(new TextContent($"Extracted text:\n{att.ExtractedContent}\n"));
+               contents.Add(new TextContent($"Extracted text:\n{att.ExtractedText}\n"));
             }
          }
-         else if (att.HasExtractableText)
+         else if (att.HasExtractedText)
          {
-            contents.Add(new TextContent(attachmentLabel + $"Content:\n{att.ExtractedContent}\n"));
+            contents.Add(new TextContent(attachmentLabel + $"Content:\n{att.ExtractedText}\n"));
          }
-         else if (att.IsDataContent && att.BinaryContent != null && att.BinaryContent.Length > 0)
+         else if (att.IsDataContent && att.Data != null && att.Data.Length > 0)
          {
             contents.Add(new TextContent(attachmentLabel));
-            contents.Add(new DataContent(att.BinaryContent, att.MediaType ?? "application/octet-stream"));
+            contents.Add(new DataContent(att.Data, att.MediaType ?? "application/octet-stream"));
          }
-         else if (att.BinaryContent != null && att.BinaryContent.Length > 0)
+         else if (att.Data != null && att.Data.Length > 0)
          {
-            contents.Add(new TextContent(attachmentLabel + $"(Extracted text unavailable for this type; BinaryContent: {att.BinaryContent.Length} bytes)\n"));
+            contents.Add(new TextContent(attachmentLabel + $"(Extracted text unavailable for this type; BinaryContent: {att.Data.Length} bytes)\n"));
          }
       }
       return new Microsoft.Extensions.AI.ChatMessage(ChatRole.User, contents);
@@ -701,7 +705,7 @@ public partial class AssistantService
             rawOutputTokens = (long)(transcribedText.Length * 0.75);
          }
 
-         Observability.TokenTracking.Report(audioDurationSeconds, Guid.NewGuid(), "speech-to-text");
+         TokenConsumptionMetrics.RecordSttUsage(audioDurationSeconds, Guid.NewGuid().ToString(), "speech-to-text");
 
          SttCostReported?.Invoke(this, new Core.Models.SttCostEventArgs(cachedTokens, rawInputTokens, rawOutputTokens, audioDurationSeconds));
       }

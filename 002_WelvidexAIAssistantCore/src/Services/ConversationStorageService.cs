@@ -35,7 +35,7 @@ public class ConversationStorageService
 					Id = conversation.Id,
 					Title = conversation.Title,
 					CreatedAt = conversation.CreatedAt,
-					UpdatedAt = conversation.UpdatedAt,
+					LastMessageAt = conversation.LastMessageAt,
 				};
 				if (existingIndex >= 0)
 					_summaryCache[existingIndex] = summary;
@@ -68,7 +68,7 @@ public class ConversationStorageService
 				_cacheInitialized = true;
 			}
 
-			return _summaryCache!.OrderByDescending(s => s.UpdatedAt).ToList();
+			return _summaryCache!.OrderByDescending(s => s.LastMessageAt).ToList();
 		}
 	}
 
@@ -91,7 +91,7 @@ public class ConversationStorageService
 					Id = conv.Id,
 					Title = conv.Title,
 					CreatedAt = conv.CreatedAt,
-					UpdatedAt = conv.UpdatedAt,
+					LastMessageAt = conv.LastMessageAt,
 				});
 			}
 			catch
@@ -176,7 +176,7 @@ public class ConversationStorageService
 			}
 		}
 
-		return results.OrderByDescending(r => r.Item1.UpdatedAt).ToList();
+		return results.OrderByDescending(r => r.Item1.LastMessageAt).ToList();
 	}
 
 	public void Rename(string conversationId, string newTitle)

@@ -68,7 +68,7 @@ public class OnDemandRagService
         // Merge and keep the best-scored files
         var fileRefs = allFileRefs
             .SelectMany(r => r)
-            .OrderByDescending(r => r.Score)
+            .OrderByDescending(r => r.RelevanceScore)
             .Take(_maxFilesToFetch)
             .ToList();
 
@@ -86,12 +86,12 @@ public class OnDemandRagService
         {
             if (string.IsNullOrEmpty(text)) continue;
 
-            var chunks = _chunking.Chunk(text, fileRef);
+            var chunks = _chunking.ChunkText(text, fileRef);
 
             // Score each chunk from its file's score, earlier chunks ranked higher
             foreach (var chunk in chunks)
             {
-                chunk.Score = fileRef.Score - chunk.Index * 0.0001;
+                chunk.Score = fileRef.RelevanceScore - chunk.ChunkIndex * 0.0001;
             }
 
             allChunks.AddRange(chunks);
@@ -100,9 +100,10 @@ public class OnDemandRagService
         if (allChunks.Count == 0)
             return "{\"message\": \"Files found but no text content could be extracted.\"}";
 
-        // 5. Return chunks sorted by score
+        // 5. Return the best chunks, sorted by score
         var topChunks = allChunks
             .OrderByDescending(c => c.Score)
+            .Take(_maxChunksToReturn)
             .ToList();
 
         return FormatResults(topChunks);
@@ -133,10 +134,10 @@ public class OnDemandRagService
     /// </summary>
     private List<IStorageConnector> GetActiveConnectors(string userId, string? sourceType)
     {
-        var connections = _connectionStore.GetConnections(userId);
+        var connections = _connectionStore.GetAll(userId);
         var activeTypes = connections
             .Where(c => c.Status == ConnectionStatus.Active)
-            .Select(c => c.ConnectorType)
+            .Select(c => c.SourceType)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         if (!string.IsNullOrWhiteSpace(sourceType))
@@ -145,11 +146,11 @@ public class OnDemandRagService
                 return new List<IStorageConnector>();
 
             return _connectors
-                .Where(c => string.Equals(c.ConnectorType, sourceType, StringComparison.OrdinalIgnoreCase))
+                .Where(c => string.Equals(c.SourceType, sourceType, StringComparison.OrdinalIgnoreCase))
                 .ToList();
         }
 
-        return _connectors.Where(c => activeTypes.Contains(c.ConnectorType)).ToList();
+        return _connectors.Where(c => activeTypes.Contains(c.SourceType)).ToList();
     }
 
     /// <summary>
@@ -161,15 +162,15 @@ public class OnDemandRagService
     {
         try
         {
-            var connector = _connectors.FirstOrDefault(c => string.Equals(c.ConnectorType, fileRef.ConnectorType, StringComparison.OrdinalIgnoreCase));
+            var connector = _connectors.FirstOrDefault(c => string.Equals(c.SourceType, fileRef.SourceType, StringComparison.OrdinalIgnoreCase));
             if (connector == null)
                 return (fileRef, null);
 
-            using var fileStream = await connector.FetchFileAsync(userId, fileRef.PathWithinSource, ct).ConfigureAwait(false);
+            using var fileStream = await connector.FetchContentAsync(userId, fileRef.FileId, ct).ConfigureAwait(false);
             using var ms = new MemoryStream();
             await fileStream.CopyToAsync(ms).ConfigureAwait(false);
             var fileBytes = ms.ToArray();
-            var extension = Path.GetExtension(fileRef.Name ?? string.Empty);
+            var extension = Path.GetExtension(fileRef.Title ?? string.Empty);
             var text = _textExtraction.ExtractText(fileBytes, extension);
             return (fileRef, text);
         }
@@ -186,10 +187,10 @@ public class OnDemandRagService
     {
         var results = chunks.Select(c => new
         {
-            file = c.Source?.Name ?? "unknown",
-            folder = c.Source?.PathWithinSource ?? "/",
+            file = c.Source?.Title ?? "unknown",
+            folder = c.Source?.OriginalUrl ?? "/",
             excerpt = c.Text ?? string.Empty,
-            connector = c.Source?.ConnectorType ?? string.Empty
+            connector = c.Source?.SourceType ?? string.Empty
         }).ToList();
 
         return JsonSerializer.Serialize(results, new JsonSerializerOptions

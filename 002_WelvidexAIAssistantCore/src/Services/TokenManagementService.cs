@@ -56,9 +56,9 @@ public class TokenManagementService
             var connections = _connectionStore.GetAll(userId);
             foreach (var connection in connections.Where(c => c.Status == ConnectionStatus.Active))
             {
-                if (connection.AccessTokenExpiresAt is null) continue;
+                if (connection.TokenExpiresAt is null) continue;
 
-                var timeUntilExpiry = connection.AccessTokenExpiresAt.Value - DateTime.UtcNow;
+                var timeUntilExpiry = connection.TokenExpiresAt.Value - DateTime.UtcNow;
                 if (timeUntilExpiry > _refreshThreshold) continue;
 
                 var success = false;
@@ -90,7 +90,7 @@ public class TokenManagementService
     /// </summary>
     private async Task<bool> TryRefreshOAuthTokenAsync(UserStorageConnection connection)
     {
-        if (string.IsNullOrEmpty(connection.RefreshToken))
+        if (string.IsNullOrEmpty(connection.EncryptedRefreshToken))
             return false;
 
         try
@@ -106,7 +106,7 @@ public class TokenManagementService
             {
                 new("grant_type", "refresh_token"),
                 new("client_id", clientId),
-                new("refresh_token", connection.RefreshToken),
+                new("refresh_token", connection.EncryptedRefreshToken),
                 new("scope", "https://graph.microsoft.com/Files.Read.All offline_access")
             };
 
@@ -114,7 +114,7 @@ public class TokenManagementService
                 tokenParams.Add(new("client_secret", clientSecret));
 
             var content = new FormUrlEncodedContent(tokenParams);
-            var response = await httpClient.PostAsync("https://login.microsoftonline.com/common/oauth2/v2.0/token", content).ConfigureAwait(false);
+            var response = await httpClient.PostAsync(Configuration.ConfigHelper.SignInBaseUrl + "/common/oauth2/v2.0/token", content).ConfigureAwait(false);
 
             var responseJson = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
@@ -125,12 +125,12 @@ public class TokenManagementService
             var root = doc.RootElement;
 
             // Update stored tokens
-            connection.AccessToken = root.GetProperty("access_token").GetString();
-            connection.AccessTokenExpiresAt = DateTime.UtcNow.AddSeconds(
+            connection.EncryptedAccessToken = root.GetProperty("access_token").GetString();
+            connection.TokenExpiresAt = DateTime.UtcNow.AddSeconds(
                 root.TryGetProperty("expires_in", out var exp) ? exp.GetInt32() : 3600);
 
             if (root.TryGetProperty("refresh_token", out var newRefresh) && newRefresh.ValueKind == JsonValueKind.String)
-                connection.RefreshToken = newRefresh.GetString();
+                connection.EncryptedRefreshToken = newRefresh.GetString();
 
             return true;
         }

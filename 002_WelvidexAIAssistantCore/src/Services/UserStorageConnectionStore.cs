@@ -74,10 +74,9 @@ public class UserStorageConnectionStore
         if (connection == null) return;
 
         connection.Status = ConnectionStatus.Disconnected;
-        connection.AccessToken = null;
-        connection.RefreshToken = null;
-        connection.ApiKey = null;
-        connection.AccessTokenExpiresAt = null;
+        connection.EncryptedAccessToken = null;
+        connection.EncryptedRefreshToken = null;
+        connection.TokenExpiresAt = null;
 
         Save(connection);
     }

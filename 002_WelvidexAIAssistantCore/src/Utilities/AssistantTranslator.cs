@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Welvidex.AIAssistant.Translations;
+using Welvidex.AIAssistant.Core.Services;
 
 namespace Welvidex.AIAssistant.Core.Utilities;
 
@@ -18,11 +19,11 @@ public class AssistantTranslator
             LangCode = 9;
         try
         {
-            Translator = TranslationFactory.Create((TranslatorType)translatorId, LangCode);
+            Translator = TranslatorFactory.CreateMultiLanguageTranslator();
         }
         catch
         {
-            Translator = TranslationFactory.Create(TranslatorType.MdbTranslator, "");
+            Translator = TranslatorFactory.CreateMultiLanguageTranslator();
         }
 
         _ = AssistantTranslator.SetAssitantLanguage(GetLanguage());
@@ -37,11 +38,11 @@ public class AssistantTranslator
 
             try
             {
-                Translator = TranslationFactory.Create(Translator.TranslatorType, selectedLangCode);
+                Translator = TranslatorFactory.CreateMultiLanguageTranslator();
             }
             catch
             {
-                Translator = TranslationFactory.Create(TranslatorType.MdbTranslator, "");
+                Translator = TranslatorFactory.CreateMultiLanguageTranslator();
             }
             LangCode = selectedLangCode;
 
@@ -51,7 +52,7 @@ public class AssistantTranslator
         }
         catch(Exception e)
         {
-            ADWLogConsole.TraceErr("Trying to set language in assistant ended with error:" + e.Message);
+            LoggingService.Instance.Log("Error", "Trying to set language in assistant ended with error:" + e.Message);
             return false;
         }
     }
@@ -119,7 +120,7 @@ public class AssistantTranslator
             }
             catch (Exception ex)
             {
-                EventViewerLogger.LogException(ex);
+                LoggingService.Instance.Log("Error", ex.ToString());
             }
 
             return 9;
