@@ -171,7 +171,8 @@ namespace Welvidex.AIAssistant.Core.API
                 });
             }
 
-            return new JsonSerializerOptions { TypeInfoResolver = resolver };
+            // Arguments are read under the names the schema gives them (BuildVariantSchema).
+            return new JsonSerializerOptions { TypeInfoResolver = resolver, PropertyNamingPolicy = JsonNamingPolicy.KebabCaseLower };
         }
 
 

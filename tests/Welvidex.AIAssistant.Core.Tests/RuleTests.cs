@@ -1,0 +1,88 @@
+using System.Diagnostics;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Microsoft.Extensions.AI;
+using Welvidex.AIAssistant.Core.API;
+using Welvidex.AIAssistant.Core.Tools;
+using Xunit;
+
+namespace Welvidex.AIAssistant.Core.Tests;
+
+[JsonPolymorphic(TypeDiscriminatorPropertyName = "kind")]
+[JsonDerivedType(typeof(Circle), "circle")]
+[JsonDerivedType(typeof(Rectangle), "rectangle")]
+public abstract class Shape { }
+public sealed class Circle : Shape { public double Radius { get; set; } }
+public sealed class Rectangle : Shape { public double SideLength { get; set; } }
+
+public class RuleTests
+{
+    private sealed class EchoClient : IChatClient
+    {
+        public Task<ChatResponse> GetResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, CancellationToken cancellationToken = default)
+            => Task.FromResult(new ChatResponse(new ChatMessage(ChatRole.Assistant, string.Join("|", messages.Select(m => m.Text)))));
+        public IAsyncEnumerable<ChatResponseUpdate> GetStreamingResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, CancellationToken cancellationToken = default)
+            => throw new NotSupportedException();
+        public object? GetService(Type serviceType, object? serviceKey = null) => null;
+        public void Dispose() { }
+    }
+
+    private static double Area(Shape shape) => shape switch
+    {
+        Circle c => Math.Round(Math.PI * c.Radius * c.Radius, 2),
+        Rectangle r => r.SideLength * r.SideLength,
+        _ => -1
+    };
+
+    [Fact]
+    public async Task ToolArguments_BindByTheNamesOfTheSchema()
+    {
+        var function = new WelvidexAITool((Func<Shape, double>)Area, "area", "Area of a shape").CreateAIFunction();
+        var variants = function.JsonSchema.GetProperty("properties").GetProperty("shape").GetProperty("anyOf");
+        var rectangle = variants.EnumerateArray().Single(v => v.GetProperty("properties").GetProperty("kind").GetProperty("const").GetString() == "rectangle");
+        Assert.True(rectangle.GetProperty("properties").TryGetProperty("side-length", out _));
+
+        var arguments = new AIFunctionArguments { ["shape"] = JsonDocument.Parse("""{"kind":"rectangle","side-length":3}""").RootElement };
+        Assert.Equal(9.0, ((JsonElement)(await function.InvokeAsync(arguments))!).GetDouble());
+        Assert.Throws<ArgumentException>(() => new WelvidexAITool((Func<Shape, double>)Area, "not a name", "x"));
+    }
+
+    [Fact]
+    public async Task RateLimit_MakesTheCallPastTheLimitWait_ForThatUserOnly()
+    {
+        PerUserRateLimitChatClient.RequestsPerWindow = 2;
+        PerUserRateLimitChatClient.Window = TimeSpan.FromMilliseconds(400);
+        try
+        {
+            var ada = new PerUserRateLimitChatClient(new EchoClient(), "ada", "assistant");
+            var bob = new PerUserRateLimitChatClient(new EchoClient(), "bob", "assistant");
+            var clock = Stopwatch.StartNew();
+            await ada.GetResponseAsync("one");
+            await ada.GetResponseAsync("two");
+            await bob.GetResponseAsync("one");
+            Assert.True(clock.ElapsedMilliseconds < 300);
+            await ada.GetResponseAsync("three");
+            Assert.True(clock.ElapsedMilliseconds >= 350);
+        }
+        finally
+        {
+            PerUserRateLimitChatClient.RequestsPerWindow = 30;
+            PerUserRateLimitChatClient.Window = TimeSpan.FromMinutes(1);
+        }
+    }
+
+    [Fact]
+    public async Task Truncation_CutsLongTextsAndToolResults_AndLeavesShortOnes()
+    {
+        var client = new TruncatingChatClient(new EchoClient());
+        string longText = new('x', TruncatingChatClient.MaxCharacters + 5);
+        var toolResult = new ChatMessage(ChatRole.Tool, [new FunctionResultContent("call-1", longText)]);
+
+        var answer = await client.GetResponseAsync([new ChatMessage(ChatRole.User, "short"), new ChatMessage(ChatRole.User, longText)]);
+        var truncated = TruncatingChatClient.Truncate([toolResult]);
+
+        Assert.Equal("short|" + longText[..TruncatingChatClient.MaxCharacters] + "\n[… 5 more characters cut]", answer.Text);
+        Assert.EndsWith("[… 5 more characters cut]", ((FunctionResultContent)truncated[0].Contents[0]).Result!.ToString());
+        Assert.Equal(longText, ((FunctionResultContent)toolResult.Contents[0]).Result);
+    }
+}
