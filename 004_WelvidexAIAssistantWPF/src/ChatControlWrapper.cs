@@ -22,17 +22,12 @@ internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
     {
         if (_disposed) throw new ObjectDisposedException(nameof(ChatControlWrapper));
 
-        // Validate langCode against known LanguageCodes
-        int safeCode = langCode;
-        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
-        {
-            safeCode = (int)LanguageCodes.English;
-        }
+        int safeCode = ToKnownLanguage(langCode);
 
         // Update config so assistant uses this language
         try
         {
-            _config.Language = (LanguageCodes)safeCode;
+            _config.LanguageCode = (LanguageCodes)safeCode;
         }
         catch
         {
@@ -40,6 +35,18 @@ internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
         }
 
         return _control.RefreshLanguage(safeCode);
+    }
+
+    /// <summary>The language code itself when LanguageCodes names it, else English.</summary>
+    internal static int ToKnownLanguage(int langCode)
+    {
+        // Validate langCode against known LanguageCodes
+        int safeCode = langCode;
+        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
+        {
+            safeCode = (int)LanguageCodes.ENG_INT;
+        }
+        return safeCode;
     }
 
     public void Dispose()

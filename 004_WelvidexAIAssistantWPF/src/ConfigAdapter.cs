@@ -10,17 +10,15 @@ internal static class ConfigAdapter
     {
         var coreConfig = WelvidexAIConfig.Instance;
 
-        coreConfig.LogLevel = config.LogLevel;
-        coreConfig.PrimaryAggregateAgentDefinition = config.PrimaryAggregateAgentDefinition;
-        coreConfig.PrimaryAggregateAgentDescription = config.PrimaryAggregateAgentDescription;
-        if (!string.IsNullOrEmpty(config.PrimaryCollectionName))
-            coreConfig.PrimaryCollectionName = config.PrimaryCollectionName;
-        if (!string.IsNullOrEmpty(config.MemoryCollectionName))
-            coreConfig.MemoryCollectionName = config.MemoryCollectionName;
-        coreConfig.MultiAgentMaxDepth = config.MultiAgentMaxDepth;
-        coreConfig.MultiAgentMaxTotalSeconds = config.MultiAgentMaxTotalSeconds;
-        coreConfig.MultiAgentMaxTotalRequests = config.MultiAgentMaxTotalRequests;
-        coreConfig.MultiAgentConfidenceThreshold = config.MultiAgentConfidenceThreshold;
+        // Copy the host's settings; the contract's enums have the same numbers as Core's.
+        coreConfig.ApplicationType = (Core.ApplicationType)config.ApplicationType;
+        coreConfig.LanguageCode = (Core.LanguageCodes)config.LanguageCode;
+        coreConfig.ToolsVerbose = config.ToolsVerbose;
+        coreConfig.Logging = config.Logging;
+        coreConfig.CostsDebug = config.CostsDebug;
+        coreConfig.SkillsPath = config.SkillsPath;
+        coreConfig.LicenseApplicationName = config.LicenseApplicationName;
+        coreConfig.FeatureName = config.FeatureName;
 
         // Register tools
         var tools = ConfigAdapter.GetTools(config);
@@ -28,7 +26,7 @@ internal static class ConfigAdapter
         {
             try
             {
-                coreConfig.AddWelvidexTool(toolDescriptor.ToolName, toolDescriptor.ToolDefinition, toolDescriptor.ToolDescription);
+                coreConfig.AddTool(new WelvidexAITool(toolDescriptor.Method, toolDescriptor.Name, toolDescriptor.Description));
             }
             catch (InvalidOperationException)
             {
@@ -36,19 +34,19 @@ internal static class ConfigAdapter
             }
         }
 
-        // Register sub-agents — use reflection on internal RegisterAgent since it's not public
+        // Register sub-agents — use reflection on the private AddAgent since it's not public
         var agents = ConfigAdapter.GetAgents(config);
         foreach (var agentDescriptor in agents)
         {
             try
             {
                 var agentTools = agentDescriptor.Tools
-                    .Select(t => new WelvidexAITool(t.ToolName, t.ToolDefinition, t.ToolDescription))
+                    .Select(t => new WelvidexAITool(t.Method, t.Name, t.Description))
                     .ToList();
-                var agent = new WelvidexAgent(agentDescriptor.Description, agentDescriptor.Definition, agentTools);
+                var agent = new WelvidexAgent(agentDescriptor.Name, agentDescriptor.Instructions, agentTools);
 
-                // Use reflection to call internal RegisterAgent
-                var registerMethod = typeof(WelvidexAIConfig).GetMethod("RegisterAgent",
+                // Use reflection to call the private AddAgent
+                var registerMethod = typeof(WelvidexAIConfig).GetMethod("AddAgent",
                     System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
                 if (registerMethod == null)

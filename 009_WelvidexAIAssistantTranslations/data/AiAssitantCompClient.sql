@@ -55,7 +55,14 @@ INSERT INTO Strings (IdAutomation, DEV, ENG_INT, FR) VALUES
   (41, 'CONNECTIONS_DIALOG_SHAREPOINT_STATUS_CONNECTION_FAILED', 'Connection failed', 'Échec de la connexion'),
   (42, 'CONNECTIONS_DIALOG_DISCONNECT_MSG', 'Do you want to disconnect', 'Voulez-vous déconnecter'),
   (43, 'CONNECTIONS_DIALOG_FILES_NEVER_DELETED', 'Your files are never deleted: the assistant only stops reading them.', 'Vos fichiers ne sont jamais supprimés : l''assistant cesse seulement de les lire.'),
-  (44, 'CONNECTIONS_DIALOG_DISCONNECT_MSG_TITLE', 'Disconnect storage', 'Déconnecter le stockage');
+  (44, 'CONNECTIONS_DIALOG_DISCONNECT_MSG_TITLE', 'Disconnect storage', 'Déconnecter le stockage'),
+  (47, 'chat.newChat', 'New chat', 'Nouvelle discussion'),
+  (48, 'chat.history', 'Chat history', 'Historique des discussions'),
+  (49, 'chat.attach', 'Attach files', 'Joindre des fichiers'),
+  (50, 'chat.microphone', 'Dictate', 'Dicter'),
+  (51, 'chat.send', 'Send', 'Envoyer'),
+  (52, 'chat.stop', 'Stop', 'Arrêter'),
+  (53, 'chat.placeholder', 'Ask Hesiod...', 'Demandez à Hesiod...');
 
 INSERT INTO Strings (IdAutomation, DEV, ENG_INT, Comments) VALUES
   (45, 'Common.Session.SupervisorForcedContinuation', 'You stopped before the task was finished. Continue working on it and use the tools you need to complete it.', 'Sent to a worker agent, not shown to the user'),

@@ -18,10 +18,12 @@ internal sealed class AIAssistantLoadContext : AssemblyLoadContext
 
     /// <summary>
     /// Assemblies that must always be loaded from the default context to avoid
-    /// MEF identity mismatches and type-identity crashes in the host.
+    /// MEF identity mismatches and type-identity crashes in the host. An entry is a
+    /// file name, in which '*' stands for any text.
     /// </summary>
     private static readonly HashSet<string> SharedAssemblyNames = new(new[]
     {
+        "Welvidex.AIAssistant.Contracts.dll",
         "Acad*",
         "Autodesk*",
         "Welvidex.AutoCADPluginHelpers.dll",
@@ -46,12 +48,16 @@ internal sealed class AIAssistantLoadContext : AssemblyLoadContext
         // every managed dependency and its exact DLL path — no heuristics needed.
         var markerAssemblyPath = Path.Combine(assemblyDirectory, "Welvidex.AIAssistant.WPF.dll");
         _resolver = new AssemblyDependencyResolver(markerAssemblyPath);
+
+        // A shared assembly the host does not have is loaded from the plug-in's folder.
+        Resolving += (context, name) =>
+            _resolver.ResolveAssemblyToPath(name) is { } path ? context.LoadFromAssemblyPath(path) : null;
     }
 
     protected override Assembly? Load(AssemblyName assemblyName)
     {
         // Keep shared assemblies in the default (host) context.
-        if (assemblyName.Name is not null && SharedAssemblyNames.Contains(assemblyName.Name))
+        if (assemblyName.Name is not null && IsShared(assemblyName.Name))
         {
             return null;
         }
@@ -59,6 +65,23 @@ internal sealed class AIAssistantLoadContext : AssemblyLoadContext
         // Use the pre-computed resolver to locate the exact file on disk.
         var assemblyPath = _resolver.ResolveAssemblyToPath(assemblyName);
         return assemblyPath is not null ? LoadFromAssemblyPath(assemblyPath) : null;
+    }
+
+    private static bool IsShared(string name)
+    {
+        var fileName = name + ".dll";
+        foreach (var entry in SharedAssemblyNames)
+        {
+            var star = entry.IndexOf('*');
+            var matches = star < 0
+                ? fileName.Equals(entry, StringComparison.OrdinalIgnoreCase)
+                : fileName.Length >= entry.Length - 1
+                  && fileName.StartsWith(entry[..star], StringComparison.OrdinalIgnoreCase)
+                  && fileName.EndsWith(entry[(star + 1)..], StringComparison.OrdinalIgnoreCase);
+            if (matches)
+                return true;
+        }
+        return false;
     }
 
     protected override nint LoadUnmanagedDll(string unmanagedDllName)

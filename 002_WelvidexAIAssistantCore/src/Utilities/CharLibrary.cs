@@ -39,7 +39,7 @@ public static class ChartGenerationTool
             return "Error: labels and values must have the same length.";
 
         var type = chartType?.ToLowerInvariant();
-        if (!SupportedTypes.Contains(type))
+        if (!SupportedTypes.Contains(type, StringComparer.OrdinalIgnoreCase))
             return "Error: unsupported chart type '" + chartType + "'. Supported types: pie, bar, line, doughnut, horizontalBar";
 
         var data = new ChartData

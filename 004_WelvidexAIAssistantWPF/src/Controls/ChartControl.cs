@@ -107,7 +107,7 @@ internal sealed class ChartControl : Border
 
     private static void BuildPie(Canvas root, ChartData data, Color[] palette, bool isDoughnut)
     {
-        var total = data.Data.Sum();
+        var total = data.Values.Sum();
         if (total <= 0) total = 1;
 
         var legendH = data.Labels.Length * 20.0 + 4;
@@ -120,16 +120,16 @@ internal sealed class ChartControl : Border
         var cy = 40 + radius;
 
         double startAngle = -90;
-        for (int i = 0; i < data.Data.Length; i++)
+        for (int i = 0; i < data.Values.Length; i++)
         {
-            var sweep = data.Data[i] / total * 360;
+            var sweep = data.Values[i] / total * 360;
             if (sweep < 0.1) { startAngle += sweep; continue; }
 
             var slice = CreatePieSlice(new Point(cx, cy), radius,
                 startAngle, sweep, palette[i % palette.Length]);
 
-            var pct = data.Data[i] / total * 100;
-            slice.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Data[i])} ({pct:F1}%)";
+            var pct = data.Values[i] / total * 100;
+            slice.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])} ({pct:F1}%)";
             AddHoverEffect(slice);
             root.Children.Add(slice);
             startAngle += sweep;
@@ -157,7 +157,7 @@ internal sealed class ChartControl : Border
             var row = i / cols;
             var lx = legendX0 + col * colW;
             var ly = legendY0 + row * 20;
-            var pct = total > 0 ? data.Data[i] / total * 100 : 0;
+            var pct = total > 0 ? data.Values[i] / total * 100 : 0;
 
             var swatch = new Rectangle { Width = 10, Height = 10, RadiusX = 2, RadiusY = 2, Fill = new SolidColorBrush(palette[i % palette.Length]) };
             Canvas.SetLeft(swatch, lx);
@@ -212,7 +212,7 @@ internal sealed class ChartControl : Border
         var chartY = TitleH;
         var chartW = DesignW - Pad * 2;
         var chartH = DesignH - TitleH - Pad;
-        var maxVal = data.Data.Max();
+        var maxVal = data.Values.Max();
         if (maxVal <= 0) maxVal = 1;
 
         var gridLines = 5;
@@ -249,7 +249,7 @@ internal sealed class ChartControl : Border
         root.Children.Add(MakeLine(plotArea.Left, plotArea.Top, plotArea.Left, plotArea.Bottom, axisColor, 1));
         root.Children.Add(MakeLine(plotArea.Left, plotArea.Bottom, plotArea.Right, plotArea.Bottom, axisColor, 1));
 
-        var barCount = data.Data.Length;
+        var barCount = data.Values.Length;
 
         if (horizontal)
         {
@@ -260,10 +260,10 @@ internal sealed class ChartControl : Border
 
             for (int i = 0; i < barCount; i++)
             {
-                var barLen = (data.Data[i] / maxVal) * plotW;
+                var barLen = (data.Values[i] / maxVal) * plotW;
                 var barY = startY + i * (barW + barH);
                 var bar = MakeBar(plotArea.Left + 1, barY, barLen, barW, palette[i % palette.Length]);
-                bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Data[i])}";
+                bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])}";
                 AddHoverEffect(bar);
                 root.Children.Add(bar);
                 AddAxisLabel(root, data.Labels[i], plotArea.Left - 4, barY + barW / 2, HorizontalAlignment.Right, VerticalAlignment.Center);
@@ -278,11 +278,11 @@ internal sealed class ChartControl : Border
 
             for (int i = 0; i < barCount; i++)
             {
-                var barH2 = (data.Data[i] / maxVal) * plotH;
+                var barH2 = (data.Values[i] / maxVal) * plotH;
                 var barX = startX + i * (barAreaW + barW);
                 var barY = plotArea.Bottom - barH2;
                 var bar = MakeBar(barX, barY, barAreaW, barH2, palette[i % palette.Length]);
-                bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Data[i])}";
+                bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])}";
                 AddHoverEffect(bar);
                 root.Children.Add(bar);
                 AddAxisLabel(root, data.Labels[i], barX + barAreaW / 2, plotArea.Bottom + 2, HorizontalAlignment.Center, VerticalAlignment.Top);
@@ -296,8 +296,8 @@ internal sealed class ChartControl : Border
         var chartY = TitleH;
         var chartW = DesignW - Pad * 2;
         var chartH = DesignH - TitleH - Pad;
-        var maxVal = data.Data.Max();
-        var minVal = data.Data.Min();
+        var maxVal = data.Values.Max();
+        var minVal = data.Values.Min();
         if (maxVal <= minVal) maxVal = minVal + 1;
         var range = maxVal - minVal;
         minVal = Math.Max(0, minVal - range * 0.1);
@@ -325,7 +325,7 @@ internal sealed class ChartControl : Border
         root.Children.Add(MakeLine(plotL, plotT, plotL, plotB, axisColor, 1));
         root.Children.Add(MakeLine(plotL, plotB, plotR, plotB, axisColor, 1));
 
-        var n = data.Data.Length;
+        var n = data.Values.Length;
         var lineColor = palette[0 % palette.Length];
         var fillBrush = new SolidColorBrush(lineColor);
 
@@ -333,7 +333,7 @@ internal sealed class ChartControl : Border
         for (int i = 0; i < n; i++)
         {
             var x = n > 1 ? plotL + (double)i / (n - 1) * plotW : plotL + plotW / 2;
-            var y = plotB - (data.Data[i] - minVal) / (maxVal - minVal) * plotH;
+            var y = plotB - (data.Values[i] - minVal) / (maxVal - minVal) * plotH;
             points[i] = new Point(x, y);
         }
 
@@ -344,7 +344,7 @@ internal sealed class ChartControl : Border
         for (int i = 0; i < n; i++)
         {
             var dot = new Ellipse { Width = 10, Height = 10, Fill = fillBrush, Stroke = Brushes.White, StrokeThickness = 2 };
-            dot.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Data[i])}";
+            dot.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])}";
             AddHoverEffect(dot);
             Canvas.SetLeft(dot, points[i].X - 5);
             Canvas.SetTop(dot, points[i].Y - 5);

@@ -85,74 +85,40 @@ public partial class SearchChatsDialog : CustomWindow
 
         if (String.IsNullOrWhiteSpace(query))
         {
-            var recent = _storageService.GetRecentChats();
+            var recent = _storageService.GetAllSummaries();
             foreach (var conv in recent)
             {
                 _results.Add(new SearchResultViewModel
                 {
-                    ConversationId = conv.ConversationId,
-                    Title = conv.GetTitle()
+                    ConversationId = conv.Id,
+                    ConversationTitle = conv.Title
                 });
             }
             NoResultsTextBlock.Visibility = _results.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             return;
         }
 
-        var searchResults = _storageService.SearchAllChats(query);
+        var searchResults = _storageService.Search(query);
         foreach (var (conv, msg, idx) in searchResults)
         {
             var vm = new SearchResultViewModel
             {
-                ConversationId = conv.ConversationId,
-                Title = conv.GetTitle()
+                ConversationId = conv.Id,
+                ConversationTitle = conv.Title
             };
 
             if (idx < 0)
             {
                 vm.IsTitleMatch = true;
-                BuildTitleSnippet(vm, conv.GetTitle(), query);
+                SearchResultViewModel.BuildTitleSnippet(vm, conv.Title, query);
             }
             else
             {
-                BuildContentSnippet(vm, msg!.GetMessageContent(), idx, query.Length);
+                SearchResultViewModel.BuildContentSnippet(vm, msg!.Content, idx, query.Length);
             }
             _results.Add(vm);
         }
         NoResultsTextBlock.Visibility = _results.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
-    }
-
-    private static void BuildTitleSnippet(SearchResultViewModel vm, string title, string query)
-    {
-        var idx = title.IndexOf(query, StringComparison.OrdinalIgnoreCase);
-        if (idx < 0)
-        {
-            vm.MatchedBefore = title;
-            vm.MatchedText = string.Empty;
-            vm.MatchedAfter = string.Empty;
-        }
-        else
-        {
-            vm.MatchedBefore = title.Substring(0, idx);
-            vm.MatchedText = title.Substring(idx, query.Length);
-            vm.MatchedAfter = title.Substring(idx + query.Length);
-        }
-    }
-
-    private static void BuildContentSnippet(SearchResultViewModel vm, string content, int matchIndex, int matchLength)
-    {
-        var start = Math.Max(0, matchIndex - 50);
-        var end = Math.Min(content.Length, matchIndex + matchLength + 50);
-
-        var before = content.Substring(start, matchIndex - start);
-        var match = content.Substring(matchIndex, matchLength);
-        var after = content.Substring(matchIndex + matchLength, end - (matchIndex + matchLength));
-
-        if (start > 0) before = "..." + before;
-        if (end < content.Length) after = after + "...";
-
-        vm.MatchedBefore = before;
-        vm.MatchedText = match;
-        vm.MatchedAfter = after;
     }
 
     private void SnippetBlock_Loaded(object sender, RoutedEventArgs e)
@@ -161,24 +127,24 @@ public partial class SearchChatsDialog : CustomWindow
         {
             block.Inlines.Clear();
 
-            if (string.IsNullOrEmpty(vm.MatchedBefore) && string.IsNullOrEmpty(vm.MatchedText) && string.IsNullOrEmpty(vm.MatchedAfter))
+            if (string.IsNullOrEmpty(vm.SnippetBefore) && string.IsNullOrEmpty(vm.SnippetMatch) && string.IsNullOrEmpty(vm.SnippetAfter))
             {
                 block.Visibility = Visibility.Collapsed;
                 return;
             }
 
             block.Visibility = Visibility.Visible;
-            if (!string.IsNullOrEmpty(vm.MatchedBefore))
+            if (!string.IsNullOrEmpty(vm.SnippetBefore))
             {
-                block.Inlines.Add(new Run(vm.MatchedBefore));
+                block.Inlines.Add(new Run(vm.SnippetBefore));
             }
-            if (!string.IsNullOrEmpty(vm.MatchedText))
+            if (!string.IsNullOrEmpty(vm.SnippetMatch))
             {
-                block.Inlines.Add(new Run(vm.MatchedText) { Background = new SolidColorBrush(Color.FromRgb(255, 235, 59)), FontWeight = FontWeights.Bold });
+                block.Inlines.Add(new Run(vm.SnippetMatch) { Background = new SolidColorBrush(Color.FromRgb(255, 235, 59)), FontWeight = FontWeights.Bold });
             }
-            if (!string.IsNullOrEmpty(vm.MatchedAfter))
+            if (!string.IsNullOrEmpty(vm.SnippetAfter))
             {
-                block.Inlines.Add(new Run(vm.MatchedAfter));
+                block.Inlines.Add(new Run(vm.SnippetAfter));
             }
         }
     }

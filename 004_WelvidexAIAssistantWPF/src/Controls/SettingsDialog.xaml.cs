@@ -1,7 +1,6 @@
 using Welvidex.AIAssistant.Core.Services;
 using Welvidex.AIAssistant.Core.Utils;
 using Welvidex.AIAssistant.Core.Agents;
-using Welvidex.AIAssistant.Core.Security;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -99,14 +98,15 @@ namespace Welvidex.AIAssistant.WPF.Controls
             _userId = userId;
             _onHistoryDeleted = onHistoryDeleted;
 
-            DeleteHistoryBtn.IsEnabled = _storageService.HasMessages;
-            var memory = UserMemoryStore.LoadForCurrentUser(null);
-            EraseMemoryBtn.IsEnabled = memory.HasContent;
-            var assistantEnabledStore = AssistantEnabledStore.LoadForCurrentUser();
-            EnableAssistantToggle.IsChecked = assistantEnabledStore.IsEnabled;
+            DeleteHistoryBtn.IsEnabled = _storageService.HasAny();
+            var memory = new UserMemoryStore(null);
+            EraseMemoryBtn.IsEnabled = memory.HasMemory();
+            var assistantEnabledStore = new AssistantEnabledStore();
+            EnableAssistantToggle.IsChecked = assistantEnabledStore.IsEnabled();
 
             TranslateStrings();
             SkillsTreeView.ItemsSource = _skillRoots;
+            LoadSkills();
 
             var asm = System.Reflection.Assembly.GetEntryAssembly();
             VersionText.Text = $"{Strings_en_GB.settingsVersion} {asm?.GetName().Version?.ToString() ?? Welvidex.AIAssistant.Core.Utils.Version.CurrentVersion}";
@@ -199,7 +199,8 @@ namespace Welvidex.AIAssistant.WPF.Controls
                 // Reset SummarizingChatHistoryProvider state if available
                 if (_chatHistoryProvider != null)
                 {
-                    _chatHistoryProvider.ResetState();
+                    _chatHistoryProvider.ClearBuffer();
+                    _chatHistoryProvider.ClearConversationHistory();
                 }
 
                 // Clear conversation in assistant service before storage
@@ -207,7 +208,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
                 {
                     try
                     {
-                        await _assistantService.ClearConversationAsync();
+                        await _assistantService.ClearHistoryAsync();
                     }
                     catch (Exception)
                     {
@@ -231,7 +232,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
             if (result == MessageBoxResult.Yes)
             {
                 // Clear all memory for current user
-                UserMemoryStore.LoadForCurrentUser(null).ClearAll();
+                new UserMemoryStore(null).Clear();
                 EraseMemoryBtn.IsEnabled = false;
             }
         }
@@ -239,19 +240,19 @@ namespace Welvidex.AIAssistant.WPF.Controls
         private void EnableAssistantToggle_Click(object sender, RoutedEventArgs e)
         {
             var isEnabled = EnableAssistantToggle.IsChecked == true;
-            AssistantEnabledStore.LoadForCurrentUser().SetEnabled(isEnabled);
+            new AssistantEnabledStore().SetEnabled(isEnabled);
             AssistantEnabledChanged = true;
         }
 
         private void LoadSkills()
         {
-            _initialDisabled = _skillsStore.Load();
+            _initialDisabled = _skillsStore.GetDisabledSkills();
 
             var commonFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
             var machineCacheFolder = Path.Combine(commonFolder, "Welvidex", "AIAssistant", "Skills");
-            var enterpriseFolder = Welvidex.AIAssistant.Core.API.WelvidexAIConfig.Instance?.EnterpriseSkillsPath;
+            var enterpriseFolder = Welvidex.AIAssistant.Core.API.WelvidexAIConfig.Instance?.SkillsPath;
             var enterpriseCacheFolder = Path.Combine(Welvidex.AIAssistant.Core.Utils.Logging.GetCommonFolder(), "Skills");
-            var apptype = Welvidex.AIAssistant.Core.Utils.Logging.GetApplicationType(Welvidex.AIAssistant.Core.API.WelvidexAIConfig.Instance?.Application ?? Core.ApplicationType.None);
+            var apptype = Welvidex.AIAssistant.Core.Utils.Logging.GetApplicationType(Welvidex.AIAssistant.Core.API.WelvidexAIConfig.Instance?.ApplicationType ?? Core.ApplicationType.kNotSet);
             AddCategory("Personal", machineCacheFolder);
             AddCategory(apptype, enterpriseFolder);
             AddCategory("Online", enterpriseCacheFolder, toolTip: enterpriseCacheFolder);
@@ -259,8 +260,8 @@ namespace Welvidex.AIAssistant.WPF.Controls
 
         private void AddCategory(string categoryName, string? rootPath, string? toolTip = null)
         {
-            var children = SkillsUtils.ReadSkillDescriptors(rootPath);
-            var category = new SkillTreeNode(categoryName, isCategory: true, toolTip: toolTip, metadata: null);
+            var children = DisabledSkillsStore.DiscoverSkills(rootPath);
+            var category = new SkillTreeNode(categoryName, isCategory: true, description: toolTip);
 
             if (children.Count == 0)
             {
@@ -270,15 +271,15 @@ namespace Welvidex.AIAssistant.WPF.Controls
                 return;
             }
 
-            foreach (var (name, location, description, version) in children)
+            foreach (var (name, location, description, displayName) in children)
             {
-                var child = new SkillTreeNode(name, isCategory: false, toolTip: description, metadata: version);
+                var child = new SkillTreeNode(name, isCategory: false, description: description, displayName: displayName);
                 child.IsChecked = !_initialDisabled.Contains(name);
                 var leaf = child;
                 leaf.PropertyChanged += Child_PropertyChanged;
                 category.Children.Add(leaf);
             }
-            category.RefreshFromChildren();
+            category.UpdateFromChildren();
             category.PropertyChanged += Category_PropertyChanged;
             _skillRoots.Add(category);
         }
@@ -305,7 +306,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
                 if (category.Children.Contains(sender as SkillTreeNode))
                 {
                     category.PropertyChanged -= Category_PropertyChanged;
-                    category.RefreshFromChildren();
+                    category.UpdateFromChildren();
                     category.PropertyChanged += Category_PropertyChanged;
                     break;
                 }
@@ -314,6 +315,8 @@ namespace Welvidex.AIAssistant.WPF.Controls
 
         private void SkillCheckBox_Click(object sender, RoutedEventArgs e)
         {
+            // The binding has set the node (and its category or children): keep the choice at once.
+            SaveSkillsIfChanged();
         }
 
         private void ManageConnectionsBtn_Click(object sender, RoutedEventArgs e)
@@ -332,7 +335,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
         {
             try
             {
-                var quota = _assistantService?.GetQuotaInfo();
+                var quota = _assistantService?.InspectQuota();
                 
                 if (quota == null)
                 {
@@ -410,7 +413,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
             var current = new HashSet<string>(disabled, StringComparer.OrdinalIgnoreCase);
             if (!current.SetEquals(_initialDisabled))
             {
-                _skillsStore.Save(disabled);
+                _skillsStore.SaveDisabledSkills(disabled);
                 SkillsChanged = true;
             }
         }

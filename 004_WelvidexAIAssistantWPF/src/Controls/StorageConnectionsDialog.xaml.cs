@@ -107,11 +107,11 @@ namespace Welvidex.AIAssistant.WPF.Controls
         private void RefreshConnections()
         {
             _connections.Clear();
-            foreach (UserStorageConnection connection in _connectionStore.GetConnections(_userId)
-                .Where(c => c.Status == Core.Models.ConnectionStatus.Connected
-                    && string.Equals(c.Provider, nameof(ConnectionProvider.SharePoint), StringComparison.OrdinalIgnoreCase)))
+            foreach (UserStorageConnection connection in _connectionStore.GetAll(_userId)
+                .Where(c => c.Status == Core.Models.ConnectionStatus.Active
+                    && string.Equals(c.SourceType, nameof(ConnectionProvider.SharePoint), StringComparison.OrdinalIgnoreCase)))
             {
-                _connections.Add(ConnectionViewModel.FromConnection(connection));
+                _connections.Add(new ConnectionViewModel(connection));
             }
 
             NoConnectionsText.Visibility = _connections.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -119,7 +119,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
 
         private async void ConnectSharePointButton_Click(object sender, RoutedEventArgs e)
         {
-            UserStorageConnection? existing = _connectionStore.GetConnection(_userId, nameof(ConnectionProvider.SharePoint));
+            UserStorageConnection? existing = _connectionStore.Get(_userId, nameof(ConnectionProvider.SharePoint));
             if (existing != null)
             {
                 _ = Dialogs.CustomMessageBox.Show(_connectionLimitText, _connectionLimitTitle, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -169,7 +169,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
             if (confirmation != MessageBoxResult.Yes)
                 return;
 
-            _connectionStore.DeleteConnection(_userId, vm.Connection);
+            _connectionStore.Remove(_userId, vm.SourceType);
             ConnectionsChanged = true;
             RefreshConnections();
         }

@@ -56,7 +56,7 @@ internal sealed class ConnectionViewModel
 
     public string StatusColor => ConnectionStatusGetter.e(_c) switch
     {
-        ConnectionStatus.Connected    => StringDecryptor.DecodeString("ut", 60005),
+        ConnectionStatus.Active       => StringDecryptor.DecodeString("ut", 60005),
         ConnectionStatus.Error        => StringDecryptor.DecodeString("straiten", 58864),
         ConnectionStatus.Disconnected => StringDecryptor.DecodeString("drawl", 59076),
         _                             => StringDecryptor.DecodeString("borderline", 60489),

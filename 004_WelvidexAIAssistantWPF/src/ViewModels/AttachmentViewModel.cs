@@ -3,10 +3,8 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Windows.Media.Imaging;
-using Welvidex.AIAssistant.Core.Chat;
 using Welvidex.AIAssistant.Core.Services;
 using Welvidex.AIAssistant.Core.Models;
-using Welvidex.AIAssistant.Core.Utils;
 using Welvidex.AIAssistant.Translations;
 
 namespace Welvidex.AIAssistant.WPF.ViewModels
@@ -49,7 +47,7 @@ namespace Welvidex.AIAssistant.WPF.ViewModels
             }
         }
 
-        public bool IsImage => _attachedFile?.IsImage() == true;
+        public bool IsImage => _attachedFile?.IsImage == true;
 
         public BitmapImage? ImagePreview => GetOrCreateBitmap(ref _imagePreview, 80);
 

@@ -1,8 +1,6 @@
 using System.ComponentModel;
-using Welvidex.AIAssistant.Core.Chat;
 using Welvidex.AIAssistant.Core.Services;
 using Welvidex.AIAssistant.Core.Models;
-using Welvidex.AIAssistant.Core.Utils;
 
 namespace Welvidex.AIAssistant.WPF.ViewModels
 {

@@ -93,6 +93,42 @@ public class SearchResultViewModel : INotifyPropertyChanged
         }
     }
 
+    /// <summary>Splits a title around the first match of the query (no match: the whole title before).</summary>
+    public static void BuildTitleSnippet(SearchResultViewModel vm, string title, string query)
+    {
+        var idx = title.IndexOf(query, StringComparison.OrdinalIgnoreCase);
+        if (idx < 0)
+        {
+            vm.SnippetBefore = title;
+            vm.SnippetMatch = string.Empty;
+            vm.SnippetAfter = string.Empty;
+        }
+        else
+        {
+            vm.SnippetBefore = title.Substring(0, idx);
+            vm.SnippetMatch = title.Substring(idx, query.Length);
+            vm.SnippetAfter = title.Substring(idx + query.Length);
+        }
+    }
+
+    /// <summary>Cuts a message around a match: up to 50 characters either side, "..." where text was cut.</summary>
+    public static void BuildContentSnippet(SearchResultViewModel vm, string content, int matchIndex, int matchLength)
+    {
+        var start = Math.Max(0, matchIndex - 50);
+        var end = Math.Min(content.Length, matchIndex + matchLength + 50);
+
+        var before = content.Substring(start, matchIndex - start);
+        var match = content.Substring(matchIndex, matchLength);
+        var after = content.Substring(matchIndex + matchLength, end - (matchIndex + matchLength));
+
+        if (start > 0) before = "..." + before;
+        if (end < content.Length) after = after + "...";
+
+        vm.SnippetBefore = before;
+        vm.SnippetMatch = match;
+        vm.SnippetAfter = after;
+    }
+
     /// <inheritdoc />
     public event PropertyChangedEventHandler? PropertyChanged;
 

@@ -268,15 +268,16 @@ public class ToolStepViewModel : INotifyPropertyChanged
 
     /// <summary>
     /// Extracts a short context from input summary text for display.
-    /// Input format is typically "arg1: value1, arg2: value2..." or a JSON summary.
+    /// Input format is "arg1=value1, arg2=value2..." as AssistantService summarizes arguments
+    /// ("(no arguments)" when there are none), "arg1: value1, ..." or a JSON summary.
     /// </summary>
     private static string ExtractInputContext(string inputSummary)
     {
-        if (String.IsNullOrEmpty(inputSummary) || inputSummary == "(no input)")
+        if (String.IsNullOrEmpty(inputSummary) || inputSummary == "(no input)" || inputSummary == "(no arguments)")
             return String.Empty;
 
-        // Take the value after the first colon
-        int colon = inputSummary.IndexOf(':', StringComparison.Ordinal);
+        // Take the value after the first colon or equals sign
+        int colon = inputSummary.IndexOfAny([':', '=']);
         if (colon < 0) return Truncate(inputSummary, 60);
 
         var remainder = inputSummary[(colon + 1) ..].Trim();
