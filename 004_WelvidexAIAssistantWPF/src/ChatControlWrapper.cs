@@ -22,7 +22,7 @@ internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
     {
         if (_disposed) throw new ObjectDisposedException(nameof(ChatControlWrapper));
 
-        int safeCode = ToKnownLanguage(langCode);
+        int safeCode = ConfigAdapter.ToKnownLanguage(langCode);
 
         // Update config so assistant uses this language
         try
@@ -35,18 +35,6 @@ internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
         }
 
         return _control.RefreshLanguage(safeCode);
-    }
-
-    /// <summary>The language code itself when LanguageCodes names it, else English.</summary>
-    internal static int ToKnownLanguage(int langCode)
-    {
-        // Validate langCode against known LanguageCodes
-        int safeCode = langCode;
-        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
-        {
-            safeCode = (int)LanguageCodes.ENG_INT;
-        }
-        return safeCode;
     }
 
     public void Dispose()

@@ -63,6 +63,18 @@ internal static class ConfigAdapter
         }
     }
 
+    /// <summary>The language code itself when LanguageCodes names it, else English (ChatControlWrapper.SetLanguage).</summary>
+    internal static int ToKnownLanguage(int langCode)
+    {
+        // Validate langCode against known LanguageCodes
+        int safeCode = langCode;
+        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
+        {
+            safeCode = (int)LanguageCodes.ENG_INT;
+        }
+        return safeCode;
+    }
+
     private static IReadOnlyList<IAgentToolDescriptor> GetTools(IAIAssistantConfig config)
     {
         // AIAssistantConfig is a DTO, not the real interface

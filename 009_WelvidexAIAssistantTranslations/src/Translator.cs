@@ -37,8 +37,9 @@ namespace Welvidex.AIAssistant.Translations
       {
         CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo(languageId);
       }
-      catch (CultureNotFoundException)
+      catch (ArgumentException)
       {
+        // No culture has that id (CultureNotFoundException), or the id is not positive (DEV is 0).
         return false;
       }
       OnLanguageChanged?.Invoke(null, EventArgs.Empty);

@@ -1,0 +1,33 @@
+using System.Reflection;
+using System.Runtime.Loader;
+using Welvidex.AIAssistant.Contracts;
+using Welvidex.AIAssistant.Loader;
+using Xunit;
+
+namespace Welvidex.AIAssistant.WPF.Tests;
+
+public class LoaderTests
+{
+    private static readonly string PluginDirectory = Path.GetFullPath(typeof(LoaderTests).Assembly
+        .GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "PluginDirectory").Value!);
+
+    [Fact]
+    public void LoadsTheFactoryFromThePluginFolderIntoItsOwnContext()
+    {
+        IAIAssistantFactory factory = AIAssistantLoader.GetFactory(PluginDirectory);
+
+        var plugin = factory.GetType().Assembly;
+        var context = AssemblyLoadContext.GetLoadContext(plugin)!;
+        Assert.Equal("Welvidex.AIAssistant.WPF.AIAssistantFactory", factory.GetType().FullName);
+        Assert.Equal(Path.Combine(PluginDirectory, "Welvidex.AIAssistant.WPF.dll"), plugin.Location);
+        Assert.Equal("Welvidex.AIAssistant.Loader.AIAssistantContext", context.Name);
+
+        // The plug-in's own dependencies load in its context; the contracts and System* assemblies stay the host's.
+        Assert.Same(context, AssemblyLoadContext.GetLoadContext(context.LoadFromAssemblyName(new AssemblyName("Welvidex.AIAssistant.Core"))));
+        Assert.Same(AssemblyLoadContext.Default, AssemblyLoadContext.GetLoadContext(context.LoadFromAssemblyName(new AssemblyName("Welvidex.AIAssistant.Contracts"))));
+        Assert.Same(AssemblyLoadContext.Default, AssemblyLoadContext.GetLoadContext(context.LoadFromAssemblyName(new AssemblyName("System.ClientModel"))));
+
+        // A second call reuses the context.
+        Assert.Same(plugin, AIAssistantLoader.GetFactory(PluginDirectory).GetType().Assembly);
+    }
+}
