@@ -22,17 +22,12 @@ internal sealed class ChatControlWrapper : IAIAssistantControl, IDisposable
     {
         if (_disposed) throw new ObjectDisposedException(nameof(ChatControlWrapper));
 
-        // Validate langCode against known LanguageCodes
-        int safeCode = langCode;
-        if (!Enum.IsDefined(typeof(LanguageCodes), safeCode))
-        {
-            safeCode = (int)LanguageCodes.English;
-        }
+        int safeCode = ConfigAdapter.ToKnownLanguage(langCode);
 
         // Update config so assistant uses this language
         try
         {
-            _config.Language = (LanguageCodes)safeCode;
+            _config.LanguageCode = (LanguageCodes)safeCode;
         }
         catch
         {
