@@ -80,17 +80,17 @@ namespace SpecMap.Controls.CatalogInteraction
         }
 
         /// <summary>
-        /// Setter raises no change notification; only SwitchLists refreshes the bound tables.
+        /// Setters raise the change, so the bound tables show a list as soon as it is set.
         /// </summary>
         public List<SpecsFamilyModel> ClosestMatchTableRows
         {
             get => _closestMatchTableRows;
-            set => _closestMatchTableRows = value;
+            set { _closestMatchTableRows = value; FirePropertyChanged("ClosestMatchTableRows"); }
         }
         public List<SpecsFamilyModel> ManualSearchTableRows
         {
             get => _manualSearchTableRows;
-            set => _manualSearchTableRows = value;
+            set { _manualSearchTableRows = value; FirePropertyChanged("ManualSearchTableRows"); }
         }
 
 

@@ -16,8 +16,7 @@ namespace SpecMap.Dialogs.Paths
 
             #endregion
 
-            // The view model starts with no paths; SetPaths must run before display or the bound
-            // path properties are null.
+            // The view model starts with no paths; SetPaths fills them and raises their change.
             DataContext = new PathsDialogViewModel(this);
         }
 

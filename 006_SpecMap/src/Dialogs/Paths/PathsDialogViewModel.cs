@@ -44,8 +44,7 @@ namespace SpecMap.Dialogs.Paths
         {
             _sourceSpecPathModel = new PathModel(paths.Item1);
             _targetSpecPathModel = new PathModel(paths.Item2);            
-            // A new collection replaces the old one, so bindings see it only when they next read
-            // the property.
+            // A new collection replaces the old one; its change is raised below.
             _loadedCatalogsPathsModels = new ObservableCollection<PathModel>(paths.Item3.Select((path) => new PathModel(path)));
 
             // Every model shares one handler; the path comes from the command parameter, not from
@@ -56,6 +55,9 @@ namespace SpecMap.Dialogs.Paths
             {
                 element.CopyPath = new MyICommand<string>(OnBtnCopyPathClick, null);
             });
+            FirePropertyChanged(nameof(SourceSpecPathModel));
+            FirePropertyChanged(nameof(TargetSpecPathModel));
+            FirePropertyChanged(nameof(LoadedCatalogsPathsModels));
         }
 
         #endregion
