@@ -48,7 +48,7 @@ partial class Module1
                         return false;
                     inches += (double)numerator / denominator;
                 }
-                else if (count == 2 && int.TryParse(parts[i], NumberStyles.None, CultureInfo.CurrentCulture, out int whole))
+                else if (count == 2 && !isLast && int.TryParse(parts[i], NumberStyles.None, CultureInfo.CurrentCulture, out int whole))
                     inches += whole;
                 else if (count == 1 && double.TryParse(parts[i], NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out double value))
                     inches += value;

@@ -276,9 +276,9 @@ partial class Module1
         if (!int.TryParse(feetText, out int feet))
           return false;
       }
-      // The marks are stripped so the caller gets plain numeric text; bContainsFeet tells it the
-      // first number was feet.
-      string strText1 = text.Replace("\"", "").Replace("'", "");
+      // The marks are stripped so the caller gets plain numeric text, the foot mark leaving a space
+      // that keeps the feet apart from the inches; bContainsFeet tells it the first number was feet.
+      string strText1 = text.Replace("\"", "").Replace("'", " ");
       if (string.IsNullOrWhiteSpace(strText1))
         return false;
       Module1.blg(strText1, strText);

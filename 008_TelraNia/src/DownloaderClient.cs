@@ -51,9 +51,7 @@ namespace TelraNia
 
             try
             {
-                // The path is appended without escaping, so any query characters in it reach the
-                // service as they are.
-                string requestUrl = baseUrl + "/api/v1/blobs/download?path=" + blobFilePath;
+                string requestUrl = baseUrl + "/api/v1/blobs/download?path=" + Uri.EscapeDataString(blobFilePath);
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
                 request.Headers.Add("Accept", "text/plain");
@@ -108,7 +106,7 @@ namespace TelraNia
             try
             {
                 DirectoryResult response = null;
-                string requestUrl = baseUrl + "/api/v1/directories?path=" + blobDirectoryPath;
+                string requestUrl = baseUrl + "/api/v1/directories?path=" + Uri.EscapeDataString(blobDirectoryPath);
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
                 request.Headers.Add("Accept", "text/plain");

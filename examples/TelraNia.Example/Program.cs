@@ -10,17 +10,26 @@ string apiKey = standIn?.ApiKey ?? args[1];
 
 string token = string.Empty;
 UploaderClient.Init(apiKey, baseUrl, "example-client", "example-app", ref token);
+if (string.IsNullOrEmpty(token)) return Fail($"no token from {baseUrl}: the key was refused or the server cannot be reached");
 Console.WriteLine($"token expired: {JwtTokenHelper.IsJwtTokenExpired(token)}");
 
 string local = Path.Combine(Path.GetTempPath(), "telrania-example.txt");
 File.WriteAllText(local, "hello from TelraNia");
-Console.WriteLine($"uploaded: {UploaderClient.SendFileFromDisk("examples", "hello.txt", local, token)}");
+if (!UploaderClient.SendFileFromDisk("examples", "hello.txt", local, token)) return Fail("upload failed");
+Console.WriteLine("uploaded: examples/hello.txt");
 
 DownloaderClient.Init(baseUrl, token);
 var files = new List<string>();
-DownloaderClient.CheckDirectoryContent("examples", ref files);
+if (!DownloaderClient.CheckDirectoryContent("examples", ref files)) return Fail("listing failed");
 Console.WriteLine($"folder holds: {string.Join(", ", files)}");
 
 string downloads = Directory.CreateTempSubdirectory("telrania").FullName;
-DownloaderClient.DownloadFile("examples/hello.txt", downloads);
+if (!DownloaderClient.DownloadFile("examples/hello.txt", downloads)) return Fail("download failed");
 Console.WriteLine($"downloaded: {File.ReadAllText(Path.Combine(downloads, "hello.txt"))}");
+return 0;
+
+static int Fail(string what)
+{
+    Console.Error.WriteLine(what);
+    return 1;
+}

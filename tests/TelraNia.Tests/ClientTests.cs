@@ -52,6 +52,17 @@ public class ClientTests : IClassFixture<ServerFixture>
         Assert.True(DownloaderClient.DownloadFile("drawings/plan.dwg", _folder));
 
         Assert.Equal(data, File.ReadAllBytes(Path.Combine(_folder, "plan.dwg")));
+
+        // Names with query and fragment characters go up and come back.
+        foreach (string name in new[] { "x&y.txt", "p+q.txt", "r#s.txt" })
+        {
+            Assert.True(UploaderClient.SendFileFromDisk("odd names", name, local, _f.Token));
+            Assert.True(DownloaderClient.DownloadFile("odd names/" + name, _folder));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(_folder, name)));
+        }
+        var files = new List<string>();
+        Assert.True(DownloaderClient.CheckDirectoryContent("odd names", ref files));
+        Assert.Equal(3, files.Count);
     }
 
     [Fact]

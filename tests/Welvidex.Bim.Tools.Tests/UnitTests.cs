@@ -59,7 +59,11 @@ public unsafe class UnitTests
     [InlineData(UnitFormat.Decimal, "5' 3.3125\"", UnitFormatCs.eImperialEngineering, "5' 3.3125\"")]
     [InlineData(UnitFormat.FractionalInches, "63 5/16", UnitFormatCs.eFractionalInches, "63 5/16\"")]
     [InlineData(UnitFormat.Decimal, "1608.1375 mm", UnitFormatCs.eDecimal, "")]
-    public void Parse_EachFormatBackToSI(UnitFormat unitFormat, string text, UnitFormatCs expectedFormat, string expectedText)
+    [InlineData(UnitFormat.Imperial, "5'3\"", UnitFormatCs.eImperialEngineering, "5' 3.0000\"", 63.0)]
+    [InlineData(UnitFormat.ImperialDecimal, "5'3.5\"", UnitFormatCs.eImperialEngineering, "5' 3.5000\"", 63.5)]
+    [InlineData(UnitFormat.Imperial, "-2'", UnitFormatCs.eDecimal, "", -24.0)]
+    [InlineData(UnitFormat.FractionalInches, "62 63/64", UnitFormatCs.eFractionalInches, "63\"", 62.984375)]
+    public void Parse_EachFormatBackToSI(UnitFormat unitFormat, string text, UnitFormatCs expectedFormat, string expectedText, double inches = 63.3125)
     {
         VisualUnitCs unit = Unit(VisualUnitType.eLength, unitFormat);
         double valueSI = 0, valueVisual = 0;
@@ -69,8 +73,20 @@ public unsafe class UnitTests
         Assert.True(unit.ParseWhichEverFormat(text, 4, ref valueSI, ref valueVisual, ref textImperial, ref format));
 
         Assert.Equal(expectedFormat, format);
-        Assert.Equal(Length, valueSI, 9);
+        Assert.Equal(inches * 0.0254, valueSI, 9);
         Assert.Equal(expectedText, textImperial);
+    }
+
+    [Fact]
+    public void Parse_ReadsBackTheWholeFeetItWrites()
+    {
+        VisualUnitCs unit = Unit(VisualUnitType.eLength, UnitFormat.Imperial);
+        double valueSI = 0;
+        string text = unit.GetStringFromSI(3.6576);
+
+        Assert.Equal("12'", text);
+        Assert.True(unit.GetSIFromString(text, ref valueSI));
+        Assert.Equal(3.6576, valueSI, 9);
     }
 
     [Theory]
@@ -80,10 +96,11 @@ public unsafe class UnitTests
     [InlineData("5' 1/2 3\"")]
     [InlineData("5.5' 3\"")]
     [InlineData("abc")]
-    public void Parse_InvalidTextIsRejected(string text)
+    [InlineData("5 3", UnitFormat.FractionalInches)]
+    public void Parse_InvalidTextIsRejected(string text, UnitFormat format = UnitFormat.Imperial)
     {
         double valueSI = 42;
-        Assert.False(Unit(VisualUnitType.eLength, UnitFormat.Imperial).GetSIFromString(text, ref valueSI));
+        Assert.False(Unit(VisualUnitType.eLength, format).GetSIFromString(text, ref valueSI));
         Assert.Equal(42, valueSI);
     }
 

@@ -87,11 +87,21 @@ namespace Welvidex.Bim.Tools.Managed
 
         /// <summary>
         /// Reads a number in the unit's scale, with or without the scale name after it, and gives
-        /// it back in SI and as read.
+        /// it back in SI and as read. A length also reads whole feet ("12'") through the imperial parser.
         /// </summary>
         unsafe public bool ParseDecimal(string text, ref double valueSI, ref double valueVisual)
         {
             string number = text?.Trim() ?? string.Empty;
+            if (RealUnitType() == UnitTypeCs.eUnitLength && number.EndsWith("'"))
+            {
+                string textImperial = string.Empty;
+                double feetFactor = 1.0;
+                if (!ParseImperialArchitectural(number, GetPrecision(), ref valueSI, ref textImperial))
+                    return false;
+                GetMetricsFactor(ref feetFactor);
+                valueVisual = valueSI * feetFactor;
+                return true;
+            }
             string scaleName = string.Empty;
             GetScaleName(ref scaleName);
             if (scaleName.Length > 0 && number.EndsWith(scaleName))
