@@ -29,7 +29,7 @@ public static class AIAssistantLoader
     /// </summary>
     public static IAIAssistantFactory GetFactory(string pluginDirectory)
     {
-        var directory = Path.GetFullPath(pluginDirectory);
+        var directory = Path.TrimEndingDirectorySeparator(Path.GetFullPath(pluginDirectory));
         AIAssistantLoadContext context;
         lock (Contexts)
         {

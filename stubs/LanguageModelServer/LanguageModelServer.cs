@@ -3,7 +3,7 @@
 // behind the OpenAI and Azure.AI.OpenAI SDKs (chat completions, streamed or not, audio transcriptions,
 // embeddings). It is no language model: a small HTTP server on 127.0.0.1 that answers each request
 // deterministically from its content. It calls a tool the request offers when the last user text
-// names it (arguments read from "name=value" or "name: value" in that text), answers tool results with
+// names it (arguments read from "name=value" or "name: value" in that text, an array's items cut at commas), answers tool results with
 // a text that holds them, and otherwise with a text built from the last user text. Tokens are counted
 // as characters / 4. A transcription is the uploaded bytes when they are UTF-8 text, else a note of
 // their size; an embedding is a normalized hashed bag of words. Any non-empty key is accepted.
@@ -234,13 +234,19 @@ public sealed class LanguageModelServer : IAsyncDisposable
             string value = match.Groups[1].Success ? match.Groups[1].Value
                 : match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value.TrimEnd('.', '!', '?');
             string type = property?["type"]?.ToJsonString() ?? "";
-            args[name] = type.Contains("integer") && long.TryParse(value, CultureInfo.InvariantCulture, out long whole) ? JsonValue.Create(whole)
-                : type.Contains("number") && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? JsonValue.Create(number)
-                : type.Contains("boolean") && bool.TryParse(value, out bool flag) ? JsonValue.Create(flag)
-                : JsonValue.Create(value);
+            args[name] = type.Contains("array")
+                ? new JsonArray(value.Split(',', StringSplitOptions.TrimEntries).Select(item => Typed(item, property?["items"]?["type"]?.ToJsonString() ?? "")).ToArray())
+                : Typed(value, type);
         }
         return args.ToJsonString();
     }
+
+    /// <summary>A value typed as the schema's type names it; an array's items are cut at commas.</summary>
+    private static JsonNode? Typed(string value, string type)
+        => type.Contains("integer") && long.TryParse(value, CultureInfo.InvariantCulture, out long whole) ? JsonValue.Create(whole)
+            : type.Contains("number") && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? JsonValue.Create(number)
+            : type.Contains("boolean") && bool.TryParse(value, out bool flag) ? JsonValue.Create(flag)
+            : JsonValue.Create(value);
 
     private static int Tokens(string? text) => string.IsNullOrEmpty(text) ? 0 : (text.Length + 3) / 4;
 

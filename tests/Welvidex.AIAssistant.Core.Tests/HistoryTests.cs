@@ -71,10 +71,15 @@ public class HistoryTests(Servers servers)
     }
 
     [Fact]
-    public void ChartTool_WritesTheLinkTheChatControlReads()
+    public async Task ChartTool_CalledByTheModel_WritesTheLinkTheChatControlReads()
     {
-        string link = ChartGenerationTool.GenerateChart("horizontalBar", "Loads", ["A", "B"], [1.5, 2]);
+        var agent = await AgentFactoryProvider.CreateFactory(AgentTypes.Proxy).CreateAgentAsync("Charts", "Draw charts.",
+            [Microsoft.Extensions.AI.AIFunctionFactory.Create(ChartGenerationTool.GenerateChart, new Microsoft.Extensions.AI.AIFunctionFactoryOptions { Name = "generate_chart" })]);
+        var (service, answers) = Servers.Assistant(agent);
 
+        await service.SendMessageAsync("generate_chart chartType=horizontalBar title=Loads labels=\"A,B\" values=\"1.5,2\"");
+
+        string link = answers.Single()[answers.Single().IndexOf("![Loads](")..];
         Assert.StartsWith("![Loads](" + ChartUrlScheme.Prefix, link);
         var json = link[("![Loads](" + ChartUrlScheme.Prefix).Length..^(ChartUrlScheme.Suffix.Length + 1)];
         var chart = JsonSerializer.Deserialize<ChartData>(json)!;

@@ -88,6 +88,8 @@ public class StorageTests(Servers servers)
         var store = new UserStorageConnectionStore();
         Connect(store, "search-user", TimeSpan.FromHours(1));
         AddFile("search-user", "item-1", "torque.txt", "Bolt torque for M12 is 80 Nm.");
+        Connect(store, "other-user", TimeSpan.FromHours(1));
+        AddFile("other-user", "item-2", "torque.txt", "Another user's torque table.");
         var connector = new SharePointConnector(store);
 
         var found = (await connector.CoarseSearchAsync("search-user", "torque", 5, default)).Single();

@@ -27,7 +27,8 @@ public class LoaderTests
         Assert.Same(AssemblyLoadContext.Default, AssemblyLoadContext.GetLoadContext(context.LoadFromAssemblyName(new AssemblyName("Welvidex.AIAssistant.Contracts"))));
         Assert.Same(AssemblyLoadContext.Default, AssemblyLoadContext.GetLoadContext(context.LoadFromAssemblyName(new AssemblyName("System.ClientModel"))));
 
-        // A second call reuses the context.
+        // A second call reuses the context, with or without a trailing separator.
         Assert.Same(plugin, AIAssistantLoader.GetFactory(PluginDirectory).GetType().Assembly);
+        Assert.Same(plugin, AIAssistantLoader.GetFactory(PluginDirectory + Path.DirectorySeparatorChar).GetType().Assembly);
     }
 }

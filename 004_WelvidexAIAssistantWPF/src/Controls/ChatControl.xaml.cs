@@ -462,13 +462,13 @@ public partial class ChatControl : UserControl, INotifyPropertyChanged, IDisposa
             return;
         }
 
-        using var audio = _recorder.Stop();
-        _recorder.Dispose();
+        using var recorder = _recorder;
         _recorder = null;
         MicrophoneButton.IsChecked = false;
         MicrophoneButton.IsEnabled = false;
         try
         {
+            using var audio = recorder.Stop();
             await _ready;
             var text = _assistantService == null ? string.Empty : await _assistantService.TranscribeAudioAsync(audio);
             if (text.Length > 0)

@@ -315,8 +315,6 @@ namespace Welvidex.AIAssistant.WPF.Controls
 
         private void SkillCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            // The binding has set the node (and its category or children): keep the choice at once.
-            SaveSkillsIfChanged();
         }
 
         private void ManageConnectionsBtn_Click(object sender, RoutedEventArgs e)
