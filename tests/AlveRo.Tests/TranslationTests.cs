@@ -45,9 +45,12 @@ public class TranslationTests
         Assert.Equal("Abbrechen", text);
         Assert.False(translator.PivotString(2, TranslationTypeCs.Tooltip, ref text, 2));
 
-        CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+        CultureInfo.CurrentUICulture = new CultureInfo("de-AT");
         translator.ReadDatabase();
         Assert.Equal("GER", translator.GetLanguageName());
+        CultureInfo.CurrentUICulture = new CultureInfo("fr-CA");
+        translator.ReadDatabase();
+        Assert.Equal("FRA", translator.GetLanguageName());
         CultureInfo.CurrentUICulture = new CultureInfo("en-US");
         translator.ReadDatabase();
     }
@@ -65,7 +68,7 @@ public class TranslationTests
         var codes = new List<int>();
         translator.GetAvailableLanguages(names, codes);
         Assert.Equal(["DEV", "ENG", "FRA", "GER"], names);
-        Assert.Equal([0, 9, 1036, 1031], codes);
+        Assert.Equal([0, 9, 12, 7], codes);
         var progress = new List<double>();
         translator.GetLanguagesProgressState(progress);
         Assert.Equal([100.0, 75.0, 50.0, 25.0], progress);

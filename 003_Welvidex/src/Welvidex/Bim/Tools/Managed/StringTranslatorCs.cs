@@ -76,7 +76,7 @@ namespace Welvidex.Bim.Tools.Managed
 
         private static bool CreateDatabase(long translatorId, string path)
         {
-            string shipped = Path.Combine(AppContext.BaseDirectory, "Translations");
+            string shipped = Path.Combine(Path.GetDirectoryName(typeof(StringTranslatorCs).Assembly.Location), "Translations");
             string data = Path.Combine(shipped, "Translator" + translatorId + ".sql");
             if (!File.Exists(data))
                 return false;
