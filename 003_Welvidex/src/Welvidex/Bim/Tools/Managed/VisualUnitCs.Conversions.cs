@@ -98,8 +98,10 @@ namespace Welvidex.Bim.Tools.Managed
                 double feetFactor = 1.0;
                 if (!ParseImperialArchitectural(number, GetPrecision(), ref valueSI, ref textImperial))
                     return false;
+                double feetVisual = valueSI;
                 GetMetricsFactor(ref feetFactor);
-                valueVisual = valueSI * feetFactor;
+                Module1.ConvertFromSI((Unit*)pVisualUnit, &feetVisual, &feetFactor);
+                valueVisual = feetVisual;
                 return true;
             }
             string scaleName = string.Empty;
