@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Text.Json;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace AlveRo.Gui
 {
@@ -152,6 +153,9 @@ namespace AlveRo.Gui
 			try
 			{
 				var endpoint = new System.ServiceModel.EndpointAddress(serverAddress);
+				//the client resolves the host only at the first call: an unknown host name fails here, so the fallback address is tried
+				try { System.Net.Dns.GetHostAddresses(endpoint.Uri.DnsSafeHost); }
+				catch (System.Net.Sockets.SocketException) { return false; }
 				var binding = new System.ServiceModel.WSHttpBinding();
 
 				binding.Security.Mode = System.ServiceModel.SecurityMode.None;
@@ -330,10 +334,13 @@ namespace AlveRo.Gui
 				return;
 
 			remindedOnExit = true;
-			SendPendingTranslations();
+			//the exit goes on only when the sends have ended: the dispatcher runs until then
+			DispatcherFrame sending = new DispatcherFrame();
+			SendPendingTranslations().ContinueWith(t => sending.Continue = false);
+			Dispatcher.PushFrame(sending);
 		}
 
-		public static void SendPendingTranslationsOnApply()
+		public static async void SendPendingTranslationsOnApply()
 		{
 			int pending = CountPendingTranslations();
 			if (pending == 0)
@@ -341,12 +348,12 @@ namespace AlveRo.Gui
 				MessageBox.Show("There are currently no pending strings to be sent", "Welvidex Translation Assist", MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
-			SendPendingTranslations();
+			await SendPendingTranslations();
 		}
 
-		public static void SendPendingTranslationsOnDialog()
+		public static async void SendPendingTranslationsOnDialog()
 		{
-			SendPendingTranslations();
+			await SendPendingTranslations();
 		}
 
 		public static bool IsPendingTranslation(string translationText)
@@ -363,7 +370,7 @@ namespace AlveRo.Gui
 
 			return false;
 		}
-		static async void SendPendingTranslations()
+		static async Task SendPendingTranslations()
 		{
 			int nPending = CountPendingTranslations();
 			if (nPending == 0)
@@ -378,7 +385,7 @@ namespace AlveRo.Gui
 				return;
 
 			// Send all requests to the backend in a TranslationsRequest object
-			foreach (var dicItem in dicPendingTranslationsDictionaries)
+			foreach (var dicItem in dicPendingTranslationsDictionaries.ToList())
 			{
 				PendingTranslationsData data = dicItem.Value;
 				var dataMdbPath = assistedTranslators[dicItem.Key].GetDatabaseFullPath();
@@ -397,7 +404,7 @@ namespace AlveRo.Gui
 				foreach (var translationDictionary in data.dicTranslations)
 				{
 					Welvidex.Bim.Tools.Managed.TranslationTypeCs someType = translationDictionary.Key;
-					foreach (var dicItemData in translationDictionary.Value)
+					foreach (var dicItemData in translationDictionary.Value.ToList())
 					{
 						long automationId = dicItemData.Key;
 						var devTranslation = dicItemData.Value.devTranslation;
@@ -503,7 +510,8 @@ namespace AlveRo.Gui
 			string tooltipName = "tooltip" + automationId.ToString() + Path.GetExtension(pathToImage);
 
 			string serverPath = Path.Combine(serverImagesPath, tooltipName);
-			File.Copy(pathToImage, serverPath, true);
+			try { File.Copy(pathToImage, serverPath, true); }
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
 			strTranslation = strTranslation.Replace(pathToImage, Path.GetFileName(tooltipName));
 			var translator = Welvidex.Bim.Tools.Managed.StringTranslatorCs.GetInstance(translatorId);
 			translator.UpdateTranslation(Welvidex.Bim.Tools.Managed.TranslationTypeCs.SuperToolTip, automationId, strTranslation);

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Text;
 using System.Windows.Media.Media3D;
+using System.Windows.Threading;
 using System.Net.Mail;
 using System.Threading.Tasks;
 using Convert = System.Convert;
@@ -103,6 +104,9 @@ namespace AlveRo.Gui
 			try
 			{
 				var endPoint = new EndpointAddress(serverAddress);
+				// the client resolves the host only at the first call: an unknown host name fails here, so the fallback address is tried
+				try { System.Net.Dns.GetHostAddresses(endPoint.Uri.DnsSafeHost); }
+				catch (System.Net.Sockets.SocketException) { return false; }
 				var binding = new WSHttpBinding();
 				binding.Security.Mode = SecurityMode.None;
 				binding.MaxBufferPoolSize = 2147483647;
@@ -335,11 +339,14 @@ namespace AlveRo.Gui
 				return;
 
 			remindedOnExit = true;
-			SendPendingTranslations();
+			// the exit goes on only when the sends have ended: the dispatcher runs until then
+			DispatcherFrame sending = new DispatcherFrame();
+			SendPendingTranslations().ContinueWith(t => sending.Continue = false);
+			Dispatcher.PushFrame(sending);
 		}
 
 		// just starts sending without asking
-		public static void SendPendingTranslationsOnApply()
+		public static async void SendPendingTranslationsOnApply()
 		{
 			int cnt = CountPendingTranslations();
 			if (cnt == 0)
@@ -348,13 +355,13 @@ namespace AlveRo.Gui
 								 "Welvidex Translation Assist", MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
-			SendPendingTranslations();
+			await SendPendingTranslations();
 		}
 
 		// ask before sending
-		public static void SendPendingTranslationsOnDialog()
+		public static async void SendPendingTranslationsOnDialog()
 		{
-			SendPendingTranslations();
+			await SendPendingTranslations();
 		}
 
 		// check if the text is a translation that has not been sent yet
@@ -375,7 +382,7 @@ namespace AlveRo.Gui
 		}
 
 #pragma warning disable VSTHRD100
-		private static async void SendPendingTranslations()
+		private static async Task SendPendingTranslations()
 		{
 			int totalTranslations = CountPendingTranslations();
 			if (totalTranslations == 0)
@@ -391,7 +398,7 @@ namespace AlveRo.Gui
 				return;
 
 			bool bRemindError = true; // remind only once about errors on server
-            foreach (var activeTranslator in dicPendingTranslationsDictionaries)
+            foreach (var activeTranslator in dicPendingTranslationsDictionaries.ToList())
 			{
 				PendingTranslationsData translationData = activeTranslator.Value;
 
@@ -412,7 +419,7 @@ namespace AlveRo.Gui
 					TranslationTypeCs type = kvp.Key;
 					string strType = ((int)type).ToString();
 
-					foreach (KeyValuePair<long, PendingTranslation> translationKvp in kvp.Value)
+					foreach (KeyValuePair<long, PendingTranslation> translationKvp in kvp.Value.ToList())
 					{
 						long transId = translationKvp.Key;
 						string toolTip = translationKvp.Value.devTranslation;
@@ -503,7 +510,8 @@ namespace AlveRo.Gui
 
 			string strShortenedFileName = "tooltip" + automationId.ToString() + Path.GetExtension(imageFullPath);
 			string destinationPath = Path.Combine(strCombinedTranslatorPath, strShortenedFileName);
-			File.Copy(imageFullPath, destinationPath, true);
+			try { File.Copy(imageFullPath, destinationPath, true); }
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return false; }
 			// replace path in translation with a cleaned path
 			strTranslation = strTranslation.Replace(imageFullPath, Path.GetFileName(strShortenedFileName));
 			StringTranslatorCs stream = StringTranslatorCs.GetInstance(translatorId);
