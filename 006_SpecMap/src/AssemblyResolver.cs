@@ -114,6 +114,9 @@ namespace SpecMap
                         int.TryParse(receivedVer[i], out var recScore);
                         if (verScore > recScore)
                             return assembly;
+                        // A smaller leading part makes the found file older, whatever follows.
+                        if (verScore < recScore)
+                            break;
                     }
                 }
 

@@ -240,8 +240,9 @@ namespace SpecMap
                 Part part = queryResults?.NextPart();
 
                 // Each port of the first matching part becomes a port record; a port whose id
-                // equals the item's own PnPID uses the item's size record.
-                foreach (Port port in part?.Ports)
+                // equals the item's own PnPID uses the item's size record. No matching part gives
+                // no ports.
+                foreach (Port port in part?.Ports ?? Enumerable.Empty<Port>())
                 {
                     if (ProgressBarController.IsCancellationRequested)
                     {

@@ -1,4 +1,6 @@
+using System.Reflection;
 using System.Windows.Input;
+using Autodesk.ProcessPower.PartsRepository.Specification;
 using System.Xml.Serialization;
 using SpecAPI;
 using SpecAPI.MappingUtils;
@@ -200,8 +202,53 @@ public class JobTests
         Assert.Equal(["", "2.5 in", "6 in", "10 in", "(4x2) in"], sizes.Order(Comparer<string>.Create(vm.GetSortingOrder)));
 
         var paths = Setup.New<PathsDialogViewModel>();
+        var raised = new List<string>();
+        paths.PropertyChanged += (_, e) => raised.Add(e.PropertyName!);
         paths.SetPaths(Tuple.Create(Data.Source, Data.Target, new List<string> { Data.RefCatalog }));
         Assert.Equal([Data.RefCatalog], paths.LoadedCatalogsPathsModels.Select(p => p.EffectivePath));
         Assert.All(paths.LoadedCatalogsPathsModels.Append(paths.SourceSpecPathModel), p => Assert.NotNull(p.CopyPath));
+        Assert.Equal(["SourceSpecPathModel", "TargetSpecPathModel", "LoadedCatalogsPathsModels"], raised);
+    }
+
+    /// <summary>How many of this process's open files are the given one (Linux).</summary>
+    private static int OpenHandles(string file) => Directory.GetFiles("/proc/self/fd").Count(fd =>
+    {
+        try { return new FileInfo(fd).LinkTarget == file; }
+        catch (IOException) { return false; }
+    });
+
+    [Fact]
+    public void Apply_ClosesEveryCatalogItReads()
+    {
+        string catalog = Setup.Catalog("ElbowCat", new Item("Elbow", "CE", "ELBW", "ELBOW", "in", 2, 2) { Angle = "90" });
+        string template = Path.Combine(AppContext.BaseDirectory, "Resources", "SpecTemplates", "EmptySpecTemplate.pspx");
+        string target = Path.Combine(Setup.Folder, "ElbowTarget.pspx");
+        File.Copy(template, target, true);
+        File.Copy(Path.ChangeExtension(template, ".pspc"), Path.ChangeExtension(target, ".pspc"), true);
+        var parts = new Catalog().ReadCatalogFile(catalog).GetComponents();
+
+        Assert.True(FileHelper.WritePspcFile(target, parts));
+        Assert.Equal(0, OpenHandles(catalog));
+        using (var spec = PipePartSpecification.OpenSpecification(target))
+            Assert.True(FileHelper.WritePspcFile(spec, parts[0]));
+        Assert.Equal(0, OpenHandles(catalog));
+    }
+
+    [Fact]
+    public void Resolver_RefusesAFileOlderInItsMajorPart()
+    {
+        var found = typeof(FactAttribute).Assembly.GetName();
+        string path = Environment.GetEnvironmentVariable("PATH")!;
+        try
+        {
+            using var resolver = new AssemblyResolver();
+            var handler = typeof(AssemblyResolver).GetMethod("ResolveEventHandler", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            var request = new ResolveEventArgs($"{found.Name}, Version={found.Version!.Major + 1}.0.0.0, Culture=neutral, PublicKeyToken=null");
+            Assert.Null(handler.Invoke(resolver, [null, request]));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
     }
 }

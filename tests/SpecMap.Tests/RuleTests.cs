@@ -1,4 +1,6 @@
+using System.Windows.Input;
 using SpecAPI.MappingUtils;
+using SpecMap.Commands;
 using SpecMap.Utils;
 using Xunit;
 
@@ -58,5 +60,28 @@ public class RuleTests
         XmlManager.RecoverSizeMappings(item);
         Assert.Equal(metric.Ports.Select(p => p.PortId), item.SizeMappings.Select(s => s.PortIdPair));
         Assert.Equal(["4", "4", "2"], item.SizeMappings.Select(s => s.Size));
+    }
+
+    [Fact]
+    public void SizeMappings_NewItemTakesTheTargetUnitAndRecoveryStopsAtTheTargetsPorts()
+    {
+        var tee = Source.Row("R1").GetSpecComponents()[0];
+        var mapping = new MappingXmlFile();
+
+        MappingHelper.AddMappingElement(tee, Target.Row("MT").GetSpecComponents()[2], mapping);
+        Assert.Equal(["100mm", "100mm", "50mm"], mapping.Components.Items[0].SizeMappings.Select(s => s.SizePair));
+
+        var elbow = Target.Row("E9").GetSpecComponents()[0];
+        var item = new MappingItem { Source = tee, Target = elbow };
+        XmlManager.RecoverSizeMappings(item);
+        Assert.Equal(elbow.Ports.Select(p => p.PortId), item.SizeMappings.Select(s => s.PortIdPair));
+    }
+
+    [Fact]
+    public void Commands_CanExecuteParsesTheParameterAsExecuteDoes()
+    {
+        ICommand command = new MyICommand<int>(_ => { }, value => value == 42);
+
+        Assert.True(command.CanExecute("42"));
     }
 }

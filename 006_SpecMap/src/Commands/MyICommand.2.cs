@@ -43,14 +43,23 @@ namespace SpecMap.Commands
         #region ICommand Members
 
         /// <summary>
-        /// The cast throws InvalidCastException when the parameter is not a T, including null for a
-        /// value-type T.
+        /// The parameter reaches the delegate as Execute passes it: a bool, int or double command
+        /// parses another parameter from its text, and anything else unmatched gives default(T).
         /// </summary>
         bool ICommand.CanExecute(object parameter)
         {
             if (_targetCanExecuteMethod != null)
             {
-                return _targetCanExecuteMethod((T)parameter);
+                if (parameter is T param)
+                    return _targetCanExecuteMethod(param);
+                string text = parameter?.ToString();
+                if (typeof(T) == typeof(bool) && bool.TryParse(text, out bool val))
+                    return _targetCanExecuteMethod((T)(object)val);
+                if (typeof(T) == typeof(int) && int.TryParse(text, out int intVal))
+                    return _targetCanExecuteMethod((T)(object)intVal);
+                if (typeof(T) == typeof(double) && double.TryParse(text, out double doubleVal))
+                    return _targetCanExecuteMethod((T)(object)doubleVal);
+                return _targetCanExecuteMethod(default(T));
             }
 
             if (_targetExecuteMethod != null)

@@ -163,7 +163,7 @@ namespace SpecMap.Utils
                     // int.Parse throws if PnPID is not numeric, and the exception leaves the
                     // method after the spec has been disposed.
                     string filter = string.Format("PnPID={0}", PnPDatabase.ToSQLLiteral(int.Parse(specComponent.PnPID)));
-                    var catalog = (PipePartCatalog)PipePartCatalog.OpenCatalog(specComponent.FilePath);
+                    using var catalog = (PipePartCatalog)PipePartCatalog.OpenCatalog(specComponent.FilePath);
                     PartQueryResults query = catalog.SelectParts(specComponent.ClassName, filter);
 
                     CatalogPart catalogPart;
@@ -209,7 +209,7 @@ namespace SpecMap.Utils
                 return false;
 
             string filter = string.Format("PnPID={0}", PnPDatabase.ToSQLLiteral(int.Parse(specComponent.PnPID)));
-            var catalog = (PipePartCatalog)PipePartCatalog.OpenCatalog(specComponent.FilePath);
+            using var catalog = (PipePartCatalog)PipePartCatalog.OpenCatalog(specComponent.FilePath);
             PartQueryResults query = catalog.SelectParts(specComponent.ClassName, filter);
 
             CatalogPart catalogPart;

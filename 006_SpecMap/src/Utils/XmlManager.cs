@@ -180,7 +180,9 @@ namespace SpecMap.Utils
             double percent = 2.5 / item.Source.Ports.Count;
             List<SizeMapping> sizes = new List<SizeMapping>();
 
-            for (int index = 0; index < item.Source.Ports.Count; ++index)
+            // Ports are paired by index, so a source port with no target port at its index gets
+            // no size mapping.
+            for (int index = 0; index < item.Source.Ports.Count && index < item.Target.Ports.Count; ++index)
             {
                 // On cancel, any sizes built so far are discarded and SizeMappings is left as it
                 // was.
