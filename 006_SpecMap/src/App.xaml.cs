@@ -89,7 +89,7 @@ namespace SpecMap
                     MappingXmlFile xml = null;
                     try
                     {
-                        FileStream fs = new FileStream(mappingFile, FileMode.Open);
+                        using FileStream fs = new FileStream(mappingFile, FileMode.Open, FileAccess.Read);
                         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(
                             typeof(MappingXmlFile)
                         );
@@ -108,9 +108,12 @@ namespace SpecMap
                     }
 
                     // A mapping file that fails to open or deserialize has already shown its error
-                    // here; returning leaves no window open.
+                    // here; the application ends, as the main window stays hidden.
                     if (xml == null)
+                    {
+                        Current.Shutdown();
                         return;
+                    }
                     source = xml.SourceSpecProps.FullPath;
                     target = xml.TargetSpecProps.FullPath;
 
@@ -118,7 +121,7 @@ namespace SpecMap
                     _logger?.SetTargetFile(target);
 
                     // A missing source ends the application, while a missing target is recovered
-                    // by asking the user to pick one.
+                    // by asking the user to pick one; cancelling the pick ends it too.
                     if (string.IsNullOrEmpty(source) || !File.Exists(source))
                     {
                         MessageBox.Show("Source Spec is missing from the disk.");
@@ -129,7 +132,10 @@ namespace SpecMap
                     {
                         var targetResult = DialogHelper.OpenTargetSpecPicker(source, out target);
                         if (targetResult == false)
+                        {
+                            Current.Shutdown();
                             return;
+                        }
                         else
                         {
                             _logger?.SetTargetFile(target);

@@ -74,9 +74,8 @@ namespace SpecMap.Dialogs.CatalogManager
 
         public void RemoveCatalog(string catalogName)
         {
-            // Matches the first catalog whose path contains the given text, so one path that is
-            // part of another can select the wrong catalog.
-            CatalogModel catalogToRemove = _temporaryCatalogs.FirstOrDefault(cat => cat.CatalogPath.Contains(catalogName));
+            // Catalogs are unique by path, so the one with exactly this path is removed.
+            CatalogModel catalogToRemove = _temporaryCatalogs.FirstOrDefault(cat => cat.CatalogPath == catalogName);
             if (catalogToRemove != null)
             {
                 _temporaryCatalogs.Remove(catalogToRemove);

@@ -678,10 +678,15 @@ namespace SpecMap.Dialogs.MainDialog
                 return;
             }
 
+            // The session's paths, put back when the load is cancelled or fails.
+            var backupMapperPath = _fullMappingFilePath;
+            var backupSourcePath = _fullSourcePath;
+            var backupTargetPath = _fullTargetPath;
+
             try
             {
                 // Try To Find A Mapping File
-                using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(MappingXmlFile));
                     MappingXmlFile mapping = (MappingXmlFile)xmlSerializer.Deserialize(fs);
@@ -706,7 +711,6 @@ namespace SpecMap.Dialogs.MainDialog
 
                     var sourcePath = _mappingXmlFile.SourceSpecProps.FullPath;
                     var targetPath = _mappingXmlFile.TargetSpecProps.FullPath;
-                    var backupMapperPath = _fullMappingFilePath;
 
                     // check and force fix path
                     if (!FileHelper.IsCompletePairFiles(sourcePath) || !FileHelper.IsCompletePairFiles(targetPath))
@@ -725,7 +729,7 @@ namespace SpecMap.Dialogs.MainDialog
                     }
 
                     // The mapping path is set before ClearAll, so the header shows the new file
-                    // while loading. On cancel it is reset to the previous value.
+                    // while loading. On cancel or failure it is reset to the previous value.
                     _fullMappingFilePath = filePath;
                     FirePropertiesChanged(nameof(MappingFileName), nameof(FullMappingFilePath));
                     ClearAll();
@@ -733,9 +737,6 @@ namespace SpecMap.Dialogs.MainDialog
                     ProgressBarController.Start(true);
                     ProgressBarController.SetTitle("Loading mapping specs");
                     ProgressBarController.SetMaxStages(2);
-
-                    var backupSourcePath = _fullSourcePath;
-                    var backupTargetPath = _fullTargetPath;
 
                     LoadSpecData(sourcePath, isXmlLoading: true);
                     ProgressBarController.IncrementStage("", 1);
@@ -762,8 +763,24 @@ namespace SpecMap.Dialogs.MainDialog
                     FirePropertyChanged(nameof(IsAddReferenceCatalogEnabled));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed load closes the progress window and, once the session was backed up,
+                // puts it back as a cancel does.
+                ProgressBarController.Stop(false);
+                if (_oldMappingXmlFile != null)
+                {
+                    RecoverDataBackups();
+                    _selectedRow = null;
+                    _fullSourcePath = backupSourcePath;
+                    _fullTargetPath = backupTargetPath;
+                    _fullMappingFilePath = backupMapperPath;
+                    _fullSourceDirPath = !string.IsNullOrWhiteSpace(_fullSourcePath) ? Path.GetDirectoryName(_fullSourcePath) : string.Empty;
+                    _fullTargetDirPath = !string.IsNullOrWhiteSpace(_fullTargetPath) ? Path.GetDirectoryName(_fullTargetPath) : string.Empty;
+                    InitializeMainRowsActions();
+                    FirePropertiesChanged(nameof(SelectedRow), nameof(FullSourcePath), nameof(SourceFileName), nameof(FullTargetPath), nameof(TargetFileName), nameof(MappingFileName), nameof(FullMappingFilePath), nameof(PrincipalTableRows), nameof(IsAddReferenceCatalogEnabled));
+                }
+                MessageBox.Show("An error occurred while loading the file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
