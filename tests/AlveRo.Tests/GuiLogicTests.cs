@@ -35,6 +35,14 @@ public class GuiLogicTests
     }
 
     [Fact]
+    public void AlphanumComparator_SortsDigitRunsLongerThanAnInt()
+    {
+        var items = new List<string> { "log_20240115093000.txt", "log_9.txt", "log_20231231235959.txt", "id 123456789012345678901234" };
+        items.Sort(new AlphanumComparatorFastString());
+        Assert.Equal(["id 123456789012345678901234", "log_9.txt", "log_20231231235959.txt", "log_20240115093000.txt"], items);
+    }
+
+    [Fact]
     public void UnitControlText_RoundTripsThroughTheGuiUnit()
     {
         VisualUnitCs unit = UnitManagerCs.GetGuiUnitManager().GetVisualUnit(VisualUnitTypeCs.VUT_DISTANCE);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Numerics;
 
 namespace AlveRo.Gui;
 
@@ -79,9 +80,10 @@ public class AlphanumComparatorFastString : IComparer<string>
 
 			if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
 			{
-				// A digit run longer than int can hold makes int.Parse throw an OverflowException.
-				int thisNumericChunk = int.Parse(str1);
-				int thatNumericChunk = int.Parse(str2);
+				// Parsed as BigInteger, so digit runs of any length (timestamps, long ids) compare
+				// by value.
+				BigInteger thisNumericChunk = BigInteger.Parse(str1);
+				BigInteger thatNumericChunk = BigInteger.Parse(str2);
 				result = thisNumericChunk.CompareTo(thatNumericChunk);
 			}
 			else
