@@ -148,17 +148,7 @@ namespace AlveRo.Gui
         public bool Editable
         {
             get { return (bool)GetValue(EditableProperty); }
-            set
-            {
-                SetValue(EditableProperty, value);
-                // Turning editing off removes items 0 and 1; it runs each time false is set, so a
-                // second call removes two more items, whether presets or nothing at all.
-                if (!value)
-                {
-                    Items.Remove(Items.GetItemAt(0));
-                    Items.Remove(Items.GetItemAt(0));
-                }
-            }
+            set { SetValue(EditableProperty, value); }
         }
 
         /// <summary>
@@ -168,9 +158,14 @@ namespace AlveRo.Gui
         {
             var comboUnitControl = dependencyObject as ComboUnitControl;
 
-            // The property setter writes the same value back, so no further change callback fires
-            // and no loop occurs.
-            comboUnitControl.Editable = (bool)eventArgs.NewValue;
+            // Turning editing off removes the editor and the mirror item (items 0 and 1). The
+            // callback runs only when the value really changes, whether set from code or XAML, so
+            // they are removed once.
+            if (!(bool)eventArgs.NewValue)
+            {
+                comboUnitControl.Items.Remove(comboUnitControl.Items.GetItemAt(0));
+                comboUnitControl.Items.Remove(comboUnitControl.Items.GetItemAt(0));
+            }
         }
 
         private static void OnComboControlSIValueChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArgs)
@@ -526,8 +521,12 @@ namespace AlveRo.Gui
         private void OnUnitControlValueChanged(object sender, RoutedEventArgs e)
         {
             // Selects the editor so GetSIValue reads the typed value before the event goes out.
-            SelectedIndex = 0;
-            RaiseValueChangedEvent();
+            // Moving the selection runs OnSelectionChanged, which raises the event itself, so it
+            // is raised here only when the editor was already selected.
+            if (SelectedIndex == 0)
+                RaiseValueChangedEvent();
+            else
+                SelectedIndex = 0;
         }
 
         private void OnValueChanged(object sender, RoutedEventArgs e)
