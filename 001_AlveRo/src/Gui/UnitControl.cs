@@ -37,8 +37,8 @@ namespace AlveRo.Gui
         // Property SIValue to represent the SIValue, should be an double
         public double SIValue
         {
-            get;
-            set;
+            get { return (double)GetValue(SIValueProperty); }
+            set { SetValue(SIValueProperty, value); }
         }
 
         /// <summary>
@@ -71,15 +71,15 @@ namespace AlveRo.Gui
         // Property IntValue to represent the IntValue, should be an int
         public int IntValue
         {
-            get;
-            set;
+            get { return (int)GetValue(IntValueProperty); }
+            set { SetValue(IntValueProperty, value); }
         }
         
         /// <summary>
         /// Changing the type replaces the visual unit and reformats the last valid value with the
         /// new unit's scale, precision and format.
         /// </summary>
-        public static readonly DependencyProperty VisualUnitTypeCsProperty = DependencyProperty.Register("UnitControlType", typeof(VisualUnitTypeCs), typeof(UnitControl), new FrameworkPropertyMetadata(VisualUnitTypeCs.VUT_DISTANCE, new PropertyChangedCallback(OnControlTypeChanged)));
+        public static readonly DependencyProperty VisualUnitTypeCsProperty = DependencyProperty.Register("Type", typeof(VisualUnitTypeCs), typeof(UnitControl), new FrameworkPropertyMetadata(VisualUnitTypeCs.VUT_DISTANCE, new PropertyChangedCallback(OnControlTypeChanged)));
         // Property Type to represent the visual unit type of the control
         public VisualUnitTypeCs Type
         {
