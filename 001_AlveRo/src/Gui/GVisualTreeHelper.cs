@@ -26,6 +26,9 @@ namespace AlveRo.Gui {
                         foundChild = (T)child;
                         break;
                     }
+                    // A T with another name may still hold the named element inside it.
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 } else {
                     foundChild = (T)child;
                     break;
