@@ -139,8 +139,10 @@ namespace AlveRo.Gui
             }
             #endregion
             public string ttText { get; set; }
-            public string text1 { get; set; }
-            public string text2 { get; set; }
+            // Empty, like text3, until a pivot text is loaded, so rows added later (a new super
+            // tooltip) can be read by the pivot text filters.
+            public string text1 { get; set; } = string.Empty;
+            public string text2 { get; set; } = string.Empty;
             public string text3
             {
                 get { return text3Value; }
@@ -485,6 +487,9 @@ namespace AlveRo.Gui
             // The grid is filled in eight passes, four types own then four types shared, so each
             // row's Shared flag decides which translator it is later read from and written to.
             StringTranslatorCs sTrans = SharedStrings == true ? this.baseTranslator : this.translator;
+            // Without a base translator (the constructor allows it) there are no shared strings.
+            if (sTrans == null)
+                return;
 
             //iterate over the available database strings
             sTrans.InitStringsIterator(entryType);
@@ -727,6 +732,8 @@ namespace AlveRo.Gui
 
             if (baseTranslator != null)
             {
+                // Shared edits were written into the base translator, so it is re-read too.
+                baseTranslator.ReadDatabase();
                 baseTranslator.ChangePivot(pivot1LanguageName, 1);
                 baseTranslator.ChangePivot(pivot2LanguageName, 2);
             }
