@@ -12,6 +12,9 @@ namespace AlveRo.Gui
     /// </summary>
     public class ImageHelper
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Combine <see cref="BitmapImage"/> Images to draw stamp on main image.
         /// </summary>
@@ -21,7 +24,8 @@ namespace AlveRo.Gui
         static public BitmapImage CombineImages(BitmapImage mainImage, BitmapImage stampImage)
         {            
             // Convert both the images to bitmap.
-            Bitmap mainBitmap = new Bitmap(BitmapImageToBitmap(mainImage).Width, BitmapImageToBitmap(mainImage).Height);
+            Bitmap main = BitmapImageToBitmap(mainImage), stamp = BitmapImageToBitmap(stampImage);
+            Bitmap mainBitmap = new Bitmap(main.Width, main.Height);
 
             // The canvas takes the main image's size, so any part of the stamp outside it is cut
             // off.
@@ -32,22 +36,25 @@ namespace AlveRo.Gui
             // = 80.
             graphicsImage.Clear(System.Drawing.Color.Gray);
             // Draw Main image.
-            graphicsImage.DrawImage(BitmapImageToBitmap(mainImage), new System.Drawing.Point(0, 0));
+            graphicsImage.DrawImage(main, new System.Drawing.Point(0, 0));
             // Draw stamp image.
-            graphicsImage.DrawImage(BitmapImageToBitmap(stampImage), new System.Drawing.Point(0, BitmapImageToBitmap(mainImage).Height - BitmapImageToBitmap(stampImage).Height));
+            graphicsImage.DrawImage(stamp, new System.Drawing.Point(0, main.Height - stamp.Height));
 
             graphicsImage.Dispose();
-            BitmapImageToBitmap(mainImage).Dispose();
-            BitmapImageToBitmap(stampImage).Dispose();
+            main.Dispose();
+            stamp.Dispose();
 
-            // GetHbitmap creates a GDI bitmap handle that the caller of GetHbitmap owns.
+            // GetHbitmap creates a GDI bitmap handle that the caller of GetHbitmap owns, so it is
+            // deleted once copied into the BitmapSource.
             var hbitmap = mainBitmap.GetHbitmap();
+            mainBitmap.Dispose();
 
             // To create an object of System.Windows.Interop.Imaging class to convert the bitmap to BitmapSource.
             //To create an encoder object of JpegBitmapEncoder class to encode the BitmapSource in to JPEG format.
             //To create an object of memory stream class to save streaming memory.
             //To create a BitmapImage object to display the converted the bitmap image to BitmapImage.
             System.Windows.Media.Imaging.BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hbitmap);
             // Re-encoding as JPEG drops any transparency in the result.
             System.Windows.Media.Imaging.JpegBitmapEncoder jEnc = new System.Windows.Media.Imaging.JpegBitmapEncoder();
             System.IO.MemoryStream strmBmap = new System.IO.MemoryStream();
@@ -87,7 +94,7 @@ namespace AlveRo.Gui
                 // URI, and its pixels are read again from that source.
                 bitmapEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapImage.UriSource));
                 bitmapEncoder.Save(memoryStream);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(memoryStream);
+                using System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(memoryStream);
                 // GDI+ needs the source stream for a Bitmap's lifetime; the copy lets the using
                 // block dispose the stream.
                 return new System.Drawing.Bitmap(bitmap);
