@@ -110,8 +110,8 @@ namespace AlveRo.Gui
 
             object Content = headerContentPresenter.Content;
             
-            // Create enchanted header if necessary
-            if (enchantedHeader == null && Content.GetType() == typeof(string))
+            // Create enchanted header if necessary; a group without a Header has null Content.
+            if (enchantedHeader == null && Content is string)
             {
                 enchantedHeader = new GrRibbonGroupHeader((Content as string), this.TextUpdated);
                 enchantedHeader.SetButtonProperties(this.Name, DialogLauncherClick);
