@@ -25,21 +25,20 @@ public sealed class DeathNote
         Timer timer = null;
         Tuple<Timer, System.Threading.Thread> sentence = null;
 
+        // The check and the add share one lock, so two calls for the same thread cannot both
+        // pass the check.
         lock (shinigami)
         {
             sentence = deathSentences.FirstOrDefault(s => s.Item2 == thread);
-        }      
-        
-        // A thread already waiting on a timer keeps that timer, so a second call never resets or
-        // shortens the countdown.
-        if (sentence != null) return; // Already in death sentences
 
-        // Initialize timer
-        timer = new Timer() { Interval = countdown };
-        sentence = new Tuple<Timer, System.Threading.Thread>(timer, thread);
+            // A thread already waiting on a timer keeps that timer, so a second call never resets or
+            // shortens the countdown.
+            if (sentence != null) return; // Already in death sentences
 
-        lock (shinigami)
-        {
+            // Initialize timer
+            timer = new Timer() { Interval = countdown };
+            sentence = new Tuple<Timer, System.Threading.Thread>(timer, thread);
+
             deathSentences.Add(sentence);
         }
 
