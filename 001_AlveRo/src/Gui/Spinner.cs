@@ -57,8 +57,8 @@ namespace AlveRo.Gui
         {
             InitializeComponent();
             IsVisibleChanged += OnVisibleChanged;
-            // ContextIdle priority lets the animation yield to layout and input work; the interval
-            // is read once here, so later Speed changes do not alter it.
+            // ContextIdle priority lets the animation yield to layout and input work; Start reads
+            // Speed again, so later Speed changes alter the interval.
             animationTimer = new DispatcherTimer(DispatcherPriority.ContextIdle, Dispatcher)
             {
                 Interval = new TimeSpan(0, 0, 0, 0, Speed),
@@ -162,9 +162,9 @@ namespace AlveRo.Gui
                 // Invoke marshals to the UI thread so Progress can be set from a worker thread.
                 Dispatcher.Invoke(() =>
                 {
-                    // Text is shown only for 0 < progress <= 100 and the value is multiplied by
-                    // 100, so 0.42 shows "42 %"; zero, negatives and values over 100 clear it.
-                    progressBlock.Text = progress > 0 && progress <= 100 ? $"{(int)(progress*100)} %" : "";
+                    // Text is shown only for 0 < progress <= 1 and the value is multiplied by
+                    // 100, so 0.42 shows "42 %"; zero, negatives and values over 1 clear it.
+                    progressBlock.Text = progress > 0 && progress <= 1 ? $"{(int)(progress*100)} %" : "";
                     // Before the first layout ActualWidth and ActualHeight are zero, so FontSize
                     // stands in as an estimate for centring.
                     var width = progressBlock.ActualWidth > 0 ? progressBlock.ActualWidth : progressBlock.FontSize;
@@ -184,6 +184,7 @@ namespace AlveRo.Gui
             if (animationTimer == null)
                 return;
 
+            animationTimer.Interval = new TimeSpan(0, 0, 0, 0, Speed);
             animationTimer.Tick += OnAnimationTick;
             animationTimer.Start();
         }
