@@ -176,7 +176,10 @@ namespace AlveRo.Gui
 
 		private void UserControl_Unloaded( object sender, RoutedEventArgs e )
 		{
-			// Collapsing on unload means the next time the tooltip opens the delay applies again.
+			// Collapsing on unload, and stopping a timer that has not ticked yet, means the next
+			// time the tooltip opens the delay applies again; Loaded starts the timer anew.
+			if (dispatcherTimer != null)
+				dispatcherTimer.Stop();
 			Details.Visibility = Visibility.Collapsed;
 		}
 
