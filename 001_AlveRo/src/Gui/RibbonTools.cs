@@ -271,11 +271,10 @@ namespace AlveRo.Gui
 
             string groupName = string.Empty;
             if (ribbonGroup.Header != null)
-                groupName = ribbonGroup.Header.ToString();
+                groupName = GetRibbonGroupName(ribbonGroup);
 
-            // Lookup uses GetRibbonGroupName on existing groups but plain ToString on the incoming
-            // one. A group whose header is a Grid is therefore matched only by its TextBlock text
-            // on the existing side.
+            // Both sides are named by GetRibbonGroupName, so a group whose header is a Grid is
+            // matched by its TextBlock text.
             RibbonGroup mGroup = GetRibbonGroup(ribbonTab, groupName);
             // Add the new group to the ribbon tab
             if (mGroup == null)
