@@ -23,8 +23,8 @@ using Microsoft.Extensions.Logging;
 
 namespace LanguageModels;
 
-/// <summary>A request the server received: its path and body (a summary for an upload).</summary>
-public sealed record ReceivedRequest(string Path, string Body);
+/// <summary>A request the server received: its path and body (a summary for an upload), and its Authorization header.</summary>
+public sealed record ReceivedRequest(string Path, string Body, string? Authorization = null);
 
 public sealed class LanguageModelServer : IAsyncDisposable
 {
@@ -96,7 +96,7 @@ public sealed class LanguageModelServer : IAsyncDisposable
     private async Task<JsonNode> ReadJson(HttpContext ctx)
     {
         string body = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
-        _requests.Enqueue(new ReceivedRequest(ctx.Request.Path, body));
+        _requests.Enqueue(new ReceivedRequest(ctx.Request.Path, body, ctx.Request.Headers.Authorization.ToString()));
         return JsonNode.Parse(body) ?? new JsonObject();
     }
 

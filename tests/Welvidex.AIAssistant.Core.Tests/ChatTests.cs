@@ -152,4 +152,24 @@ public class ChatTests(Servers servers)
         Assert.Equal("turn on the lights", await service.TranscribeAudioAsync(audio));
         Assert.True(costs.Single().AudioInputTokens > 0);
     }
+
+    [Fact]
+    public async Task ProxyClient_TwoRequestsAtOnce_EachCarriesItsOwnToken()
+    {
+        int tokens = 0;
+        var client = new Connectors.ProxyChatClient(servers.Model.BaseUrl, () => $"token-{++tokens}");
+        Task? second = null;
+        // The first request's messages are read while it is being built: the second request starts then.
+        IEnumerable<Microsoft.Extensions.AI.ChatMessage> First()
+        {
+            second = client.GetResponseAsync("second request");
+            yield return new Microsoft.Extensions.AI.ChatMessage(ChatRole.User, "first request");
+        }
+
+        await client.GetResponseAsync(First());
+        await second!;
+
+        string? Token(string text) => servers.Model.Requests.Last(r => r.Body.Contains(text)).Authorization;
+        Assert.NotEqual(Token("first request"), Token("second request"));
+    }
 }

@@ -49,8 +49,6 @@ public sealed class ProxyChatClient : IChatClient
         ChatOptions? options = null,
         CancellationToken cancellationToken = default)
     {
-        EnsureAuth();
-
         var request = BuildPayload(chatMessages, options);
 
         using var httpRequest = new HttpRequestMessage(HttpMethod.Post, "chat/completions")
@@ -60,6 +58,7 @@ public sealed class ProxyChatClient : IChatClient
                 Encoding.UTF8,
                 "application/json")
         };
+        EnsureAuth(httpRequest);
 
         var response = await m_httpClient
             .SendAsync(httpRequest, cancellationToken);
@@ -82,8 +81,6 @@ public sealed class ProxyChatClient : IChatClient
         ChatOptions? options = null,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        EnsureAuth();
-
         var request = BuildPayload(chatMessages, options);
 
         using var httpRequest = new HttpRequestMessage(HttpMethod.Post, "chat/stream")
@@ -93,6 +90,7 @@ public sealed class ProxyChatClient : IChatClient
                 Encoding.UTF8,
                 "application/json")
         };
+        EnsureAuth(httpRequest);
 
         var response = await m_httpClient
             .SendAsync(httpRequest, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
@@ -220,10 +218,10 @@ public sealed class ProxyChatClient : IChatClient
 
     public void Dispose() => m_httpClient.Dispose();
 
-    private void EnsureAuth()
+    private void EnsureAuth(HttpRequestMessage request)
     {
         var token = m_tokenProvider();
-        m_httpClient.DefaultRequestHeaders.Authorization =
+        request.Headers.Authorization =
             new AuthenticationHeaderValue("Bearer", token);
     }
 
