@@ -85,4 +85,38 @@ public class RuleTests
         Assert.EndsWith("[… 5 more characters cut]", ((FunctionResultContent)truncated[0].Contents[0]).Result!.ToString());
         Assert.Equal(longText, ((FunctionResultContent)toolResult.Contents[0]).Result);
     }
+
+    /// <summary>Streams one usage per tool-calling round, as a client that calls tools itself does.</summary>
+    private sealed class TwoRoundsClient : IChatClient
+    {
+        public Task<ChatResponse> GetResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, CancellationToken cancellationToken = default)
+            => throw new NotSupportedException();
+        public async IAsyncEnumerable<ChatResponseUpdate> GetStreamingResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            await Task.Yield();
+            yield return new ChatResponseUpdate(ChatRole.Assistant, [new UsageContent(new UsageDetails { InputTokenCount = 10, OutputTokenCount = 5 })]);
+            yield return new ChatResponseUpdate(ChatRole.Assistant, [new UsageContent(new UsageDetails { InputTokenCount = 20, OutputTokenCount = 7 })]);
+        }
+        public object? GetService(Type serviceType, object? serviceKey = null) => null;
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public async Task TokenTracking_AddsEveryUsageOfAStreamedResponse()
+    {
+        var client = new Core.Observability.TokenTrackingChatClient(new TwoRoundsClient(), "ada", "model");
+        var reported = new List<Core.Observability.TokenUsageReportedEventArgs>();
+        EventHandler<Core.Observability.TokenUsageReportedEventArgs> handler = (sender, e) => { if (sender == client) reported.Add(e); };
+        Core.Observability.TokenTrackingChatClient.TokenUsageReported += handler;
+        try
+        {
+            await foreach (var _ in client.GetStreamingResponseAsync("count")) { }
+        }
+        finally
+        {
+            Core.Observability.TokenTrackingChatClient.TokenUsageReported -= handler;
+        }
+
+        Assert.Equal((30L, 12L), (reported.Single().InputTokens, reported.Single().OutputTokens));
+    }
 }

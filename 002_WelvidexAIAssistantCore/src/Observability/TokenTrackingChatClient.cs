@@ -64,9 +64,9 @@ internal sealed class TokenTrackingChatClient : IChatClient
 
                     if (content is UsageContent usage && usage.Details is not null)
                     {
-                        inputTokens = usage.Details.InputTokenCount ?? inputTokens;
-                        outputTokens = usage.Details.OutputTokenCount ?? outputTokens;
-                        cachedInputTokens = usage.Details.CachedInputTokenCount ?? cachedInputTokens;
+                        inputTokens += usage.Details.InputTokenCount ?? 0;
+                        outputTokens += usage.Details.OutputTokenCount ?? 0;
+                        cachedInputTokens += usage.Details.CachedInputTokenCount ?? 0;
                     }
                 }
             }
