@@ -113,6 +113,7 @@ public class StorageTests(Servers servers)
 
         Assert.Equal(2, System.Text.Json.JsonDocument.Parse(answer).RootElement.GetArrayLength());
         Assert.Contains("chapter 3", answer);
+        Assert.Single(System.Text.Json.JsonDocument.Parse(await rag.QueryAsync("rag-user", "anchors", topResults: 1)).RootElement.EnumerateArray());
         Assert.Contains("No active storage connections", await rag.QueryAsync("nobody", "anchors"));
     }
 
@@ -158,5 +159,39 @@ public class StorageTests(Servers servers)
         string request = servers.Model.LastRequest("chat/completions")!.Body;
         Assert.Contains("Bolting.pdf", request);
         Assert.Contains("70 percent of proof load", request);
+    }
+
+    [Fact]
+    public async Task FileInASiteLibrary_IsFetchedFromThatLibrary()
+    {
+        var store = new UserStorageConnectionStore();
+        Connect(store, "site-user", TimeSpan.FromHours(1));
+        servers.Storage.AddSite("site-1", "Engineering", "engineering-drive");
+        servers.Storage.AddFile("engineering-drive", "eng-1", "gaskets.txt", Encoding.UTF8.GetBytes("Flange gasket seating stress."), DateTimeOffset.UtcNow);
+        var connector = new SharePointConnector(store);
+
+        var found = (await connector.CoarseSearchAsync("site-user", "gasket", 5, default)).Single();
+
+        using var content = new StreamReader(await connector.FetchContentAsync("site-user", found.FileId!, default));
+        Assert.Equal("Flange gasket seating stress.", await content.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task Discovery_AfterTheTokenExpired_RefreshesItFirst()
+    {
+        var store = new UserStorageConnectionStore();
+        servers.Storage.TokenLifetime = TimeSpan.FromHours(-1);
+        try
+        {
+            Connect(store, "discover-user", TimeSpan.FromHours(-1));
+        }
+        finally
+        {
+            servers.Storage.TokenLifetime = TimeSpan.FromHours(1);
+        }
+
+        var found = await new SharePointConnector(store).DiscoverResourcesAsync("discover-user", default);
+
+        Assert.Contains(found.Resources, r => r.Type == "Drive" && r.Id == "discover-user-drive");
     }
 }

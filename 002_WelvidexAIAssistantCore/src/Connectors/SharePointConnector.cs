@@ -215,7 +215,7 @@ public class SharePointConnector : IStorageConnector
 
     public async Task<DiscoveryResult> DiscoverResourcesAsync(string userId, CancellationToken ct)
     {
-        var connection = _connectionStore.Get(userId, SourceType);
+        var connection = await GetValidConnectionAsync(userId, ct).ConfigureAwait(false);
         if (connection == null)
             throw new InvalidOperationException("No SharePoint connection found. Please connect first.");
 

@@ -103,7 +103,7 @@ public class OnDemandRagService
         // 5. Return the best chunks, sorted by score
         var topChunks = allChunks
             .OrderByDescending(c => c.Score)
-            .Take(_maxChunksToReturn)
+            .Take(Math.Min(_maxChunksToReturn, topResults))
             .ToList();
 
         return FormatResults(topChunks);
