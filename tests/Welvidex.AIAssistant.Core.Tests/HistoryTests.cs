@@ -117,4 +117,11 @@ public class HistoryTests(Servers servers)
         Assert.False(File.Exists(old));
         Assert.True(File.Exists(recent));
     }
+
+    [Fact]
+    public void Translator_KeepsTheLanguageItIsGiven()
+    {
+        AssistantTranslator.InitStringTranslator((int)TranslatorId.eUpdaterCore, 1036);
+        Assert.Equal(1036, AssistantTranslator.LangCode);
+    }
 }

@@ -26,7 +26,7 @@ public class AssistantTranslator
             Translator = TranslatorFactory.CreateMultiLanguageTranslator();
         }
 
-        _ = AssistantTranslator.SetAssitantLanguage(GetLanguage());
+        _ = AssistantTranslator.SetAssitantLanguage(LangCode);
     }
 
     public static bool SetAssitantLanguage(int selectedLangCode)
