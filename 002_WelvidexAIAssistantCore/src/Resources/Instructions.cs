@@ -187,6 +187,7 @@ namespace Welvidex.AIAssistant.Core.Resources
             Skills are invoked through deterministic tool wrappers that can be executed from your context.
 
             ## Available skills
+
             """ + (sb.Length > 0
                     ? sb.ToString().TrimEnd()
                     : "                (no skills registered)") + """

@@ -50,6 +50,8 @@ public class ChunkingService
 				Text = chunkText,
 				ChunkIndex = chunkIndex++
 			});
+
+			if (i + length >= text.Length) break;
 		}
 
 		return chunks;

@@ -56,6 +56,7 @@ namespace Welvidex.AIAssistant.Core.Services
                 if (info.Length < MaxFileSizeBytes) return;
 
                 var rolled = $"--- Log rolled at {DateTime.Now:O} (file exceeded {MaxFileSizeBytes / (1024 * 1024)} MB) ---{Environment.NewLine}";
+                File.Move(_logFilePath, _logFilePath + ".old", overwrite: true);
                 File.AppendAllText(_logFilePath, rolled, Encoding.UTF8);
             }
             catch
