@@ -240,16 +240,9 @@ namespace TelraNia
                 return null;
             }
 
-            // The API key is added to the default headers only for the token call; clearing first
-            // drops any other default headers too.
-            http.DefaultRequestHeaders.Clear();
-            http.DefaultRequestHeaders.Add(X_Api_Key, apiKey);
-
+            // The API key goes on the token request alone (see GetJwtTokenAsync), not on the shared
+            // client's default headers, so requests sent by other threads meanwhile never carry it.
             var jwtToken = GetJwtTokenAsync(clientId, appId).GetAwaiter().GetResult();
-
-            // Removing the key afterwards keeps it off later requests, but because the headers are
-            // shared, requests sent by other threads meanwhile also carry it.
-            http.DefaultRequestHeaders.Remove(X_Api_Key);
 
             return jwtToken;
         }
@@ -267,7 +260,14 @@ namespace TelraNia
             {
                 var payload = new AuthPayload { ClientId = clientId, AppId = appId };
 
-                var message = await http.PostAsJsonAsync(baseUrl + "/api/auth/token", payload).ConfigureAwait(false);
+                var request = new HttpRequestMessage(HttpMethod.Post, baseUrl + "/api/auth/token")
+                {
+                    Content = JsonContent.Create(payload)
+                };
+
+                request.Headers.Add(X_Api_Key, apiKey);
+
+                var message = await http.SendAsync(request).ConfigureAwait(false);
 
                 // A null response and a failure status are both turned into null.
                 if (message?.IsSuccessStatusCode != true)

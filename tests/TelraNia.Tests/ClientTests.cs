@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using TelraNia;
 using TelraNiaApi;
 using Xunit;
@@ -106,6 +107,37 @@ public class ClientTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
+    public void GetJwtToken_KeepsTheApiKeyOffRequestsSentMeanwhile()
+    {
+        // Seen through the HTTP client's diagnostics: path -> whether the request carried the key.
+        var carriedKey = new Dictionary<string, bool>();
+        var subscriptions = new List<IDisposable>();
+        subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+        {
+            if (listener.Name != "HttpHandlerDiagnosticListener") return;
+            subscriptions.Add(listener.Subscribe(new Observer<KeyValuePair<string, object?>>(e =>
+            {
+                if (e.Key != "System.Net.Http.HttpRequestOut.Start") return;
+                var request = (HttpRequestMessage)e.Value!.GetType().GetProperty("Request")!.GetValue(e.Value)!;
+                carriedKey[request.RequestUri!.AbsolutePath] = request.Headers.Contains("X-Api-Key");
+                // An upload from another caller while the token request is on its way.
+                if (request.RequestUri.AbsolutePath == "/api/auth/token")
+                    UploaderClient.SendFileContent("meanwhile", "f.json", "{}", _f.Token);
+            })));
+        })));
+        try
+        {
+            Assert.NotNull(UploaderClient.GetJwtToken("client-1", "app-1"));
+        }
+        finally
+        {
+            subscriptions.ForEach(s => s.Dispose());
+        }
+        Assert.True(carriedKey["/api/auth/token"]);
+        Assert.False(carriedKey["/api/blob/upload-content"]);
+    }
+
+    [Fact]
     public void RefusedApiKey_GivesNoToken_AndNoUpload()
     {
         string token = "old";
@@ -131,4 +163,11 @@ public class ClientTests : IClassFixture<ServerFixture>
         Assert.False(UploaderClient.SendFileFromDisk("drawings", "x.dwg", Path.Combine(_folder, "absent.bin"), _f.Token));
         Assert.False(_f.Server.Blobs.ContainsKey("drawings/x.dwg"));
     }
+}
+
+file sealed class Observer<T>(Action<T> onNext) : IObserver<T>
+{
+    public void OnNext(T value) => onNext(value);
+    public void OnError(Exception error) { }
+    public void OnCompleted() { }
 }
