@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -196,7 +197,7 @@ namespace Welvidex.AIAssistant.Translations
       _translators = new Dictionary<TranslatorId, ITranslator>();
       
       // Initialize with Core database
-      var coreDbContext = _coreDbContextFactory.CreateDbContext(Array.Empty<string>());
+      using var coreDbContext = _coreDbContextFactory.CreateDbContext(Array.Empty<string>());
       _translators[TranslatorId.eUpdaterCore] = new EfTranslator(coreDbContext, languageId);
     }
 
@@ -226,14 +227,15 @@ namespace Welvidex.AIAssistant.Translations
 
     private readonly Func<TranslationDbContext> _dbContextFactory;
     private readonly CultureToLanguageMapper _cultureMapper;
-    private readonly Dictionary<LanguageId, ITranslator> _translatorsByLanguage;
+    // Read outside the lock on the fast path, so it must be safe against the write made under it.
+    private readonly ConcurrentDictionary<LanguageId, ITranslator> _translatorsByLanguage;
     private readonly object _cacheLock = new object();
 
     public MultiLanguageEfTranslator(Func<TranslationDbContext> dbContextFactory, CultureToLanguageMapper cultureMapper)
     {
       _dbContextFactory = dbContextFactory;
       _cultureMapper = cultureMapper;
-      _translatorsByLanguage = new Dictionary<LanguageId, ITranslator>();
+      _translatorsByLanguage = new ConcurrentDictionary<LanguageId, ITranslator>();
     }
 
     public void StaticTranslateString(string defaultTranslation, ref string translatedString)
@@ -262,7 +264,8 @@ namespace Welvidex.AIAssistant.Translations
         if (_translatorsByLanguage.TryGetValue(languageId, out var lockTranslator))
           return lockTranslator;
 
-        var dbContext = _dbContextFactory();
+        // The translator copies its strings while it is made, so the context is released right after.
+        using var dbContext = _dbContextFactory();
         var translator = new EfTranslator(dbContext, languageId);
         
         _translatorsByLanguage[languageId] = translator;
