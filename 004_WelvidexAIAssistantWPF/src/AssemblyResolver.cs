@@ -96,7 +96,7 @@ public sealed class AssemblyResolver: IDisposable
             var foundAssemblyVersion = eventAssemblyName?.Version?.ToString() ?? string.Empty;
 
             var eventAssemblyVersion = assemblyInfo[1]
-                .Substring(0, 9);
+                .Substring(assemblyInfo[1].IndexOf('=') + 1);
 
             if (!foundAssemblyVersion.Equals(eventAssemblyVersion)
                 && assemblyName != "Newtonsoft.Json"

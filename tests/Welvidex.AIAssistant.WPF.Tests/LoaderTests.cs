@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.Loader;
 using Welvidex.AIAssistant.Contracts;
 using Welvidex.AIAssistant.Loader;
@@ -30,5 +31,22 @@ public class LoaderTests
         // A second call reuses the context, with or without a trailing separator.
         Assert.Same(plugin, AIAssistantLoader.GetFactory(PluginDirectory).GetType().Assembly);
         Assert.Same(plugin, AIAssistantLoader.GetFactory(PluginDirectory + Path.DirectorySeparatorChar).GetType().Assembly);
+    }
+
+    [Fact]
+    public void TheResolverLoadsTheRequestedVersionFromAnAddedFolder()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var name = new AssemblyName("Welvidex.ResolverProbe") { Version = new Version(1, 2, 3, 4) };
+        var builder = new PersistedAssemblyBuilder(name, typeof(object).Assembly);
+        builder.DefineDynamicModule(name.Name!);
+        builder.Save(Path.Combine(folder, "Welvidex.ResolverProbe.dll"));
+        var path = Environment.GetEnvironmentVariable("PATH");
+        using (var resolver = new AssemblyResolver())
+        {
+            resolver.AddPath(folder);
+            Assert.Equal(Path.Combine(folder, "Welvidex.ResolverProbe.dll"), Assembly.Load(name.FullName).Location);
+        }
+        Environment.SetEnvironmentVariable("PATH", path);
     }
 }
