@@ -300,7 +300,7 @@ internal sealed class ChartControl : Border
         var minVal = data.Values.Min();
         if (maxVal <= minVal) maxVal = minVal + 1;
         var range = maxVal - minVal;
-        minVal = Math.Max(0, minVal - range * 0.1);
+        minVal = minVal < 0 ? minVal - range * 0.1 : Math.Max(0, minVal - range * 0.1);
         maxVal = maxVal + range * 0.1;
 
         var plotL = chartX + AxisLabelW;
@@ -366,11 +366,11 @@ internal sealed class ChartControl : Border
     {
         if (string.IsNullOrWhiteSpace(hex)) return DefaultPalette[0];
         hex = hex.TrimStart('#');
-        if (hex.Length == 6)
+        if (hex.Length == 6
+            && byte.TryParse(hex.Substring(0, 2), NumberStyles.HexNumber, null, out var r)
+            && byte.TryParse(hex.Substring(2, 2), NumberStyles.HexNumber, null, out var g)
+            && byte.TryParse(hex.Substring(4, 2), NumberStyles.HexNumber, null, out var b))
         {
-            var r = byte.Parse(hex.Substring(0, 2), NumberStyles.HexNumber);
-            var g = byte.Parse(hex.Substring(2, 2), NumberStyles.HexNumber);
-            var b = byte.Parse(hex.Substring(4, 2), NumberStyles.HexNumber);
             return Color.FromRgb(r, g, b);
         }
         return DefaultPalette[0];
