@@ -54,7 +54,7 @@ internal static class ConfigAdapter
                     continue;
                 }
 
-                registerMethod.Invoke(coreConfig, [agent]);
+                registerMethod.Invoke(coreConfig, BindingFlags.DoNotWrapExceptions, null, [agent], null);
             }
             catch (InvalidOperationException)
             {
