@@ -47,7 +47,7 @@ namespace Welvidex.AIAssistant.WPF.Controls
         {
             this.Name = name;
             this._isCategory = isCategory;
-            this.Description = (description ?? string.Empty).Replace("{", "{{");
+            this.Description = description ?? string.Empty;
             this.DisplayName = displayName ?? name;
         }
 

@@ -295,7 +295,9 @@ public class ToolStepViewModel : INotifyPropertyChanged
         name.IndexOf("agent_", StringComparison.OrdinalIgnoreCase) >= 0;
 
     private static bool ContainsWord(string haystack, string word) =>
-        haystack.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0;
+        SplitPascalCase(haystack.Replace('_', ' ').Replace('-', ' '))
+            .Split(' ', StringSplitOptions.RemoveEmptyEntries)
+            .Contains(word, StringComparer.OrdinalIgnoreCase);
 
     private static string StripLeadingActionWord(string subject)
     {
