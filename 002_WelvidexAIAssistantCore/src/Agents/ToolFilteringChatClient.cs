@@ -34,7 +34,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             _widenedSelectedTools = Math.Max(_maxSelectedTools + 2, _maxSelectedTools * 2);
         }
 
-        public override Task<ChatResponse> GetResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, CancellationToken cancellationToken = default)
+        public override async Task<ChatResponse> GetResponseAsync(IEnumerable<ChatMessage> messages, ChatOptions? options = null, CancellationToken cancellationToken = default)
         {
             var effectiveOptions = options ?? new ChatOptions();
             var toolsSelectionBefore = effectiveOptions.Tools;
@@ -42,7 +42,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             effectiveOptions.Tools = SelectTools(messages, effectiveOptions.Tools);
             try
             {
-                return base.GetResponseAsync(messages, effectiveOptions, cancellationToken);
+                return await base.GetResponseAsync(messages, effectiveOptions, cancellationToken).ConfigureAwait(false);
             }
             finally
             {
