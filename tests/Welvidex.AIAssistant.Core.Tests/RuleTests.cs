@@ -15,6 +15,18 @@ public abstract class Shape { }
 public sealed class Circle : Shape { public double Radius { get; set; } }
 public sealed class Rectangle : Shape { public double SideLength { get; set; } }
 
+[JsonPolymorphic(TypeDiscriminatorPropertyName = "kind")]
+[JsonDerivedType(typeof(Bolt), 1)]
+public abstract class Part { }
+public enum BoltGrade { Grade46, Grade88 }
+public sealed class ThreadSpec { public int PitchMicrons { get; set; } }
+public sealed class Bolt : Part
+{
+    public BoltGrade Grade { get; set; }
+    public List<int> Lengths { get; set; } = [];
+    public ThreadSpec? Thread { get; set; }
+}
+
 public class RuleTests
 {
     private sealed class EchoClient : IChatClient
@@ -84,5 +96,33 @@ public class RuleTests
         Assert.Equal("short|" + longText[..TruncatingChatClient.MaxCharacters] + "\n[… 5 more characters cut]", answer.Text);
         Assert.EndsWith("[… 5 more characters cut]", ((FunctionResultContent)truncated[0].Contents[0]).Result!.ToString());
         Assert.Equal(longText, ((FunctionResultContent)toolResult.Contents[0]).Result);
+    }
+
+    private static string Describe(Part part) => part is Bolt b ? $"{b.Grade} {string.Join(",", b.Lengths)} {b.Thread?.PitchMicrons}" : "?";
+
+    private static JsonElement BoltSchema(AIFunction function)
+        => function.JsonSchema.GetProperty("properties").GetProperty("part").GetProperty("anyOf")[0].GetProperty("properties");
+
+    [Fact]
+    public async Task ToolArguments_IntegerDiscriminator_IsAdvertisedAsANumber()
+    {
+        var function = new WelvidexAITool((Func<Part, string>)Describe, "describe", "Describe a part").CreateAIFunction();
+        Assert.Equal(JsonValueKind.Number, BoltSchema(function).GetProperty("kind").GetProperty("const").ValueKind);
+
+        var arguments = new AIFunctionArguments { ["part"] = JsonDocument.Parse("""{"kind":1,"grade":1}""").RootElement };
+        Assert.StartsWith("Grade88", ((JsonElement)(await function.InvokeAsync(arguments))!).GetString());
+    }
+
+    [Fact]
+    public async Task ToolArguments_EnumListAndObjectProperties_AreAdvertisedAsTheyAreRead()
+    {
+        var function = new WelvidexAITool((Func<Part, string>)Describe, "describe", "Describe a part").CreateAIFunction();
+        var bolt = BoltSchema(function);
+        Assert.Equal("integer", bolt.GetProperty("grade").GetProperty("type").GetString());
+        Assert.Equal("array", bolt.GetProperty("lengths").GetProperty("type").GetString());
+        Assert.True(bolt.GetProperty("thread").GetProperty("properties").TryGetProperty("pitch-microns", out _));
+
+        var arguments = new AIFunctionArguments { ["part"] = JsonDocument.Parse("""{"kind":1,"grade":1,"lengths":[40,60],"thread":{"pitch-microns":1750}}""").RootElement };
+        Assert.Equal("Grade88 40,60 1750", ((JsonElement)(await function.InvokeAsync(arguments))!).GetString());
     }
 }

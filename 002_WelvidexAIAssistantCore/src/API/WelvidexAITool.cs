@@ -189,7 +189,8 @@ namespace Welvidex.AIAssistant.Core.API
                 var discStr = discValue?.ToString();
                 if (discStr == null) continue;
 
-                var schema = BuildVariantSchema(derivedType, discriminatorProp, discStr);
+                // An integer discriminator is read as a JSON number (BuildPolymorphicOptions).
+                var schema = BuildVariantSchema(derivedType, discriminatorProp, discValue is int discInt ? JsonValue.Create(discInt) : JsonValue.Create(discStr));
                 anyOfArray.Add(schema);
             }
 
@@ -208,12 +209,12 @@ namespace Welvidex.AIAssistant.Core.API
         /// along the type hierarchy, most-derived first, skipping those marked [JsonIgnore].
         /// </summary>
         private static JsonObject BuildVariantSchema(Type derivedType,
-            string discriminatorProp, string discriminatorValue)
+            string discriminatorProp, JsonValue discriminatorValue)
         {
             var prop = new JsonObject();
             prop[discriminatorProp] = new JsonObject
             {
-                ["const"] = JsonValue.Create(discriminatorValue)
+                ["const"] = discriminatorValue
             };
 
             // Walk the full type hierarchy, most-derived first.
@@ -238,6 +239,9 @@ namespace Welvidex.AIAssistant.Core.API
             return result;
         }
 
+        // The naming of BuildPolymorphicOptions, under which the properties' values are read.
+        private static readonly JsonSerializerOptions s_propertySchemaOptions = new() { TypeInfoResolver = new DefaultJsonTypeInfoResolver(), PropertyNamingPolicy = JsonNamingPolicy.KebabCaseLower };
+
         private static JsonNode GetTypeSchema(System.Type t)
         {
             var underlying = Nullable.GetUnderlyingType(t);
@@ -250,7 +254,11 @@ namespace Welvidex.AIAssistant.Core.API
                 : (effectiveType == typeof(int) || effectiveType == typeof(long) || effectiveType == typeof(short)
                     || effectiveType == typeof(uint) || effectiveType == typeof(ulong) || effectiveType == typeof(ushort)
                     || effectiveType == typeof(byte)) ? "integer"
-                : "string";
+                : null;
+
+            // Enums, lists and nested objects: the schema of the names and values the arguments are read with.
+            if (typeName == null)
+                return JsonNode.Parse(AIJsonUtilities.CreateJsonSchema(t, serializerOptions: s_propertySchemaOptions).GetRawText());
 
             if (isNullable)
             {
