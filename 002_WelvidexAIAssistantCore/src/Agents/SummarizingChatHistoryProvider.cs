@@ -160,7 +160,7 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
         }
 
         // 1. Compress conversation history if exceeded token limit
-        if (needsCompression && _extractionService != null)
+        if (needsCompression && _summarizationClient != null)
         {
             await CompressHistoryAsync(cancellationToken).ConfigureAwait(false);
         }
@@ -300,12 +300,13 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
 
             lock (_bufferLock)
             {
-                var recentWindowStart = _conversationHistory.Count - 10;
-                if (recentWindowStart > 0)
+                // Only the summarized messages go, and only while they still lead the history
+                // (a new chat or a restore may have replaced it during the request).
+                if (_conversationHistory.Take(toSummarize.Count).SequenceEqual(toSummarize))
                 {
-                    _conversationHistory.RemoveRange(0, recentWindowStart);
+                    _conversationHistory.RemoveRange(0, toSummarize.Count);
+                    _conversationSummary = newSummary;
                 }
-                _conversationSummary = newSummary;
             }
         }
         catch (Exception)
