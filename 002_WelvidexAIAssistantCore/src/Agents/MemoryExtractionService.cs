@@ -1,4 +1,5 @@
 using Microsoft.Extensions.AI;
+using Welvidex.AIAssistant.Core.Resources;
 
 using System;
 using System.Collections.Generic;
@@ -71,6 +72,7 @@ public class MemoryExtractionService
 
         List<ChatMessage> messages =
         [
+            new ChatMessage(ChatRole.System, Instructions.ExtractionSystemPrompt),
             new ChatMessage(ChatRole.User, userPrompt)
         ];
 
@@ -83,7 +85,8 @@ public class MemoryExtractionService
         string? extractedResults = response?.Text?.Trim();
 
         if (string.IsNullOrEmpty(extractedResults)
-            || extractedResults.Equals("NONE", StringComparison.OrdinalIgnoreCase))
+            || extractedResults.Equals("NONE", StringComparison.OrdinalIgnoreCase)
+            || extractedResults.Equals("(no memories)", StringComparison.OrdinalIgnoreCase))
         {
             // No changes extracted — keep existing memories unchanged
             return existingMemoryText;
