@@ -219,8 +219,8 @@ internal sealed class OrchestratorAgentDelegates
     /// early after consulting search results.
     /// </summary>
     private static readonly Regex PrematureStopPattern = new(
-        @"\b(now let me|i['’]?m going to|let me|i need to|i should|i ['’]?ll)\b[^.?!]{0,80}\s*$",
-        RegexOptions.Compiled);
+        @"\b(now let me|i['’]?m going to|let me|i need to|i should|i['’]?ll)\b[^.?!]{0,80}\s*$",
+        RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
     private static bool DetectPrematureStop(string responseText)
     {
@@ -326,7 +326,8 @@ internal sealed class OrchestratorAgentDelegates
         if (_activeWorkers.Count <= MaxSessions)
             return;
 
-        var keysToRemove = _activeWorkers.Keys
+        // Oldest first: the dictionary's own order is arbitrary.
+        var keysToRemove = _activeWorkers.OrderBy(pair => pair.Value.CreatedAt).Select(pair => pair.Key)
             .Take(_activeWorkers.Count - MaxSessions)
             .ToList();
         foreach (var key in keysToRemove)

@@ -17,6 +17,9 @@ internal sealed class WorkerSession : IDisposable
 
     public string WorkerId { get; } = "worker-" + Guid.NewGuid().ToString("N")[..8];
 
+    /// <summary>When the worker was spawned (<see cref="Stopwatch"/> ticks), to evict the oldest first.</summary>
+    public long CreatedAt { get; } = Stopwatch.GetTimestamp();
+
     public event EventHandler<ToolCallStartedEventArgs>? ToolCallStarted;
     public event EventHandler<ToolCallCompletedEventArgs>? ToolCallCompleted;
 
