@@ -233,7 +233,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             var orchChatClient = new Microsoft.Extensions.AI.ChatClientBuilder(
                 azureClient.GetChatClient(_modelId).AsIChatClient())
                 .Use(inner => new TokenTrackingChatClient(inner, _userId, _modelId))
-                .ConfigureOptions(options => options.Instructions = "keyword_extractor_v5")
+                .ConfigureOptions(options => options.Instructions = WelvidexSystemMessages.KeywordExtractor)
                 .Build();
 
             var orchUserStorageContextProvider = TryCreateUserStorageContextProvider(orchChatClient);
@@ -458,7 +458,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             if (!string.IsNullOrWhiteSpace(configured)) roots.Add(configured);
 
             var defaultProgramData = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles),
+                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     "Welvidex",
                     "AI Assistant",
                     "skills");

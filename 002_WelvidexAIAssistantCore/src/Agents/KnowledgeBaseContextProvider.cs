@@ -60,6 +60,7 @@ internal sealed class KnowledgeBaseContextProvider : AIContextProvider
         }
         catch (Exception ex)
         {
+            LoggingService.Instance.Log("KnowledgeBase", "Search failed, answering without sources: " + ex.Message);
             return new AIContext();
         }
     }
