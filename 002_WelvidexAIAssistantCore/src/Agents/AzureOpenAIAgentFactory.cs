@@ -139,8 +139,8 @@ namespace Welvidex.AIAssistant.Core.Agents
                 .Build();
 
             summarizingChatHistoryProvider = new SummarizingChatHistoryProvider(
-                 chatClient: chatClientKw,
-                 summarizationClient: keywordModelClient,
+                 chatClient: keywordModelClient,
+                 summarizationClient: chatClientKw,
                  null,               // default user
                  checkpointInterval: 10,
                  maxHistoryTokens: 5000
