@@ -242,9 +242,7 @@ namespace TelraNia
 
             // The API key goes on the token request alone (see GetJwtTokenAsync), not on the shared
             // client's default headers, so requests sent by other threads meanwhile never carry it.
-            var jwtToken = GetJwtTokenAsync(clientId, appId).GetAwaiter().GetResult();
-
-            return jwtToken;
+            return GetJwtTokenAsync(clientId, appId).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -267,16 +265,16 @@ namespace TelraNia
 
                 request.Headers.Add(X_Api_Key, apiKey);
 
-                var message = await http.SendAsync(request).ConfigureAwait(false);
+                var response = await http.SendAsync(request).ConfigureAwait(false);
 
                 // A null response and a failure status are both turned into null.
-                if (message?.IsSuccessStatusCode != true)
+                if (response?.IsSuccessStatusCode != true)
                 {
                     return null;
                 }
 
-                var response = await message.Content.ReadFromJsonAsync<AuthTokenResponse>();
-                return response?.Token;
+                var result = await response.Content.ReadFromJsonAsync<AuthTokenResponse>();
+                return result?.Token;
             }
             catch
             {
