@@ -453,7 +453,7 @@ namespace AlveRo.Gui
 								translationResp.Responses[0].Error != null)
 						{
 							var error = translationResp.Responses[0].Error;
-							MessageBox.Show(error.Detail ?? "?" ?? "", error.Type ?? "Error");
+							MessageBox.Show(error.Detail ?? "?", error.Type ?? "Error");
 						}
 
 						if (!isCurrentTranslationHandled && showDetailsAboutErrors)
