@@ -12,7 +12,7 @@ partial class Module1
     /// "3/4\"", "-2'"), gives the value in metres and writes it back in the given format.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool bie(Unit* _This, std.wstring* strText, int nPrecision, double* dfValueSI, std.wstring* strTextVisualisation, UnitFormat format)
+    internal unsafe static bool ParseImperialInFormat(Unit* _This, std.wstring* strText, int nPrecision, double* dfValueSI, std.wstring* strTextVisualisation, UnitFormat format)
     {
         std.wstring text = default;
         try
@@ -77,7 +77,7 @@ partial class Module1
     }
 
     /// <summary>Assigns a managed string to a native one.</summary>
-    internal unsafe static void blg(string text, std.wstring* strText) => strText->assign(text);
+    internal unsafe static void AssignString(string text, std.wstring* strText) => strText->assign(text);
 
     private static unsafe readonly long* protectionSlot = (long*)NativeMemory.AllocZeroed(sizeof(long));
 

@@ -52,7 +52,7 @@ partial class Module1
       [Out] double* dfValueSI,
       [Out] std.wstring* strTextVisualisation)
     {
-        return Module1.bie(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.Imperial);
+        return Module1.ParseImperialInFormat(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.Imperial);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -63,7 +63,7 @@ partial class Module1
       [Out] double* dfValueSI,
       [Out] std.wstring* strTextVisualisation)
     {
-        return Module1.bie(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.ImperialDecimal);
+        return Module1.ParseImperialInFormat(_This, strText, nPrecision, dfValueSI, strTextVisualisation, UnitFormat.ImperialDecimal);
     }
 
     internal unsafe static void FormatFeetAndDecimalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial, [MarshalAs(UnmanagedType.U1)] [In] bool bRemoveTrailingZeros)
@@ -102,7 +102,7 @@ partial class Module1
         // 3.500" becomes 3.5".
         text = $"{text.TrimEnd('"').TrimEnd().TrimEnd('0').TrimEnd(ch)}\"";
       }
-      Module1.blg(text, strTextImperial);
+      Module1.AssignString(text, strTextImperial);
     }
 
     internal unsafe static void FormatFeetAndFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial)
@@ -160,7 +160,7 @@ partial class Module1
       // A negative value that rounds to zero has only its sign and reads as zero too.
       if (actualFeetAndInches.Equals(string.Empty) || actualFeetAndInches.Equals("-"))
         actualFeetAndInches = "0'";
-      Module1.blg(actualFeetAndInches, strTextImperial);
+      Module1.AssignString(actualFeetAndInches, strTextImperial);
     }
 
     internal unsafe static void FormatFractionalInches([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strTextImperial)
@@ -199,7 +199,7 @@ partial class Module1
       }
       if (text.Equals(string.Empty) || text.Equals("-"))
         text = "0\"";
-      Module1.blg(text, strTextImperial);
+      Module1.AssignString(text, strTextImperial);
     }
 
     internal unsafe static void FormatScaledValueWithUnit([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] std.wstring* strScaleName, [In] double* dfMetricsFactor, [Out] std.wstring* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
@@ -217,7 +217,7 @@ partial class Module1
         messageData = messageData.TrimEnd().TrimEnd('0').TrimEnd(ch);
       }
       string text = string.IsNullOrEmpty(strSource) ? messageData : messageData + " " + strSource;
-      Module1.blg(text, strText);
+      Module1.AssignString(text, strText);
     }
 
     internal unsafe static void FormatScaledValue([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] double* dfMetricsFactor, [Out] std.wstring* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
@@ -229,7 +229,7 @@ partial class Module1
         char ch = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
         messageData = messageData.TrimEnd().TrimEnd('0').TrimEnd(ch);
       }
-      Module1.blg(messageData, strText);
+      Module1.AssignString(messageData, strText);
     }
 
     /// <summary>
@@ -281,7 +281,7 @@ partial class Module1
       string strText1 = text.Replace("\"", "").Replace("'", " ");
       if (string.IsNullOrWhiteSpace(strText1))
         return false;
-      Module1.blg(strText1, strText);
+      Module1.AssignString(strText1, strText);
       return true;
     }
 

@@ -135,7 +135,7 @@ namespace Welvidex.Bim.Tools.Managed
             std.wstring source = default, visual = default;
             source.assign(text);
             double value = 0.0;
-            bool parsed = Module1.bie((Unit*)pVisualUnit, &source, precision, &value, &visual, format);
+            bool parsed = Module1.ParseImperialInFormat((Unit*)pVisualUnit, &source, precision, &value, &visual, format);
             source.Dispose();
             string result = TakeString(&visual);
             if (parsed)
