@@ -25,7 +25,7 @@ partial class Module1
         // A factor within 0.001 of 123454321.0 marks slope mode: the SI value is an angle in
         // radians and the result is percent, e.g. 0.1 rad gives tan(0.1)*100 ≈ 10.03. Any other
         // factor is a plain linear scale.
-        if (Module1.fabs(*dfMetricsFactor - 123454321.0) < 1.0 / 1000.0)
+        if (Module1.fabs(*dfMetricsFactor - UnitScales.SlopeFactor) < 1.0 / 1000.0)
             *dfValue = Module1.tan(*dfValue) * 100.0;
         else
             *dfValue *= *dfMetricsFactor;
@@ -38,7 +38,7 @@ partial class Module1
     {
         // Inverse of ConvertFromSI: in slope mode a percent goes back to radians through
         // atan(p/100), e.g. 100 gives about 0.785; otherwise the factor divides.
-        if (Module1.fabs(*dfMetricsFactor - 123454321.0) < 1.0 / 1000.0)
+        if (Module1.fabs(*dfMetricsFactor - UnitScales.SlopeFactor) < 1.0 / 1000.0)
             *dfValue = Module1.atan(*dfValue / 100.0);
         else
             *dfValue /= *dfMetricsFactor;
@@ -206,7 +206,7 @@ partial class Module1
     {
       double value = *dfValueSI * *dfMetricsFactor;
       // Slope mode overrides the linear product computed just above.
-      if (Module1.fabs(*dfMetricsFactor - 123454321.0) < 1.0 / 1000.0)
+      if (Module1.fabs(*dfMetricsFactor - UnitScales.SlopeFactor) < 1.0 / 1000.0)
         value = Module1.tan(*dfValueSI) * 100.0;
       string strSource = "";
       Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strScaleName, ref strSource);
