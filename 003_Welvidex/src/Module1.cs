@@ -73,7 +73,7 @@ partial class Module1
       // magnitude.
       double totalFeet = Math.Abs(*dfValueSI * 3.2808398950131235);
       int feet = (int) totalFeet;
-      double inches = (totalFeet - (double) feet) * 12.0;
+      double inches = (totalFeet - feet) * 12.0;
       // Inches that round up to 12 at this precision become a whole foot, so the text never
       // reads 5' 12".
       if (Math.Round(inches, nPrecision) >= 12.0)
@@ -110,13 +110,13 @@ partial class Module1
       string actualFeetAndInches = *dfValueSI >= 0.0 ? string.Empty : "-";
       double totalFeet = Math.Abs(*dfValueSI * 3.2808398950131235);
       int feet = (int) totalFeet;
-      double totalInches = (totalFeet - (double) feet) * 12.0;
+      double totalInches = (totalFeet - feet) * 12.0;
       int inches = (int) totalInches;
-      double fraction = totalInches - (double) inches;
+      double fraction = totalInches - inches;
       // Fractions are binary only: precision 4 gives sixteenths. Precision 0 gives denominator 1,
       // so the fraction either rounds into a whole inch or is dropped.
-      int denominator = (int) Math.Pow(2.0, (double) nPrecision);
-      int numerator = (int) Math.Round(fraction * (double) denominator);
+      int denominator = (int) Math.Pow(2.0, nPrecision);
+      int numerator = (int) Math.Round(fraction * denominator);
       // Reduces the fraction, e.g. 8/16 becomes 1/2. A numerator of 0 reduces against itself,
       // yielding divisor = denominator and a 0/1 fraction that is not printed.
       int divisor = Module1.GreatestCommonDivisor(_This, numerator, denominator);
@@ -170,9 +170,9 @@ partial class Module1
       // count.
       double totalInches = Math.Abs(*dfValueSI * 39.37007874015748);
       int inches = (int) totalInches;
-      double fraction = totalInches - (double) inches;
-      int denominator = (int) Math.Pow(2.0, (double) nPrecision);
-      int numerator = (int) Math.Round(fraction * (double) denominator);
+      double fraction = totalInches - inches;
+      int denominator = (int) Math.Pow(2.0, nPrecision);
+      int numerator = (int) Math.Round(fraction * denominator);
       int divisor = Module1.GreatestCommonDivisor(_This, numerator, denominator);
       if (divisor > 1)
       {
@@ -240,7 +240,7 @@ partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool CheckAndRemoveFeetAndInchesChars(std.wstring* strText, [Out] bool* bContainsFeet)
     {
-      string str1 = (string) null;
+      string str1 = null;
       *bContainsFeet = false;
       str1 = string.Empty;
       Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strText, ref str1);
@@ -288,7 +288,7 @@ partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool TryExtractNumeratorAndDenominator(string text, ref int numerator, ref int denominator)
     {
-      string[] strArray = (string[]) null;
+      string[] strArray = null;
       if (string.IsNullOrWhiteSpace(text))
         return false;
       string text1 = text.Trim();

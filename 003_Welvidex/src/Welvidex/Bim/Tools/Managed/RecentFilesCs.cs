@@ -36,7 +36,7 @@ namespace Welvidex.Bim.Tools.Managed
                 xmlfileName.InnerText = FileName;
                 if (root.HasChildNodes == true)
                 {
-                    int nResult = (int)0;
+                    int nResult = 0;
                     for (int attrIndex = 0; attrIndex < root.ChildNodes.Count; attrIndex++)
                     {
                         // The comparison is ordinal by culture and case-sensitive, so paths that

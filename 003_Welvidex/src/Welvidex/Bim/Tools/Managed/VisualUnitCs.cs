@@ -141,7 +141,7 @@ namespace Welvidex.Bim.Tools.Managed
             }
 
             UnitFormatCs format = (UnitFormatCs)pVisualUnit->Format();
-            if ((int)pVisualUnit->RealUnitType() != (int)UnitType.eUnitLength)
+            if (pVisualUnit->RealUnitType() != UnitType.eUnitLength)
             {
                 GC.KeepAlive(this);
                 return UnitFormatCs.eDecimal;
