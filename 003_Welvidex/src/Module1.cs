@@ -7,13 +7,13 @@ using Welvidex.Protection.Native;
 partial class Module1
 {
     [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true, EntryPoint = "atan")]
-    internal static extern double atan([In] double p0);
+    internal static extern double atan([In] double x);
 
     [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "tan", SetLastError = true)]
-    internal static extern double tan([In] double p0);
+    internal static extern double tan([In] double x);
 
     [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "fabs", SetLastError = true)]
-    internal static extern double fabs([In] double p0);
+    internal static extern double fabs([In] double x);
 
     internal unsafe static UnitType GetUnitType([In] Unit* _This) => (UnitType)(*(int*)_This);
 
@@ -97,10 +97,10 @@ partial class Module1
       // separator and trailing zeros of the whole number would be lost.
       if (bRemoveTrailingZeros && inches > 0.0 && nPrecision > 0)
       {
-        char ch = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+        char decimalSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
         // The closing inch mark is removed before the zeros are trimmed and put back after, e.g.
         // 3.500" becomes 3.5".
-        text = $"{text.TrimEnd('"').TrimEnd().TrimEnd('0').TrimEnd(ch)}\"";
+        text = $"{text.TrimEnd('"').TrimEnd().TrimEnd('0').TrimEnd(decimalSeparator)}\"";
       }
       Module1.AssignString(text, strTextImperial);
     }
@@ -145,13 +145,13 @@ partial class Module1
       }
       if (inches > 0)
       {
-        string str = feet > 0 ? " " : "";
-        actualFeetAndInches += $"{str}{inches.ToString()}";
+        string separator = feet > 0 ? " " : "";
+        actualFeetAndInches += $"{separator}{inches.ToString()}";
       }
       if (nPrecision > 0 && numerator > 0)
       {
-        string str = feet <= 0 && inches <= 0 ? "" : " ";
-        actualFeetAndInches += $"{str}{numerator.ToString()}/{denominator.ToString()}\"";
+        string separator = feet <= 0 && inches <= 0 ? "" : " ";
+        actualFeetAndInches += $"{separator}{numerator.ToString()}/{denominator.ToString()}\"";
       }
       else if (inches > 0)
       {
@@ -190,8 +190,8 @@ partial class Module1
       }
       if (nPrecision > 0 && numerator > 0)
       {
-        string str = inches > 0 ? " " : "";
-        text = $"{text}{str}{numerator.ToString()}/{denominator.ToString()}\"";
+        string separator = inches > 0 ? " " : "";
+        text = $"{text}{separator}{numerator.ToString()}/{denominator.ToString()}\"";
       }
       else if (inches > 0)
       {
@@ -208,28 +208,28 @@ partial class Module1
       // Slope mode overrides the linear product computed just above.
       if (Module1.fabs(*dfMetricsFactor - UnitScales.SlopeFactor) < 1.0 / 1000.0)
         value = Module1.tan(*dfValueSI) * 100.0;
-      string strSource = "";
-      Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strScaleName, ref strSource);
-      string messageData = value.ToString($"F{nPrecision.ToString()}");
+      string scaleName = "";
+      Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strScaleName, ref scaleName);
+      string number = value.ToString($"F{nPrecision.ToString()}");
       if (bRemoveTrailingZeros && nPrecision > 0)
       {
-        char ch = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-        messageData = messageData.TrimEnd().TrimEnd('0').TrimEnd(ch);
+        char decimalSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+        number = number.TrimEnd().TrimEnd('0').TrimEnd(decimalSeparator);
       }
-      string text = string.IsNullOrEmpty(strSource) ? messageData : messageData + " " + strSource;
+      string text = string.IsNullOrEmpty(scaleName) ? number : number + " " + scaleName;
       Module1.AssignString(text, strText);
     }
 
     internal unsafe static void FormatScaledValue([In] Unit* _This, [In] double* dfValueSI, [In] int nPrecision, [In] double* dfMetricsFactor, [Out] std.wstring* strText, [In] [MarshalAs(UnmanagedType.U1)] bool bRemoveTrailingZeros)
     {
       double value = *dfValueSI * *dfMetricsFactor;
-      string messageData = value.ToString($"F{nPrecision.ToString()}");
+      string number = value.ToString($"F{nPrecision.ToString()}");
       if (bRemoveTrailingZeros && nPrecision > 0)
       {
-        char ch = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-        messageData = messageData.TrimEnd().TrimEnd('0').TrimEnd(ch);
+        char decimalSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+        number = number.TrimEnd().TrimEnd('0').TrimEnd(decimalSeparator);
       }
-      Module1.AssignString(messageData, strText);
+      Module1.AssignString(number, strText);
     }
 
     /// <summary>
@@ -240,20 +240,20 @@ partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool CheckAndRemoveFeetAndInchesChars(std.wstring* strText, [Out] bool* bContainsFeet)
     {
-      string str1 = null;
+      string source = null;
       *bContainsFeet = false;
-      str1 = string.Empty;
-      Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strText, ref str1);
-      if (string.IsNullOrWhiteSpace(str1))
+      source = string.Empty;
+      Welvidex.Bim.Tools.Managed.MarshalHelperCs.ConvertStdStringToSysString(strText, ref source);
+      if (string.IsNullOrWhiteSpace(source))
         return false;
-      string text = str1.Trim();
+      string text = source.Trim();
       int feetCount = 0;
       int inchCount = 0;
-      for (int startIndex = 0; startIndex < text.Length; ++startIndex)
+      for (int i = 0; i < text.Length; ++i)
       {
-        if (text[startIndex].Equals('"'))
+        if (text[i].Equals('"'))
           ++inchCount;
-        else if (text[startIndex].Equals('\''))
+        else if (text[i].Equals('\''))
           ++feetCount;
       }
       *bContainsFeet = feetCount > 0;
@@ -278,31 +278,31 @@ partial class Module1
       }
       // The marks are stripped so the caller gets plain numeric text, the foot mark leaving a space
       // that keeps the feet apart from the inches; bContainsFeet tells it the first number was feet.
-      string strText1 = text.Replace("\"", "").Replace("'", " ");
-      if (string.IsNullOrWhiteSpace(strText1))
+      string plainText = text.Replace("\"", "").Replace("'", " ");
+      if (string.IsNullOrWhiteSpace(plainText))
         return false;
-      Module1.AssignString(strText1, strText);
+      Module1.AssignString(plainText, strText);
       return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool TryExtractNumeratorAndDenominator(string text, ref int numerator, ref int denominator)
     {
-      string[] strArray = null;
+      string[] parts = null;
       if (string.IsNullOrWhiteSpace(text))
         return false;
-      string text1 = text.Trim();
-      int num1 = 0;
-      for (int startIndex = 0; startIndex < text1.Length; ++startIndex)
+      string trimmed = text.Trim();
+      int slashCount = 0;
+      for (int i = 0; i < trimmed.Length; ++i)
       {
-        if (text1[startIndex].Equals('/'))
-          ++num1;
+        if (trimmed[i].Equals('/'))
+          ++slashCount;
       }
-      if (num1 != 1)
+      if (slashCount != 1)
         return false;
       // Exactly one slash with non-empty integers on both sides; the numerator may be 0 but the
       // denominator must be positive.
-      return text1.IndexOf("/") > 0 && (strArray = text1.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)).Length == 2 && int.TryParse(strArray[0], out numerator) && int.TryParse(strArray[1], out denominator) && numerator >= 0 && denominator > 0;
+      return trimmed.IndexOf("/") > 0 && (parts = trimmed.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)).Length == 2 && int.TryParse(parts[0], out numerator) && int.TryParse(parts[1], out denominator) && numerator >= 0 && denominator > 0;
     }
 
     internal unsafe static void SetProtectionInfo([In] void* pWelvidexInfo) => Module1.StoreProtectionInfo((WelvidexInfo*) pWelvidexInfo);
