@@ -37,14 +37,14 @@ namespace Welvidex.Bim.Tools.Managed
                 if (root.HasChildNodes == true)
                 {
                     int nResult = 0;
-                    for (int attrIndex = 0; attrIndex < root.ChildNodes.Count; attrIndex++)
+                    for (int childIndex = 0; childIndex < root.ChildNodes.Count; childIndex++)
                     {
                         // The comparison is ordinal by culture and case-sensitive, so paths that
                         // differ only in letter case are kept as separate entries.
-                        nResult = String.Compare(xmlfileName.InnerText, root.ChildNodes[attrIndex].InnerText);
+                        nResult = String.Compare(xmlfileName.InnerText, root.ChildNodes[childIndex].InnerText);
                         if (nResult == 0)
                         {
-                            root.RemoveChild(root.ChildNodes[attrIndex]);
+                            root.RemoveChild(root.ChildNodes[childIndex]);
                             // Only the first match is removed, which is enough while every add
                             // goes through this de-duplication.
                             break;
@@ -122,8 +122,8 @@ namespace Welvidex.Bim.Tools.Managed
                     bool bMustSave = false;
                     for (int i = 0; i < root.ChildNodes.Count; ++i)
                     {
-                        bool bIsInList = File.Exists(root.ChildNodes[i].InnerText);
-                        if (bIsInList)
+                        bool bFileExists = File.Exists(root.ChildNodes[i].InnerText);
+                        if (bFileExists)
                         {
                             RecentList.Add(root.ChildNodes[i].InnerText);
                         }

@@ -56,48 +56,48 @@ namespace Welvidex.Bim.Tools.Managed
         /// Replaces the caller's list contents with every visual unit type in a fixed order.
         /// Callers that index into the list depend on that order.
         /// </summary>
-        public void GetAllVisualUnits(List<VisualUnitTypeCs> visualUniteList)
+        public void GetAllVisualUnits(List<VisualUnitTypeCs> visualUnitList)
         {
-            visualUniteList.Clear();
-            visualUniteList.Add(VisualUnitTypeCs.eLength);
-            visualUniteList.Add(VisualUnitTypeCs.eSmallLengths);
-            visualUniteList.Add(VisualUnitTypeCs.eSectionProperty);
-            visualUniteList.Add(VisualUnitTypeCs.eDisplacement);
-            visualUniteList.Add(VisualUnitTypeCs.eArea);
-            visualUniteList.Add(VisualUnitTypeCs.eSection);
-            visualUniteList.Add(VisualUnitTypeCs.eSectionModulus);
-            visualUniteList.Add(VisualUnitTypeCs.eVolume);
-            visualUniteList.Add(VisualUnitTypeCs.eInertiaMoment);
-            visualUniteList.Add(VisualUnitTypeCs.eAngle);
-            visualUniteList.Add(VisualUnitTypeCs.eAdim);
-            visualUniteList.Add(VisualUnitTypeCs.ePercent);
-            visualUniteList.Add(VisualUnitTypeCs.ePermille);
-            visualUniteList.Add(VisualUnitTypeCs.eForce);
-            visualUniteList.Add(VisualUnitTypeCs.eMoment);
-            visualUniteList.Add(VisualUnitTypeCs.eConstraint);
-            visualUniteList.Add(VisualUnitTypeCs.eAreaForce);
-            visualUniteList.Add(VisualUnitTypeCs.eLinearMoment);
-            visualUniteList.Add(VisualUnitTypeCs.eLinearForce);
-            visualUniteList.Add(VisualUnitTypeCs.eDisplacementStiffness);
-            visualUniteList.Add(VisualUnitTypeCs.eRotationalStiffness);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementLength);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementSpacing);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementCover);
-            visualUniteList.Add(VisualUnitTypeCs.eBarDiameter);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementArea);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementAreaUnitLength);
-            visualUniteList.Add(VisualUnitTypeCs.eCrackWidth);
-            visualUniteList.Add(VisualUnitTypeCs.eMassDensity);
-            visualUniteList.Add(VisualUnitTypeCs.eVisualUnitWeight);
-            visualUniteList.Add(VisualUnitTypeCs.eMassUnitArea);
-            visualUniteList.Add(VisualUnitTypeCs.eMass);
-            visualUniteList.Add(VisualUnitTypeCs.eAcceleration);
-            visualUniteList.Add(VisualUnitTypeCs.eSchemaReinforcementLength);
-            visualUniteList.Add(VisualUnitTypeCs.eSchemaBendingRadius);
-            visualUniteList.Add(VisualUnitTypeCs.eSchemaHookAngle);
-            visualUniteList.Add(VisualUnitTypeCs.eLevelAltitude);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementLengthAnnotation);
-            visualUniteList.Add(VisualUnitTypeCs.eReinforcementSpacingAnnotation);
+            visualUnitList.Clear();
+            visualUnitList.Add(VisualUnitTypeCs.eLength);
+            visualUnitList.Add(VisualUnitTypeCs.eSmallLengths);
+            visualUnitList.Add(VisualUnitTypeCs.eSectionProperty);
+            visualUnitList.Add(VisualUnitTypeCs.eDisplacement);
+            visualUnitList.Add(VisualUnitTypeCs.eArea);
+            visualUnitList.Add(VisualUnitTypeCs.eSection);
+            visualUnitList.Add(VisualUnitTypeCs.eSectionModulus);
+            visualUnitList.Add(VisualUnitTypeCs.eVolume);
+            visualUnitList.Add(VisualUnitTypeCs.eInertiaMoment);
+            visualUnitList.Add(VisualUnitTypeCs.eAngle);
+            visualUnitList.Add(VisualUnitTypeCs.eAdim);
+            visualUnitList.Add(VisualUnitTypeCs.ePercent);
+            visualUnitList.Add(VisualUnitTypeCs.ePermille);
+            visualUnitList.Add(VisualUnitTypeCs.eForce);
+            visualUnitList.Add(VisualUnitTypeCs.eMoment);
+            visualUnitList.Add(VisualUnitTypeCs.eConstraint);
+            visualUnitList.Add(VisualUnitTypeCs.eAreaForce);
+            visualUnitList.Add(VisualUnitTypeCs.eLinearMoment);
+            visualUnitList.Add(VisualUnitTypeCs.eLinearForce);
+            visualUnitList.Add(VisualUnitTypeCs.eDisplacementStiffness);
+            visualUnitList.Add(VisualUnitTypeCs.eRotationalStiffness);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementLength);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementSpacing);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementCover);
+            visualUnitList.Add(VisualUnitTypeCs.eBarDiameter);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementArea);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementAreaUnitLength);
+            visualUnitList.Add(VisualUnitTypeCs.eCrackWidth);
+            visualUnitList.Add(VisualUnitTypeCs.eMassDensity);
+            visualUnitList.Add(VisualUnitTypeCs.eVisualUnitWeight);
+            visualUnitList.Add(VisualUnitTypeCs.eMassUnitArea);
+            visualUnitList.Add(VisualUnitTypeCs.eMass);
+            visualUnitList.Add(VisualUnitTypeCs.eAcceleration);
+            visualUnitList.Add(VisualUnitTypeCs.eSchemaReinforcementLength);
+            visualUnitList.Add(VisualUnitTypeCs.eSchemaBendingRadius);
+            visualUnitList.Add(VisualUnitTypeCs.eSchemaHookAngle);
+            visualUnitList.Add(VisualUnitTypeCs.eLevelAltitude);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementLengthAnnotation);
+            visualUnitList.Add(VisualUnitTypeCs.eReinforcementSpacingAnnotation);
             GC.KeepAlive(this);
         }
 

@@ -10,25 +10,25 @@ namespace Welvidex.Bim.Tools.Managed
     /// </summary>
     public partial class VisualUnitFormatCs
     {
-        public static string Format(object valueSI, int Type, bool ShowScaleName, bool ForGuidDisplay)
+        public static string Format(object valueSI, int Type, bool ShowScaleName, bool ForGuiDisplay)
         {
-            VisualUnitCs unit = GetVisualUnit(Type, ForGuidDisplay);
+            VisualUnitCs unit = GetVisualUnit(Type, ForGuiDisplay);
             double value = Convert.ToDouble(valueSI, CultureInfo.InvariantCulture);
             if (ShowScaleName || (unit.RealUnitType() == UnitTypeCs.eUnitLength && unit.Format() != UnitFormatCs.eDecimal))
                 return unit.GetStringFromSI(value);
             return unit.FormatDecimal(value, unit.GetPrecision(), string.Empty);
         }
 
-        public static string ScaleName(int Type, bool ForGuidDisplay)
+        public static string ScaleName(int Type, bool ForGuiDisplay)
         {
             string scaleName = string.Empty;
-            GetVisualUnit(Type, ForGuidDisplay).GetScaleName(ref scaleName);
+            GetVisualUnit(Type, ForGuiDisplay).GetScaleName(ref scaleName);
             return scaleName;
         }
 
-        private static unsafe VisualUnitCs GetVisualUnit(int Type, bool ForGuidDisplay)
+        private static unsafe VisualUnitCs GetVisualUnit(int Type, bool ForGuiDisplay)
         {
-            UnitManager* manager = ForGuidDisplay ? UnitManagerCs_Module.GetUnitManagerByInterface() : UnitManagerCs_Module.GetDesignCodeUnitManager();
+            UnitManager* manager = ForGuiDisplay ? UnitManagerCs_Module.GetUnitManagerByInterface() : UnitManagerCs_Module.GetDesignCodeUnitManager();
             return new VisualUnitCs(manager->GetVisualUnit((VisualUnitType)Type));
         }
     }

@@ -20,12 +20,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByGui(object valueSI, int Type, bool ShowScaleName)
         {
-            return Format(valueSI, Type, ShowScaleName, /* ForGuidDisplay */ true);
+            return Format(valueSI, Type, ShowScaleName, /* ForGuiDisplay */ true);
         }
 
         public static string FormatByGui(object valueSI, int Type)
         {
-           return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ true);
+           return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
         }
 
         /// <summary>
@@ -33,12 +33,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByDesignCode(object valueSI, int Type, bool ShowScaleName)
         {
-            return Format(valueSI, Type, ShowScaleName, /* ForGuidDisplay */ false);
+            return Format(valueSI, Type, ShowScaleName, /* ForGuiDisplay */ false);
         }
 
         public static string FormatByDesignCode(object valueSI, int Type)
         {
-            return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ false);
+            return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
         }
 
         /// <summary>
@@ -52,8 +52,8 @@ namespace Welvidex.Bim.Tools.Managed
             string strDesignCode = null;
             strResult = null;
 
-            strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ false);
-            strResult  = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ true);
+            strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
+            strResult  = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
             string strCompleteResult = strDesignCode + " = " + strResult;
             return strCompleteResult;
         }
@@ -63,12 +63,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string ScaleNameByGui(int Type)
         {
-           return ScaleName(Type, /* ForGuidDisplay */ true);
+           return ScaleName(Type, /* ForGuiDisplay */ true);
         }
 
         public static string ScaleNameByDesignCode(int Type)
         {
-            return ScaleName(Type, /* ForGuidDisplay */ false);
+            return ScaleName(Type, /* ForGuiDisplay */ false);
         }
         #endregion Static Methods
 
