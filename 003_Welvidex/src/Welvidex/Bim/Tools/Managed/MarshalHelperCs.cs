@@ -15,7 +15,6 @@ namespace Welvidex.Bim.Tools.Managed
         public static unsafe string ConvertStdStringToSysString(std.wstring* strToConvert)
         {
             string strResult = null;
-            strResult = null;
 
             ConvertStdStringToSysString(strToConvert, ref strResult);
             return strResult;

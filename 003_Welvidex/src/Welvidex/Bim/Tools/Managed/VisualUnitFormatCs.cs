@@ -47,15 +47,9 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByDesignCodeAndGui(object valueSI, int Type)
         {
-            string strResult;
-
-            string strDesignCode = null;
-            strResult = null;
-
-            strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
-            strResult  = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
-            string strCompleteResult = strDesignCode + " = " + strResult;
-            return strCompleteResult;
+            string strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
+            string strResult = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
+            return strDesignCode + " = " + strResult;
         }
 
         /// <summary>
