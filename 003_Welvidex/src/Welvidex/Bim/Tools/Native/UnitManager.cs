@@ -117,10 +117,10 @@ namespace Welvidex.Bim.Tools.Native
             }
             foreach (string line in File.ReadLines(path))
             {
-                string[] f = line.Split(' ');
-                if (f.Length == 5 && Enum.TryParse(f[0], out VisualUnitType type) && Enum.TryParse(f[1], out UnitScale scale)
-                    && Enum.TryParse(f[2], out UnitFormat format) && int.TryParse(f[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out int precision)
-                    && bool.TryParse(f[4], out bool removeZeros))
+                string[] fields = line.Split(' ');
+                if (fields.Length == 5 && Enum.TryParse(fields[0], out VisualUnitType type) && Enum.TryParse(fields[1], out UnitScale scale)
+                    && Enum.TryParse(fields[2], out UnitFormat format) && int.TryParse(fields[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out int precision)
+                    && bool.TryParse(fields[4], out bool removeZeros))
                 {
                     ChangeScale(type, scale);
                     ChangeFormat(type, format);
