@@ -20,12 +20,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByGui(object valueSI, int Type, bool ShowScaleName)
         {
-            return Format(valueSI, Type, ShowScaleName, /* ForGuidDisplay */ true);
+            return Format(valueSI, Type, ShowScaleName, /* ForGuiDisplay */ true);
         }
 
         public static string FormatByGui(object valueSI, int Type)
         {
-           return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ true);
+           return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
         }
 
         /// <summary>
@@ -33,12 +33,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByDesignCode(object valueSI, int Type, bool ShowScaleName)
         {
-            return Format(valueSI, Type, ShowScaleName, /* ForGuidDisplay */ false);
+            return Format(valueSI, Type, ShowScaleName, /* ForGuiDisplay */ false);
         }
 
         public static string FormatByDesignCode(object valueSI, int Type)
         {
-            return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ false);
+            return Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
         }
 
         /// <summary>
@@ -47,15 +47,9 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string FormatByDesignCodeAndGui(object valueSI, int Type)
         {
-            string strResult;
-
-            string strDesignCode = null;
-            strResult = null;
-
-            strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ false);
-            strResult  = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuidDisplay */ true);
-            string strCompleteResult = strDesignCode + " = " + strResult;
-            return strCompleteResult;
+            string strDesignCode = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ false);
+            string strResult = Format(valueSI, Type, /* ShowScaleName */ true, /* ForGuiDisplay */ true);
+            return strDesignCode + " = " + strResult;
         }
 
         /// <summary>
@@ -63,12 +57,12 @@ namespace Welvidex.Bim.Tools.Managed
         /// </summary>
         public static string ScaleNameByGui(int Type)
         {
-           return ScaleName(Type, /* ForGuidDisplay */ true);
+           return ScaleName(Type, /* ForGuiDisplay */ true);
         }
 
         public static string ScaleNameByDesignCode(int Type)
         {
-            return ScaleName(Type, /* ForGuidDisplay */ false);
+            return ScaleName(Type, /* ForGuiDisplay */ false);
         }
         #endregion Static Methods
 
