@@ -130,87 +130,87 @@ internal partial class Module1
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackB(cb* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackB(NativeCallbackB* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackC(cc* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackC(NativeCallbackC* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackD(cd* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackD(NativeCallbackD* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackE(ce* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackE(NativeCallbackE* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackF(cf* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackF(NativeCallbackF* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackG(cg* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackG(NativeCallbackG* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackH(ch* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackH(NativeCallbackH* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackI(ci* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackI(NativeCallbackI* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackJ(cj* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackJ(NativeCallbackJ* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackK(ck* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackK(NativeCallbackK* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackL(cl* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackL(NativeCallbackL* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackM(cm* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackM(NativeCallbackM* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackN(cn* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackN(NativeCallbackN* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackO(co* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackO(NativeCallbackO* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackP(cp* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackP(NativeCallbackP* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackQ(cq* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackQ(NativeCallbackQ* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackR(cr* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackR(NativeCallbackR* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackS(cs* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackS(NativeCallbackS* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackT(ct* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackT(NativeCallbackT* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackU(cu* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackU(NativeCallbackU* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.NativeObject* ConstructFromCallbackV(cv* p0, std.NativeObject* p1);
+	internal static extern unsafe std.NativeObject* ConstructFromCallbackV(NativeCallbackV* p0, std.NativeObject* p1);
 
 	[global::System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[global::System.Security.SuppressUnmanagedCodeSecurity]
@@ -476,13 +476,13 @@ internal partial class Module1
 	{
 		// Cleanup is allowed in either of two independent states, and the second one also requires
 		// the native start-up state to still be its default value.
-		return (te() && !nn) || (tf() && !nt && __scrt_current_native_startup_state == default(__scrt_native_startup_state));
+		return (HasManagedPart() && !ManagedInitialized) || (HasNativePart() && !NativeInitialized && __scrt_current_native_startup_state == default(__scrt_native_startup_state));
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
 	internal static bool IsShutdownComplete()
 	{
-		return nl;
+		return ShutdownComplete;
 	}
 
 	[global::System.Diagnostics.DebuggerStepThrough]
@@ -534,7 +534,7 @@ internal partial class Module1
 		// The message is recorded before the failure handling that follows, so any exception
 		// raised there carries this text.
 		SetHandleMessage((NativeLong8*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ti();
+		FailModuleLoad();
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -562,16 +562,16 @@ internal partial class Module1
 		// The exit callbacks run before the runtime state flags are cleared, so they still see the
 		// module as live.
 		_exit_callback();
-		nn = false;
+		ManagedInitialized = false;
 		// _cexit runs at most once, because the flag is cleared and the start-up state is reset
 		// right after it.
-		if (nq)
+		if (NativeExitPending)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = default(__scrt_native_startup_state);
-			nq = false;
+			NativeExitPending = false;
 		}
-		nt = false;
+		NativeInitialized = false;
 		return 0;
 	}
 
@@ -586,11 +586,11 @@ internal partial class Module1
 		{
 			// The decrement happens before the exit callback, but the final teardown runs only for
 			// the caller that took the count to zero.
-			bool isLast = global::System.Threading.Interlocked.Decrement(ref no) == 0;
+			bool isLast = global::System.Threading.Interlocked.Decrement(ref ModuleReferenceCount) == 0;
 			RunAppExitCallback();
 			if (isLast)
 			{
-				tz();
+				MarkShutdownComplete();
 			}
 		}
 	}
@@ -603,11 +603,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool isLast = global::System.Threading.Interlocked.Decrement(ref no) == 0;
+			bool isLast = global::System.Threading.Interlocked.Decrement(ref ModuleReferenceCount) == 0;
 			RunAppExitCallback();
 			if (isLast)
 			{
-				tz();
+				MarkShutdownComplete();
 			}
 		}
 		catch (Exception nestedException)
@@ -651,10 +651,10 @@ internal partial class Module1
 			{
 				// The increment sits in a finally block so it cannot be split from the flag
 				// update. The catch then undoes it only when it actually happened.
-				global::System.Threading.Interlocked.Increment(ref no);
+				global::System.Threading.Interlocked.Increment(ref ModuleReferenceCount);
 				flag = true;
 			}
-			tw(t);
+			InitializeRuntime(t);
 		}
 		catch (Exception innerException)
 		{
@@ -739,7 +739,7 @@ internal partial class Module1
 		// The stored pointer is cleared before the new value is handed on, so a failure inside
 		// that call leaves no stale pointer behind.
 		LockOwnerHandle = null;
-		ul(value);
+		SetStoredLock(value);
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -747,7 +747,7 @@ internal partial class Module1
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
 	internal static bool HasStoredValue()
 	{
-		return um() != null;
+		return GetStoredLock() != null;
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -773,7 +773,7 @@ internal partial class Module1
 		LockDepth--;
 		if (LockDepth == 0)
 		{
-			un();
+			ClearStoredLock();
 		}
 	}
 
@@ -783,14 +783,14 @@ internal partial class Module1
 	{
 		// Monitor.Enter throws ArgumentNullException if no lock object exists, which is why the
 		// Try variants check HasStoredValue first.
-		global::System.Threading.Monitor.Enter(um());
+		global::System.Threading.Monitor.Enter(GetStoredLock());
 	}
 
 	[global::System.Security.SecurityCritical]
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static void ExitStoredLock()
 	{
-		global::System.Threading.Monitor.Exit(um());
+		global::System.Threading.Monitor.Exit(GetStoredLock());
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -850,9 +850,9 @@ internal partial class Module1
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			// The table pointer is stored encoded and must go through DecodePointer before any
 			// use.
-			po = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-			ps = po;
-			pr = 32uL;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
 			result = 1;
 		}
 		return result;

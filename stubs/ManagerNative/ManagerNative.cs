@@ -11,20 +11,20 @@ internal partial class Module1
 {
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
-	internal static bool nl, nn, nq, nt;
-	internal static int no;
-	internal static unsafe delegate*<void>* po, ps;
-	internal static ulong pr;
+	internal static bool ShutdownComplete, ManagedInitialized, NativeExitPending, NativeInitialized;
+	internal static int ModuleReferenceCount;
+	internal static unsafe delegate*<void>* __onexitbegin_m, __onexitend_m;
+	internal static ulong __exit_list_size_m;
 	private static object storedLock;
 
-	internal static bool te() => nn;
-	internal static bool tf() => nt;
-	internal static void ti() => throw new ModuleRuntime.ModuleLoadException("The C++ module failed to load.");
-	internal static unsafe void tw(ModuleRuntime.LanguageSupport* t) { nn = true; nt = true; }
-	internal static void tz() => nl = true;
-	internal static void ul(object value) => storedLock = value;
-	internal static object um() => storedLock;
-	internal static void un() => storedLock = null;
+	internal static bool HasManagedPart() => ManagedInitialized;
+	internal static bool HasNativePart() => NativeInitialized;
+	internal static void FailModuleLoad() => throw new ModuleRuntime.ModuleLoadException("The C++ module failed to load.");
+	internal static unsafe void InitializeRuntime(ModuleRuntime.LanguageSupport* t) { ManagedInitialized = true; NativeInitialized = true; }
+	internal static void MarkShutdownComplete() => ShutdownComplete = true;
+	internal static void SetStoredLock(object value) => storedLock = value;
+	internal static object GetStoredLock() => storedLock;
+	internal static void ClearStoredLock() => storedLock = null;
 	internal static void _app_exit_callback() { }
 	internal static void _exit_callback() { }
 }
@@ -34,11 +34,11 @@ internal enum __scrt_native_startup_state { uninitialized, initializing, initial
 internal struct NativeLong8 { }
 internal struct _WINHTTP_URL_COMPONENTS { }
 internal struct _EXCEPTION_POINTERS { }
-internal struct cb { } internal struct cc { } internal struct cd { } internal struct ce { } internal struct cf { }
-internal struct cg { } internal struct ch { } internal struct ci { } internal struct cj { } internal struct ck { }
-internal struct cl { } internal struct cm { } internal struct cn { } internal struct co { } internal struct cp { }
-internal struct cq { } internal struct cr { } internal struct cs { } internal struct ct { } internal struct cu { }
-internal struct cv { }
+internal struct NativeCallbackB { } internal struct NativeCallbackC { } internal struct NativeCallbackD { } internal struct NativeCallbackE { } internal struct NativeCallbackF { }
+internal struct NativeCallbackG { } internal struct NativeCallbackH { } internal struct NativeCallbackI { } internal struct NativeCallbackJ { } internal struct NativeCallbackK { }
+internal struct NativeCallbackL { } internal struct NativeCallbackM { } internal struct NativeCallbackN { } internal struct NativeCallbackO { } internal struct NativeCallbackP { }
+internal struct NativeCallbackQ { } internal struct NativeCallbackR { } internal struct NativeCallbackS { } internal struct NativeCallbackT { } internal struct NativeCallbackU { }
+internal struct NativeCallbackV { }
 
 namespace d
 {
