@@ -638,7 +638,7 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static unsafe void InitializeWithHandle(global::ModuleRuntime.LanguageSupport* t)
 	{
-		bool flag = false;
+		bool countIncremented = false;
 		try
 		{
 			// Sets a generic failure message first. Later steps overwrite it with something more
@@ -649,16 +649,16 @@ internal partial class Module1
 			}
 			finally
 			{
-				// The increment sits in a finally block so it cannot be split from the flag
-				// update. The catch then undoes it only when it actually happened.
+				// The increment sits in a finally block so it cannot be split from setting
+				// countIncremented. The catch then undoes it only when it actually happened.
 				global::System.Threading.Interlocked.Increment(ref ModuleReferenceCount);
-				flag = true;
+				countIncremented = true;
 			}
 			InitializeRuntime(t);
 		}
 		catch (Exception innerException)
 		{
-			if (flag)
+			if (countIncremented)
 			{
 				// The count is released before the load exception is raised, so a failed
 				// initialization does not leave a reference behind. If the release itself fails,
@@ -677,8 +677,8 @@ internal partial class Module1
 	{
 		// The first 8 bytes at t hold a GCHandle stored as a 64-bit integer. The handle must
 		// already be allocated by AllocateGcHandle, or the cast to GCHandle fails.
-		long num = *(long*)t;
-		IntPtr value = new IntPtr(num);
+		long handleValue = *(long*)t;
+		IntPtr value = new IntPtr(handleValue);
 		GCHandle handle = (GCHandle)value;
 		return (string)handle.Target;
 	}
@@ -687,10 +687,10 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static unsafe NativeLong8* SetHandleMessage(NativeLong8* t, string message)
 	{
-		long num = *(long*)t;
-		IntPtr value = new IntPtr(num);
-		GCHandle gCHandle = (GCHandle)value;
-		gCHandle.Target = message;
+		long handleValue = *(long*)t;
+		IntPtr value = new IntPtr(handleValue);
+		GCHandle handle = (GCHandle)value;
+		handle.Target = message;
 		return t;
 	}
 
@@ -698,8 +698,8 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static unsafe void FreeGcHandle(NativeLong8* t)
 	{
-		long num = *(long*)t;
-		IntPtr value = new IntPtr(num);
+		long handleValue = *(long*)t;
+		IntPtr value = new IntPtr(handleValue);
 		GCHandle handle = (GCHandle)value;
 		// The stored value is zeroed after freeing, so the slot no longer refers to a freed
 		// handle.
@@ -841,9 +841,8 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static unsafe int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (IncrementAndCheckStored() == flag)
+		if (IncrementAndCheckStored())
 		{
 			// 256 bytes hold 32 eight-byte function pointers, which matches the size value of 32
 			// set below. The begin and end pointers start out equal, meaning the list is empty.
@@ -862,8 +861,7 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static unsafe int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (IncrementAndCheckStored() == flag)
+		if (IncrementAndCheckStored())
 		{
 			// 32 entries of 8 bytes each make up the 256-byte application-domain exit table. The
 			// empty list again starts with begin equal to end.
