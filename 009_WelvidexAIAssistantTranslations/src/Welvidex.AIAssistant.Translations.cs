@@ -382,8 +382,7 @@ namespace Welvidex.AIAssistant.Translations
 
     private static string GetDatabasePath(string databaseFileName)
     {
-      string dbPath = Path.Combine(ShellSettings.GetProductDirectory(), databaseFileName);
-      return dbPath;
+      return Path.Combine(ShellSettings.GetProductDirectory(), databaseFileName);
     }
   }
 
