@@ -11,7 +11,7 @@ namespace AlveRo.Gui
 
 		public object Data
 		{
-			get { return (object)GetValue(DataProperty); }
+			get { return GetValue(DataProperty); }
 			set { SetValue(DataProperty, value); }
 		}
 

@@ -346,7 +346,7 @@ namespace AlveRo.Gui
                     comboBoxItem.Content = unitControl.GenerateVarianceText(sPrefix, visualUnit.GetPrecision());
                 }
                 else if (Type == VisualUnitTypeCs.Rebar && newSIValue == int.MinValue)
-                    (comboBoxItem.Content) = "*";
+                    comboBoxItem.Content = "*";
                 comboBoxItem.Tag = newSIValue;
                 unitControl.SetSIValue(newSIValue);
                 SelectionChanged -= OnSelectionChanged;

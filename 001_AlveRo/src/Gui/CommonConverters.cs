@@ -47,14 +47,10 @@ namespace AlveRo.Gui {
                 // Get alternative visibility from parameter.
                 falseValue = parameter is Visibility ? (Visibility)parameter : Visibility.Collapsed;
 
-                bool boolValue = (bool)boolVal;
-
-                result = boolValue ? Visibility.Visible : falseValue;
+                result = boolVal ? Visibility.Visible : falseValue;
             } else if (value is string strVal) {
                 // Parsing value from convertible string.
-                string input = strVal;
-
-                if (bool.TryParse(input, out bool convertedValue)) {
+                if (bool.TryParse(strVal, out bool convertedValue)) {
                     // Parsing is successfully done.
                     falseValue = parameter is Visibility ? (Visibility)parameter : Visibility.Collapsed;
 
@@ -70,7 +66,7 @@ namespace AlveRo.Gui {
 
             // Inversion happens last, so any non-Visible intermediate becomes Visible; e.g. false
             // with parameter Hidden yields Hidden, then Visible.
-            return (Visibility)result == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+            return result == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>

@@ -42,13 +42,13 @@ namespace AlveRo.Gui
             "Speed",
             typeof(int),
             typeof(Spinner),
-            new FrameworkPropertyMetadata((int) 75, new PropertyChangedCallback(OnSpinnerParametersChanged)));
+            new FrameworkPropertyMetadata(75, new PropertyChangedCallback(OnSpinnerParametersChanged)));
 
         public static readonly DependencyProperty ShowProgressProperty = DependencyProperty.Register(
             "ShowProgress",
             typeof(bool),
             typeof(Spinner),
-            new FrameworkPropertyMetadata((bool) true, new PropertyChangedCallback(OnSpinnerParametersChanged)));
+            new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnSpinnerParametersChanged)));
 
         private readonly DispatcherTimer animationTimer;
         private double progress;
@@ -233,7 +233,7 @@ namespace AlveRo.Gui
         {
             // Any property change rebuilds all dots and restarts the animation.
             if (dependencyObject is Spinner spinner)
-                (dependencyObject as Spinner).InitCanvas();
+                spinner.InitCanvas();
         }
     }
 }

@@ -161,11 +161,9 @@ namespace AlveRo.Gui
 				request.UserEmail = userEmail;
 				request.AuthCode = passwordSha;
 
-                string jsonRequest = string.Empty;
-                jsonRequest = JsonSerializer.Serialize<Treq>(request);
+                string jsonRequest = JsonSerializer.Serialize<Treq>(request);
 
-                string jsonResponse = "";
-                jsonResponse = await proxy.CommandAsync(jsonRequest);
+                string jsonResponse = await proxy.CommandAsync(jsonRequest);
 				lastServiceCall = DateTime.Now;
 
 				// deserialize

@@ -18,7 +18,7 @@ namespace AlveRo.Gui
     {                  
         #region Dependency Properties
         // Properties
-        public static readonly DependencyProperty SIValueProperty = DependencyProperty.Register("SIValue", typeof(double), typeof(UnitControl), new FrameworkPropertyMetadata((double)0.0, new PropertyChangedCallback(OnSIValueChanged)));
+        public static readonly DependencyProperty SIValueProperty = DependencyProperty.Register("SIValue", typeof(double), typeof(UnitControl), new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnSIValueChanged)));
         /// <summary>
         /// The callback also fires for the changes TriggerBinding makes itself. isDuringSetValue
         /// blocks that echo, unless SIValueAllowSelfChange is set, so text that was just validated
@@ -45,7 +45,7 @@ namespace AlveRo.Gui
         /// Defaults to false, so values the control pushes out through SetValue are not written
         /// back into its own text.
         /// </summary>
-        public static readonly DependencyProperty SIValueAllowSelfChangeProperty = DependencyProperty.Register("SIValueAllowSelfChange", typeof(bool), typeof(UnitControl), new FrameworkPropertyMetadata((bool)false, null));
+        public static readonly DependencyProperty SIValueAllowSelfChangeProperty = DependencyProperty.Register("SIValueAllowSelfChange", typeof(bool), typeof(UnitControl), new FrameworkPropertyMetadata(false, null));
         // Property SIValueAllowSelfChange to represent the SIValueAllowSelfChange, should be bool        
         public bool SIValueAllowSelfChange 
         { 
@@ -57,7 +57,7 @@ namespace AlveRo.Gui
         /// For VUT_SIMPLE the integer is the value; SetInt forces the type to VUT_SIMPLE before
         /// formatting.
         /// </summary>
-        public static readonly DependencyProperty IntValueProperty = DependencyProperty.Register("IntValue", typeof(int), typeof(UnitControl), new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnIntValueChanged)));   
+        public static readonly DependencyProperty IntValueProperty = DependencyProperty.Register("IntValue", typeof(int), typeof(UnitControl), new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnIntValueChanged)));   
         private static void OnIntValueChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArgs)
         {
             UnitControl unitControl = dependencyObject as UnitControl;
