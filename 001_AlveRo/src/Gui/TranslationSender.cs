@@ -109,8 +109,8 @@ namespace AlveRo.Gui
 				catch (System.Net.Sockets.SocketException) { return false; }
 				var binding = new WSHttpBinding();
 				binding.Security.Mode = SecurityMode.None;
-				binding.MaxBufferPoolSize = 2147483647;
-				binding.MaxReceivedMessageSize = 2147483647;
+				binding.MaxBufferPoolSize = int.MaxValue;
+				binding.MaxReceivedMessageSize = int.MaxValue;
 				binding.ReaderQuotas.MaxDepth = 32;
 				binding.ReaderQuotas.MaxStringContentLength = 5242880;
 				binding.ReaderQuotas.MaxArrayLength = 16384;
