@@ -60,21 +60,21 @@ public class BimPropertyDataGridColumn : DataGridBoundColumn
 		}
 		else if (type == typeof(bool))
 		{
-			CheckBox tbox = new CheckBox();
-			tbox.SetBinding(ToggleButton.IsCheckedProperty, this.Binding);
-			tbox.Click += CheckBoxClick;
-			control = tbox;
+			CheckBox checkBox = new CheckBox();
+			checkBox.SetBinding(ToggleButton.IsCheckedProperty, this.Binding);
+			checkBox.Click += CheckBoxClick;
+			control = checkBox;
 		}
 
 		if (control != null && control is Control)
 		{
-			Control control2 = control as Control;
-			control2.BorderThickness = new Thickness(0.0);
-			control2.Background = cell.Background;
-			control2.Foreground = cell.Foreground;
-			control2.HorizontalAlignment = HorizontalAlignment.Stretch;
-			control2.HorizontalContentAlignment = HorizontalAlignment.Stretch;
-			control2.VerticalAlignment = VerticalAlignment.Center;
+			Control cellControl = control as Control;
+			cellControl.BorderThickness = new Thickness(0.0);
+			cellControl.Background = cell.Background;
+			cellControl.Foreground = cell.Foreground;
+			cellControl.HorizontalAlignment = HorizontalAlignment.Stretch;
+			cellControl.HorizontalContentAlignment = HorizontalAlignment.Stretch;
+			cellControl.VerticalAlignment = VerticalAlignment.Center;
 		}
 
 		// The cell is not focusable, so focus goes directly to the inner control.

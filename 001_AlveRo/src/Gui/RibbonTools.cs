@@ -583,8 +583,8 @@ namespace AlveRo.Gui
                 if (ribbonItem == null || ribbonItem is RibbonGroup == false)
                     continue;
 
-                RibbonGroup mTab = (RibbonGroup)ribbonItem;
-                int customIndex = GetCustomTabIndex(mTab.Tag);
+                RibbonGroup mGroup = (RibbonGroup)ribbonItem;
+                int customIndex = GetCustomTabIndex(mGroup.Tag);
                 if (customIndex == 9999)
                     continue;
 
@@ -595,13 +595,13 @@ namespace AlveRo.Gui
                     if (nextRibbonItem == null || nextRibbonItem is RibbonGroup == false)
                         continue;
 
-                    RibbonGroup group2 = (RibbonGroup)nextRibbonItem;
-                    int customIndex2 = GetCustomTabIndex(group2.Tag);
+                    RibbonGroup mGroup2 = (RibbonGroup)nextRibbonItem;
+                    int customIndex2 = GetCustomTabIndex(mGroup2.Tag);
                     if (customIndex2 >= customIndex)
                         continue;
 
                     ribbonTab.Items.RemoveAt(j);
-                    ribbonTab.Items.Insert(i + nCounter, group2);
+                    ribbonTab.Items.Insert(i + nCounter, mGroup2);
                     nCounter++;
                 }
                 if (nCounter > 0)
@@ -831,16 +831,16 @@ namespace AlveRo.Gui
                 {
                     for (int i = 0; i < tab.Items.Count; i++)
                     {
-                        RibbonGroup group2 = tab.Items[i] as RibbonGroup;
-                        if (group2 != null)
+                        RibbonGroup ribbonGroup = tab.Items[i] as RibbonGroup;
+                        if (ribbonGroup != null)
                         {
                             // Must be only one item in the group to apply sizeDefinition
-                            if (group2.Items.Count == 1)
+                            if (ribbonGroup.Items.Count == 1)
                             {
                                 // Apply only if the item is not a control group
-                                object firstItem = group2.Items[0];
+                                object firstItem = ribbonGroup.Items[0];
                                 if (firstItem is RibbonControlGroup == false)
-                                  group2.GroupSizeDefinitions.Add(groupBase);
+                                  ribbonGroup.GroupSizeDefinitions.Add(groupBase);
                             }
                         }
                     }

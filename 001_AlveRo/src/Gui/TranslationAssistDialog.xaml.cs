@@ -812,8 +812,8 @@ namespace AlveRo.Gui
                 // if there is no translation do not save anything
                 if (dialogInstance.DialogResult.GetValueOrDefault() == true)
                 {
-                    var x = (SuperTooltipData)dialogInstance.sttDataContext.DataContext;
-                    string newValue = x.EncodeData();
+                    var editedData = (SuperTooltipData)dialogInstance.sttDataContext.DataContext;
+                    string newValue = editedData.EncodeData();
                     // if no STT them at least update the TT
                     if (outTT != null && !SuperTooltipData.HasTokens(newValue))
                     {
@@ -885,8 +885,6 @@ namespace AlveRo.Gui
             if (sender == null || sender.GetType() != typeof(TextBox))
                 return;
 
-            TextBox TheBox = (TextBox)sender;
-            
             try
             {
                 TranslationString curr = ((FrameworkElement)sender).DataContext as TranslationString;

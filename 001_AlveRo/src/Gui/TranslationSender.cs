@@ -284,9 +284,9 @@ namespace AlveRo.Gui
 			if (!dicPendingTranslationsDictionaries.ContainsKey(translatorId))
 				return false;
 
-			var stream = assistedTranslators[translatorId];
+			var translator = assistedTranslators[translatorId];
 			string strOld = "";
-			if (!stream.TranslateString(automationId, ref strOld, type))
+			if (!translator.TranslateString(automationId, ref strOld, type))
 			{
 				strOld = "";
 			}
@@ -295,7 +295,7 @@ namespace AlveRo.Gui
 				return false;
 
 			// update mdb
-			if (!stream.UpdateTranslation(type, automationId, newTranslation))
+			if (!translator.UpdateTranslation(type, automationId, newTranslation))
 				return false;
 
 			PendingTranslationsData pendingTranslationsData = dicPendingTranslationsDictionaries[translatorId];
@@ -400,10 +400,10 @@ namespace AlveRo.Gui
 			{
 				PendingTranslationsData translationData = activeTranslator.Value;
 
-				StringTranslatorCs streamProvider = assistedTranslators[activeTranslator.Key];
-				string strDatabase = System.IO.Path.GetFileName(streamProvider.GetDatabaseFullPath());
-				string strLanguage = streamProvider.GetLanguageName();
-				int translatorId = streamProvider.GetTranslatorId();
+				StringTranslatorCs translator = assistedTranslators[activeTranslator.Key];
+				string strDatabase = System.IO.Path.GetFileName(translator.GetDatabaseFullPath());
+				string strLanguage = translator.GetLanguageName();
+				int translatorId = translator.GetTranslatorId();
 
 				// collected translation ids in order to remove them when processed
 				Dictionary<TranslationTypeCs, List<long>> dicTransTypeToTransIds = new Dictionary<TranslationTypeCs, List<long>>();
@@ -420,7 +420,7 @@ namespace AlveRo.Gui
 					foreach (KeyValuePair<long, PendingTranslation> translationKvp in kvp.Value.ToList())
 					{
 						long transId = translationKvp.Key;
-						string toolTip = translationKvp.Value.devTranslation;
+						string devTranslation = translationKvp.Value.devTranslation;
 						string translation = translationKvp.Value.newTranslation;
 
 						if (!TranslationSender.MoveAndUploadSuperToolTipImage(translatorId, translationData.polyglotAppId, (int)transId, strDatabase, type, ref translation))
@@ -437,7 +437,7 @@ namespace AlveRo.Gui
 									Column	= strLanguage,
 									Keys	= new List<string>{ "IdAutomation" },
 									Values	= new List<object>{ transId },
-									Dev		= toolTip,
+									Dev		= devTranslation,
 									Translation = translation,
 								}
 							}
@@ -452,7 +452,7 @@ namespace AlveRo.Gui
 							 response.Responses.Count() == 1 /*current language after update*/))
 						{
                             dicTransTypeToTransIds[type].Add(transId);
-							streamProvider.AddStringIdToUpdateInLocalMdb((int)transId, type);
+							translator.AddStringIdToUpdateInLocalMdb((int)transId, type);
 							requestSucceeded = true;
 						}
 						else if (bRemindError == true &&
@@ -481,7 +481,7 @@ namespace AlveRo.Gui
 					foreach (var cur in kvp.Value)
 						translationData.dicTranslations[type].Remove(cur);
 				}
-                streamProvider.UpdateLocalMdb();
+                translator.UpdateLocalMdb();
 
             }
 
@@ -512,8 +512,8 @@ namespace AlveRo.Gui
 			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return false; }
 			// replace path in translation with a cleaned path
 			strTranslation = strTranslation.Replace(imageFullPath, Path.GetFileName(strShortenedFileName));
-			StringTranslatorCs stream = StringTranslatorCs.GetInstance(translatorId);
-			stream.UpdateTranslation(TranslationTypeCs.SuperToolTips, automationId, strTranslation);
+			StringTranslatorCs translator = StringTranslatorCs.GetInstance(translatorId);
+			translator.UpdateTranslation(TranslationTypeCs.SuperToolTips, automationId, strTranslation);
 
 			return true;
 
