@@ -284,10 +284,10 @@ namespace AlveRo.Gui
                 //We need to resize the ribbon group and be sure the Enchanted Header is fit for that
                 if (ribbonGroup is GrRibbonGroup)
                 {
-                    GrRibbonGroup GeratedGrGroup = (GrRibbonGroup)ribbonGroup;
+                    GrRibbonGroup grRibbonGroup = (GrRibbonGroup)ribbonGroup;
                     // The group also resizes whenever the tab does, because a tab resize does not
                     // always change the group's own size.
-                    ribbonTab.SizeChanged += GeratedGrGroup.GrRibbonGroup_SizeChanged;
+                    ribbonTab.SizeChanged += grRibbonGroup.GrRibbonGroup_SizeChanged;
                 }
             }
             else
