@@ -106,7 +106,7 @@ namespace SpecMap.Utils
             {
                 // Zero perfect matches and two or more both end here. The existing mapped specs
                 // are left as they were, because clearing happens only after this check.
-                srcRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                srcRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 return;
             }
 
@@ -128,11 +128,11 @@ namespace SpecMap.Utils
 
             // Update the icon based on the mapping status of all sources
             if (srcRow.HasAllSourcesMapped())
-                srcRow.Icon = "/Resources/Images/SVG/resolved_dark.svg";
+                srcRow.Icon = MappingStatus.kResolvedIcon;
             else if (srcRow.HasAllSourcesUnmapped())
-                srcRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                srcRow.Icon = MappingStatus.kSpecUnchangedIcon;
             else if (srcRow.HasUnmappedSources())
-                srcRow.Icon = "/Resources/Images/SVG/warning_dark.svg";
+                srcRow.Icon = MappingStatus.kWarningIcon;
 
             // If any mappings were added, mark the XML file as modified
             if (mappingXmlFile.Components.Items.Any())

@@ -157,11 +157,11 @@ namespace SpecMap.Utils
 
                 // Update the icon based on the mapping status of all sources
                 if (row.HasAllSourcesMapped())
-                    row.Icon = "/Resources/Images/SVG/resolved_dark.svg";
+                    row.Icon = MappingStatus.kResolvedIcon;
                 else if (row.HasAllSourcesUnmapped())
-                    row.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                    row.Icon = MappingStatus.kSpecUnchangedIcon;
                 else if (row.HasUnmappedSources())
-                    row.Icon = "/Resources/Images/SVG/warning_dark.svg";
+                    row.Icon = MappingStatus.kWarningIcon;
             });
         }
 

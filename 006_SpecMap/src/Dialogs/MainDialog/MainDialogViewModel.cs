@@ -125,7 +125,7 @@ namespace SpecMap.Dialogs.MainDialog
             _selectedRow.ClearAllMappedSpecs();
             _selectedRow.ClearAllMappedSizeGroups();
             _selectedRow.SetInitialMappedComponentsStatus();
-            _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+            _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
             _selectedRow.FirePropertyChanged(nameof(_selectedRow.MappedSpecs));
             _selectedRow.FirePropertyChanged(nameof(_selectedRow.MappedSizeGroups));
             ChangeInfoPanelVisibility();
@@ -479,16 +479,16 @@ namespace SpecMap.Dialogs.MainDialog
             {
                 switch (row.Icon)
                 {
-                    case "/Resources/Images/SVG/warning_dark.svg":
+                    case MappingStatus.kWarningIcon:
                         warnings++;
                         break;
-                    case "/Resources/Images/SVG/resolved_dark.svg":
+                    case MappingStatus.kResolvedIcon:
                         resolved++;
                         break;
-                    case "/Resources/Images/SVG/not_found_dark.svg":
+                    case MappingStatus.kNotFoundIcon:
                         notFound++;
                         break;
-                    case "/Resources/Images/SVG/unchanged_dark.svg":
+                    case MappingStatus.kSpecUnchangedIcon:
                         unchanged++;
                         break;
                 }
@@ -794,7 +794,7 @@ namespace SpecMap.Dialogs.MainDialog
                     _catalogTableRows?.FirstOrDefault(row => row.PartFamilyId == mappingItem.Target.PartFamilyId) == null)
                 {
                     // Set Image To Not Found
-                    row.Icon = "/Resources/Images/SVG/not_found_dark.svg";
+                    row.Icon = MappingStatus.kNotFoundIcon;
                 }
             }
         }
@@ -865,17 +865,17 @@ namespace SpecMap.Dialogs.MainDialog
             // row that matches none of them keeps its previous icon.
             if (_selectedRow.HasAllSourcesMapped())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/resolved_dark.svg";
+                _selectedRow.Icon = MappingStatus.kResolvedIcon;
                 ChangeInfoPanelVisibility();
             }
             else if (_selectedRow.HasAllSourcesUnmapped())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 ChangeInfoPanelVisibility();
             }
             else if (_selectedRow.HasUnmappedSources())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/warning_dark.svg";
+                _selectedRow.Icon = MappingStatus.kWarningIcon;
                 ChangeInfoPanelVisibility();
             }
 
@@ -1085,7 +1085,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             _selectedRow.RefreshMappedSizeGroups();
 
-            string visibility = _selectedRow.Icon == "/Resources/Images/SVG/warning_dark.svg" || _selectedRow.Icon == "/Resources/Images/SVG/resolved_dark.svg" ? "Visible" : "Collapsed";
+            string visibility = _selectedRow.Icon == MappingStatus.kWarningIcon || _selectedRow.Icon == MappingStatus.kResolvedIcon ? "Visible" : "Collapsed";
             if (_infoPanelVisibility != visibility)
             {
                 _infoPanelVisibility = visibility;
@@ -1103,7 +1103,7 @@ namespace SpecMap.Dialogs.MainDialog
             if (_selectedRow != null)
             {
                 _infoPanelVisibility = "Collapsed";
-                _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 _selectedRow = null;
                 FirePropertiesChanged(nameof(SelectedRow), nameof(InfoPanelVisibility));
             }
@@ -1130,11 +1130,11 @@ namespace SpecMap.Dialogs.MainDialog
                 // icon to refresh.
                 if (!File.Exists(_fullSourcePath) && _mappingXmlFile.IsLoaded())
                 {
-                    SourceStatus = "/Resources/Images/SVG/not_found_dark.svg";
+                    SourceStatus = FileStatus.kNotFoundIcon;
                     return "Missing File";
                 }
 
-                SourceStatus = "/Resources/Images/SVG/info_dark.svg";
+                SourceStatus = FileStatus.kLoadedIcon;
                 return !string.IsNullOrWhiteSpace(_fullSourcePath) ? Path.GetFileName(_fullSourcePath) : "N/A";
             }
         }
@@ -1152,11 +1152,11 @@ namespace SpecMap.Dialogs.MainDialog
                 // what refreshes the target status icon.
                 if (!File.Exists(_fullTargetPath) && _mappingXmlFile.IsLoaded())
                 {
-                    TargetStatus = "/Resources/Images/SVG/not_found_dark.svg";
+                    TargetStatus = FileStatus.kNotFoundIcon;
                     return "Missing File";
                 }
 
-                TargetStatus = "/Resources/Images/SVG/info_dark.svg";
+                TargetStatus = FileStatus.kLoadedIcon;
                 return !string.IsNullOrWhiteSpace(_fullTargetPath) ? Path.GetFileName(_fullTargetPath) : "N/A";
             }
         }
@@ -1170,11 +1170,11 @@ namespace SpecMap.Dialogs.MainDialog
         private string _infoPanelVisibility = "Collapsed";
         public string InfoPanelVisibility => _infoPanelVisibility;
 
-        public string WarningVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" ? "Visible" : "Collapsed";
-        public string SeparatorVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" && (_selectedRow?.MappedSizeGroups?.Any() == true) ? "Visible" : "Collapsed";
+        public string WarningVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon ? "Visible" : "Collapsed";
+        public string SeparatorVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon && (_selectedRow?.MappedSizeGroups?.Any() == true) ? "Visible" : "Collapsed";
 
         //Grouping Box Visibility
-        public string GroupingVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/resolved_dark.svg" || _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" ? "Visible" : "Collapsed";
+        public string GroupingVisibility => _selectedRow?.Icon == MappingStatus.kResolvedIcon || _selectedRow?.Icon == MappingStatus.kWarningIcon ? "Visible" : "Collapsed";
 
         /// <summary>
         /// Saving is enabled only when both spec files exist on disk. IsAddReferenceCatalogEnabled

@@ -11,7 +11,7 @@ namespace SpecMap.Dialogs.MainDialog
     {
         private SpecComponent _srcSpecComp;
         private SpecComponent _targetSpecComp;
-        private string _icon = "/Resources/Images/SVG/unchanged_dark.svg";
+        private string _icon = MappingStatus.kSpecUnchangedIcon;
 
         public MappedSpecsModel() { }
         public MappedSpecsModel(SpecComponent srcSpecComp)
@@ -24,7 +24,7 @@ namespace SpecMap.Dialogs.MainDialog
             _targetSpecComp = targetSpecComp;
             // The two-argument constructor decides the status up front: a null target shows not
             // found, anything else shows resolved.
-            _icon = _targetSpecComp == null ? "/Resources/Images/SVG/not_found_dark.svg" : "/Resources/Images/SVG/resolved_dark.svg";
+            _icon = _targetSpecComp == null ? MappingStatus.kNotFoundIcon : MappingStatus.kResolvedIcon;
         }
         public string SourceSize
         {
@@ -131,11 +131,11 @@ namespace SpecMap.Dialogs.MainDialog
         public void SetTargetSpecComponent(SpecComponent targetSpecComp)
         {
             _targetSpecComp = targetSpecComp;
-            _icon = "/Resources/Images/SVG/resolved_dark.svg";
+            _icon = MappingStatus.kResolvedIcon;
         }
         public void SetNotFoundStatus()
         {
-            _icon = "/Resources/Images/SVG/not_found_dark.svg";
+            _icon = MappingStatus.kNotFoundIcon;
         }
         /// <summary>
         /// The components are cloned rather than shared, so edits to a copy never reach this pair.

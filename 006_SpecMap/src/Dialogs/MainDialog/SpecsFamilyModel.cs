@@ -31,7 +31,7 @@ namespace SpecMap.Dialogs.MainDialog
         private string _catalogName = string.Empty;
         private double _minSizeRangeValue;
         private double _maxSizeRangeValue;
-        private string _icon = "/Resources/Images/SVG/unchanged_dark.svg";
+        private string _icon = MappingStatus.kSpecUnchangedIcon;
 
         public string Angle = string.Empty;
         public string PartFamilyId = string.Empty;
@@ -87,7 +87,7 @@ namespace SpecMap.Dialogs.MainDialog
         {
             // Size groups are rebuilt only for a resolved or warning family; any other status
             // leaves the existing groups untouched.
-            if (_icon != "/Resources/Images/SVG/resolved_dark.svg" && _icon != "/Resources/Images/SVG/warning_dark.svg")
+            if (_icon != MappingStatus.kResolvedIcon && _icon != MappingStatus.kWarningIcon)
             {
                 return;
             }
