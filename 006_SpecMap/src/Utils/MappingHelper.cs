@@ -344,7 +344,7 @@ namespace SpecMap.Utils
             {
                 // 25.4 mm per inch, so a value of 2 becomes 50.8. Any unit other than "in" is left
                 // unchanged.
-                result = result * 25.4;
+                result = result * ValueConversion.kInchToMM;
             }
         }
 

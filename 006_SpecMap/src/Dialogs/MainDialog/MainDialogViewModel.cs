@@ -1085,7 +1085,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             _selectedRow.RefreshMappedSizeGroups();
 
-            string visibility = _selectedRow.Icon == MappingStatus.kWarningIcon || _selectedRow.Icon == MappingStatus.kResolvedIcon ? "Visible" : "Collapsed";
+            string visibility = _selectedRow.Icon == MappingStatus.kWarningIcon || _selectedRow.Icon == MappingStatus.kResolvedIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
             if (_infoPanelVisibility != visibility)
             {
                 _infoPanelVisibility = visibility;
@@ -1102,7 +1102,7 @@ namespace SpecMap.Dialogs.MainDialog
         {
             if (_selectedRow != null)
             {
-                _infoPanelVisibility = "Collapsed";
+                _infoPanelVisibility = StatusVisibility.kCollapsed;
                 _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 _selectedRow = null;
                 FirePropertiesChanged(nameof(SelectedRow), nameof(InfoPanelVisibility));
@@ -1167,14 +1167,14 @@ namespace SpecMap.Dialogs.MainDialog
         public string FullSizeMappingFilePath => !string.IsNullOrWhiteSpace(FileHelper.nominalDiameterMapPath) ? FileHelper.nominalDiameterMapPath : "N/A";
         public string SizeMappingFileName => !string.IsNullOrWhiteSpace(FileHelper.nominalDiameterMapPath) ? Path.GetFileName(FileHelper.nominalDiameterMapPath) : "N/A";
 
-        private string _infoPanelVisibility = "Collapsed";
+        private string _infoPanelVisibility = StatusVisibility.kCollapsed;
         public string InfoPanelVisibility => _infoPanelVisibility;
 
-        public string WarningVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon ? "Visible" : "Collapsed";
-        public string SeparatorVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon && (_selectedRow?.MappedSizeGroups?.Any() == true) ? "Visible" : "Collapsed";
+        public string WarningVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
+        public string SeparatorVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon && (_selectedRow?.MappedSizeGroups?.Any() == true) ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
 
         //Grouping Box Visibility
-        public string GroupingVisibility => _selectedRow?.Icon == MappingStatus.kResolvedIcon || _selectedRow?.Icon == MappingStatus.kWarningIcon ? "Visible" : "Collapsed";
+        public string GroupingVisibility => _selectedRow?.Icon == MappingStatus.kResolvedIcon || _selectedRow?.Icon == MappingStatus.kWarningIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
 
         /// <summary>
         /// Saving is enabled only when both spec files exist on disk. IsAddReferenceCatalogEnabled
