@@ -100,7 +100,7 @@ namespace SpecMap
                     catch (Exception ex)
                     {
                         MessageBox.Show(
-                            "An error occurred while loading the file: " + ex.Message,
+                            MessageHelper.kFailedLoadingFileMsg + ex.Message,
                             "Error",
                             MessageBoxButton.OK,
                             MessageBoxImage.Error

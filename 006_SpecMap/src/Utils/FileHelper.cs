@@ -68,7 +68,7 @@ namespace SpecMap.Utils
             // null is passed back to the caller.
             if (IsSameSpecFile(sourceSpecFilePath, targetSpecFilePath))
             {
-                MessageBox.Show("The selected source spec can't be the same as the target one. Please choose another spec file before continue.",
+                MessageBox.Show(MessageHelper.kSameSpecFileMsg,
                                 "Same Spec file",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Warning);

@@ -70,7 +70,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             // Cancel keeps the window open; Yes saves before closing; No closes and drops unsaved
             // mappings.
-            MessageBoxResult result = vm.AskToSaveMappingChanges("Do you want to save your mapping changes before closing the app?");
+            MessageBoxResult result = vm.AskToSaveMappingChanges(MessageHelper.kClosingAppMsg);
 
             if (result == MessageBoxResult.Cancel)
             {

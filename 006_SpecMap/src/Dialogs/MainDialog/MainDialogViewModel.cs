@@ -232,7 +232,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             if (filePath == _fullTargetPath)
             {
-                MessageBox.Show("The selected source spec can't be the same as the target one. Please choose another spec file before continue.", "Source same as Target", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kSameSpecFileMsg, "Source same as Target", MessageBoxButton.OK, MessageBoxImage.Warning);
                 // Reopens the picker recursively until the user picks a different file or cancels.
                 // An empty pick ends the loop.
                 OnBtnPickSourceSpecClick();
@@ -297,7 +297,7 @@ namespace SpecMap.Dialogs.MainDialog
 
         private void OnBtnNewMappingFileClick()
         {
-            var dialogResult = AskToSaveMappingChanges("Do you want to save your mapping changes?");
+            var dialogResult = AskToSaveMappingChanges(MessageHelper.kNewMappingFileMsg);
 
             if (dialogResult == MessageBoxResult.Cancel)
                 return;
@@ -321,7 +321,7 @@ namespace SpecMap.Dialogs.MainDialog
         {
             if (string.IsNullOrWhiteSpace(_fullSourcePath))
             {
-                MessageBox.Show("Inexistent source spec. Please select a source spec before continue.", "Unselected Source Spec", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kInexistentSourceMsg, "Unselected Source Spec", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -416,7 +416,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             if (IsCatalogLoaded(filePath))
             {
-                MessageBox.Show("This catalog was loaded before! Please select other catalog.", "Existing Catalog", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kExistingCatalogMsg, "Existing Catalog", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -666,7 +666,7 @@ namespace SpecMap.Dialogs.MainDialog
             }
             catch (Exception ex)
             {
-                MessageBox.Show("An error occurred while loading the file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(MessageHelper.kFailedLoadingFileMsg + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             #endregion
         }
@@ -704,8 +704,7 @@ namespace SpecMap.Dialogs.MainDialog
                     // save.
                     if (_mappingXmlFile.Version != "2.1")
                     {
-                        MessageBox.Show($"The mapping file version is {_mappingXmlFile.Version}, the current version for mapping files is {"2.1"}, " +
-                            $"if you save your progress during this session the file version will be overwritten with the current one."
+                        MessageBox.Show(string.Format(MessageHelper.kDifferentVersionMsg, _mappingXmlFile.Version, "2.1")
                             , "Other Version", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
 
@@ -780,7 +779,7 @@ namespace SpecMap.Dialogs.MainDialog
                     InitializeMainRowsActions();
                     FirePropertiesChanged(nameof(SelectedRow), nameof(FullSourcePath), nameof(SourceFileName), nameof(FullTargetPath), nameof(TargetFileName), nameof(MappingFileName), nameof(FullMappingFilePath), nameof(PrincipalTableRows), nameof(IsAddReferenceCatalogEnabled));
                 }
-                MessageBox.Show("An error occurred while loading the file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(MessageHelper.kFailedLoadingFileMsg + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -965,7 +964,7 @@ namespace SpecMap.Dialogs.MainDialog
         /// With no unsaved changes the result is No without asking, so callers go ahead without
         /// saving.
         /// </summary>
-        public MessageBoxResult AskToSaveMappingChanges(string message = "Do you want to save your mapping changes before closing the app?")
+        public MessageBoxResult AskToSaveMappingChanges(string message = MessageHelper.kClosingAppMsg)
         {
             return _mappingXmlFile.IsModified() ?
                 MessageBox.Show(message, "Save Mapping Changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) :
