@@ -25,7 +25,7 @@ namespace SpecMap
                 return null;
             }
 
-            var obj = new SpecComponent(specComponent.IsFromCatalog())
+            var component = new SpecComponent(specComponent.IsFromCatalog())
             {
                 FilePath = specComponent.FilePath,
                 FileName = specComponent.FileName,
@@ -59,22 +59,22 @@ namespace SpecMap
             // is not a number throws from Double.Parse.
             if(!String.IsNullOrEmpty(row["NominalDiameter"].ToString()))
             {
-                obj.NominalDiameter = Double.Parse(row["NominalDiameter"].ToString());
+                component.NominalDiameter = Double.Parse(row["NominalDiameter"].ToString());
             }
 
             // A catalog record takes the file name without extension as its CatalogId, while a
             // spec record reads CatalogId and CatalogPartFamilyId from its own row.
             if (specComponent.IsFromCatalog())
             {
-                obj.CatalogId = specComponent.FileName;
+                component.CatalogId = specComponent.FileName;
             }
             else
             {
-                obj.CatalogId = row["CatalogId"].ToString();
-                obj.CatalogPartFamilyId = row["CatalogPartFamilyId"].ToString();
+                component.CatalogId = row["CatalogId"].ToString();
+                component.CatalogPartFamilyId = row["CatalogPartFamilyId"].ToString();
             }
 
-            return obj;
+            return component;
         }
 
         /// <summary>
@@ -157,22 +157,22 @@ namespace SpecMap
             {
                 // The catalog or spec is disposed when this method returns, so all reading must
                 // finish inside the extract call.
-                using var spec = PipePartCatalog.OpenCatalog(file);
-                if (spec is null)
+                using var catalog = PipePartCatalog.OpenCatalog(file);
+                if (catalog is null)
                 {
                     return null;
                 }
-                return ExtractSpecComponentsFromTable(bIsCatalogSpec: bIsCatalogSpec, file: file, filter: filter, pipeCatalog: spec);
+                return ExtractSpecComponentsFromTable(bIsCatalogSpec: bIsCatalogSpec, file: file, filter: filter, pipeCatalog: catalog);
             }
 
 
-            using var spec1 = PipePartSpecification.OpenSpecification(file);
+            using var spec = PipePartSpecification.OpenSpecification(file);
 
-            if (spec1 is null)
+            if (spec is null)
             {
                 return null;
             }
-            return ExtractSpecComponentsFromTable(bIsCatalogSpec: bIsCatalogSpec, file: file, filter: filter, pipeSpec: spec1);
+            return ExtractSpecComponentsFromTable(bIsCatalogSpec: bIsCatalogSpec, file: file, filter: filter, pipeSpec: spec);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace SpecMap
 
                     PortStructure portStruct = new PortStructure();
 
-                    var testRows = portsTable.Select($"PnPID={port.PortId}");
+                    var portRows = portsTable.Select($"PnPID={port.PortId}");
 
                     portStruct.Name = port.Name;
                     portStruct.PortId = port.PortId;
@@ -270,14 +270,14 @@ namespace SpecMap
                         // Otherwise the port record is added once per matching row in the Port
                         // table; it is a value type, so each added entry keeps its row's
                         // SizeRecordId.
-                        foreach (var testRow in testRows)
+                        foreach (var portRow in portRows)
                         {
                             if (ProgressBarController.IsCancellationRequested)
                             {
                                 return null;
                             }
 
-                            portStruct.SizeRecordId = testRow["SizeRecordId"].ToString();
+                            portStruct.SizeRecordId = portRow["SizeRecordId"].ToString();
                             component.Ports.Add(portStruct);
                         }
                     }
@@ -334,9 +334,7 @@ namespace SpecMap
                 return null;
             }
 
-            catalog = new Catalog(catalogComponents, catalogPath);
-
-            return catalog;
+            return new Catalog(catalogComponents, catalogPath);
         }
 
 
