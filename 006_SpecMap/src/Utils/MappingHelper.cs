@@ -380,7 +380,7 @@ namespace SpecMap.Utils
                 // least as many ports.
                 for (int index = 0; index < srcSpecComp.Ports.Count; ++index)
                 {
-                    var tmp = new SizeMapping()
+                    var sizeMapping = new SizeMapping()
                     {
                         PortId = srcSpecComp.Ports[index].PortId,
                         PortName = srcSpecComp.Ports[index].Name,
@@ -391,7 +391,7 @@ namespace SpecMap.Utils
                         SizePair = targetSpecComp.Ports[index].NominalValue + targetSpecComp.Ports[index].Units
                     };
 
-                    sizes.Add(tmp);
+                    sizes.Add(sizeMapping);
                 }
 
                 mappingFileXml.Components.Items.Add(new MappingItem()

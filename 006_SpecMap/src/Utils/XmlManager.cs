@@ -189,7 +189,7 @@ namespace SpecMap.Utils
                 if (ProgressBarController.IsCancellationRequested)
                     return;
 
-                var tmp = new SizeMapping()
+                var sizeMapping = new SizeMapping()
                 {
                     PortId = item.Source.Ports[index].PortId,
                     PortName = item.Source.Ports[index].Name,
@@ -200,7 +200,7 @@ namespace SpecMap.Utils
                     SizePair = item.Target.Ports[index].NominalValue
                 };
 
-                sizes.Add(tmp);
+                sizes.Add(sizeMapping);
                 ProgressBarController.IncrementProgress(percent);
             }
 

@@ -218,7 +218,7 @@ namespace SpecMap.Dialogs.MainDialog
 
         public ObservableCollection<MappedSpecsModel> MappedSpecs
         {
-            get { return _mappedSpecs.ToObservableCollection();; }
+            get { return _mappedSpecs.ToObservableCollection(); }
         }
         public bool IsFromTarget
         {
