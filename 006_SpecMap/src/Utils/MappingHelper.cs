@@ -106,7 +106,7 @@ namespace SpecMap.Utils
             {
                 // Zero perfect matches and two or more both end here. The existing mapped specs
                 // are left as they were, because clearing happens only after this check.
-                srcRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                srcRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 return;
             }
 
@@ -128,11 +128,11 @@ namespace SpecMap.Utils
 
             // Update the icon based on the mapping status of all sources
             if (srcRow.HasAllSourcesMapped())
-                srcRow.Icon = "/Resources/Images/SVG/resolved_dark.svg";
+                srcRow.Icon = MappingStatus.kResolvedIcon;
             else if (srcRow.HasAllSourcesUnmapped())
-                srcRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                srcRow.Icon = MappingStatus.kSpecUnchangedIcon;
             else if (srcRow.HasUnmappedSources())
-                srcRow.Icon = "/Resources/Images/SVG/warning_dark.svg";
+                srcRow.Icon = MappingStatus.kWarningIcon;
 
             // If any mappings were added, mark the XML file as modified
             if (mappingXmlFile.Components.Items.Any())
@@ -344,7 +344,7 @@ namespace SpecMap.Utils
             {
                 // 25.4 mm per inch, so a value of 2 becomes 50.8. Any unit other than "in" is left
                 // unchanged.
-                result = result * 25.4;
+                result = result * ValueConversion.kInchToMM;
             }
         }
 
@@ -380,7 +380,7 @@ namespace SpecMap.Utils
                 // least as many ports.
                 for (int index = 0; index < srcSpecComp.Ports.Count; ++index)
                 {
-                    var tmp = new SizeMapping()
+                    var sizeMapping = new SizeMapping()
                     {
                         PortId = srcSpecComp.Ports[index].PortId,
                         PortName = srcSpecComp.Ports[index].Name,
@@ -391,7 +391,7 @@ namespace SpecMap.Utils
                         SizePair = targetSpecComp.Ports[index].NominalValue + targetSpecComp.Ports[index].Units
                     };
 
-                    sizes.Add(tmp);
+                    sizes.Add(sizeMapping);
                 }
 
                 mappingFileXml.Components.Items.Add(new MappingItem()

@@ -125,7 +125,7 @@ namespace SpecMap.Dialogs.MainDialog
             _selectedRow.ClearAllMappedSpecs();
             _selectedRow.ClearAllMappedSizeGroups();
             _selectedRow.SetInitialMappedComponentsStatus();
-            _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+            _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
             _selectedRow.FirePropertyChanged(nameof(_selectedRow.MappedSpecs));
             _selectedRow.FirePropertyChanged(nameof(_selectedRow.MappedSizeGroups));
             ChangeInfoPanelVisibility();
@@ -232,7 +232,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             if (filePath == _fullTargetPath)
             {
-                MessageBox.Show("The selected source spec can't be the same as the target one. Please choose another spec file before continue.", "Source same as Target", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kSameSpecFileMsg, "Source same as Target", MessageBoxButton.OK, MessageBoxImage.Warning);
                 // Reopens the picker recursively until the user picks a different file or cancels.
                 // An empty pick ends the loop.
                 OnBtnPickSourceSpecClick();
@@ -297,7 +297,7 @@ namespace SpecMap.Dialogs.MainDialog
 
         private void OnBtnNewMappingFileClick()
         {
-            var dialogResult = AskToSaveMappingChanges("Do you want to save your mapping changes?");
+            var dialogResult = AskToSaveMappingChanges(MessageHelper.kNewMappingFileMsg);
 
             if (dialogResult == MessageBoxResult.Cancel)
                 return;
@@ -321,7 +321,7 @@ namespace SpecMap.Dialogs.MainDialog
         {
             if (string.IsNullOrWhiteSpace(_fullSourcePath))
             {
-                MessageBox.Show("Inexistent source spec. Please select a source spec before continue.", "Unselected Source Spec", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kInexistentSourceMsg, "Unselected Source Spec", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -416,7 +416,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             if (IsCatalogLoaded(filePath))
             {
-                MessageBox.Show("This catalog was loaded before! Please select other catalog.", "Existing Catalog", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(MessageHelper.kExistingCatalogMsg, "Existing Catalog", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -479,16 +479,16 @@ namespace SpecMap.Dialogs.MainDialog
             {
                 switch (row.Icon)
                 {
-                    case "/Resources/Images/SVG/warning_dark.svg":
+                    case MappingStatus.kWarningIcon:
                         warnings++;
                         break;
-                    case "/Resources/Images/SVG/resolved_dark.svg":
+                    case MappingStatus.kResolvedIcon:
                         resolved++;
                         break;
-                    case "/Resources/Images/SVG/not_found_dark.svg":
+                    case MappingStatus.kNotFoundIcon:
                         notFound++;
                         break;
-                    case "/Resources/Images/SVG/unchanged_dark.svg":
+                    case MappingStatus.kSpecUnchangedIcon:
                         unchanged++;
                         break;
                 }
@@ -666,7 +666,7 @@ namespace SpecMap.Dialogs.MainDialog
             }
             catch (Exception ex)
             {
-                MessageBox.Show("An error occurred while loading the file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(MessageHelper.kFailedLoadingFileMsg + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             #endregion
         }
@@ -704,8 +704,7 @@ namespace SpecMap.Dialogs.MainDialog
                     // save.
                     if (_mappingXmlFile.Version != "2.1")
                     {
-                        MessageBox.Show($"The mapping file version is {_mappingXmlFile.Version}, the current version for mapping files is {"2.1"}, " +
-                            $"if you save your progress during this session the file version will be overwritten with the current one."
+                        MessageBox.Show(string.Format(MessageHelper.kDifferentVersionMsg, _mappingXmlFile.Version, "2.1")
                             , "Other Version", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
 
@@ -780,7 +779,7 @@ namespace SpecMap.Dialogs.MainDialog
                     InitializeMainRowsActions();
                     FirePropertiesChanged(nameof(SelectedRow), nameof(FullSourcePath), nameof(SourceFileName), nameof(FullTargetPath), nameof(TargetFileName), nameof(MappingFileName), nameof(FullMappingFilePath), nameof(PrincipalTableRows), nameof(IsAddReferenceCatalogEnabled));
                 }
-                MessageBox.Show("An error occurred while loading the file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(MessageHelper.kFailedLoadingFileMsg + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -794,7 +793,7 @@ namespace SpecMap.Dialogs.MainDialog
                     _catalogTableRows?.FirstOrDefault(row => row.PartFamilyId == mappingItem.Target.PartFamilyId) == null)
                 {
                     // Set Image To Not Found
-                    row.Icon = "/Resources/Images/SVG/not_found_dark.svg";
+                    row.Icon = MappingStatus.kNotFoundIcon;
                 }
             }
         }
@@ -865,17 +864,17 @@ namespace SpecMap.Dialogs.MainDialog
             // row that matches none of them keeps its previous icon.
             if (_selectedRow.HasAllSourcesMapped())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/resolved_dark.svg";
+                _selectedRow.Icon = MappingStatus.kResolvedIcon;
                 ChangeInfoPanelVisibility();
             }
             else if (_selectedRow.HasAllSourcesUnmapped())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 ChangeInfoPanelVisibility();
             }
             else if (_selectedRow.HasUnmappedSources())
             {
-                _selectedRow.Icon = "/Resources/Images/SVG/warning_dark.svg";
+                _selectedRow.Icon = MappingStatus.kWarningIcon;
                 ChangeInfoPanelVisibility();
             }
 
@@ -965,7 +964,7 @@ namespace SpecMap.Dialogs.MainDialog
         /// With no unsaved changes the result is No without asking, so callers go ahead without
         /// saving.
         /// </summary>
-        public MessageBoxResult AskToSaveMappingChanges(string message = "Do you want to save your mapping changes before closing the app?")
+        public MessageBoxResult AskToSaveMappingChanges(string message = MessageHelper.kClosingAppMsg)
         {
             return _mappingXmlFile.IsModified() ?
                 MessageBox.Show(message, "Save Mapping Changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) :
@@ -1085,7 +1084,7 @@ namespace SpecMap.Dialogs.MainDialog
 
             _selectedRow.RefreshMappedSizeGroups();
 
-            string visibility = _selectedRow.Icon == "/Resources/Images/SVG/warning_dark.svg" || _selectedRow.Icon == "/Resources/Images/SVG/resolved_dark.svg" ? "Visible" : "Collapsed";
+            string visibility = _selectedRow.Icon == MappingStatus.kWarningIcon || _selectedRow.Icon == MappingStatus.kResolvedIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
             if (_infoPanelVisibility != visibility)
             {
                 _infoPanelVisibility = visibility;
@@ -1102,8 +1101,8 @@ namespace SpecMap.Dialogs.MainDialog
         {
             if (_selectedRow != null)
             {
-                _infoPanelVisibility = "Collapsed";
-                _selectedRow.Icon = "/Resources/Images/SVG/unchanged_dark.svg";
+                _infoPanelVisibility = StatusVisibility.kCollapsed;
+                _selectedRow.Icon = MappingStatus.kSpecUnchangedIcon;
                 _selectedRow = null;
                 FirePropertiesChanged(nameof(SelectedRow), nameof(InfoPanelVisibility));
             }
@@ -1130,11 +1129,11 @@ namespace SpecMap.Dialogs.MainDialog
                 // icon to refresh.
                 if (!File.Exists(_fullSourcePath) && _mappingXmlFile.IsLoaded())
                 {
-                    SourceStatus = "/Resources/Images/SVG/not_found_dark.svg";
+                    SourceStatus = FileStatus.kNotFoundIcon;
                     return "Missing File";
                 }
 
-                SourceStatus = "/Resources/Images/SVG/info_dark.svg";
+                SourceStatus = FileStatus.kLoadedIcon;
                 return !string.IsNullOrWhiteSpace(_fullSourcePath) ? Path.GetFileName(_fullSourcePath) : "N/A";
             }
         }
@@ -1152,11 +1151,11 @@ namespace SpecMap.Dialogs.MainDialog
                 // what refreshes the target status icon.
                 if (!File.Exists(_fullTargetPath) && _mappingXmlFile.IsLoaded())
                 {
-                    TargetStatus = "/Resources/Images/SVG/not_found_dark.svg";
+                    TargetStatus = FileStatus.kNotFoundIcon;
                     return "Missing File";
                 }
 
-                TargetStatus = "/Resources/Images/SVG/info_dark.svg";
+                TargetStatus = FileStatus.kLoadedIcon;
                 return !string.IsNullOrWhiteSpace(_fullTargetPath) ? Path.GetFileName(_fullTargetPath) : "N/A";
             }
         }
@@ -1167,14 +1166,14 @@ namespace SpecMap.Dialogs.MainDialog
         public string FullSizeMappingFilePath => !string.IsNullOrWhiteSpace(FileHelper.nominalDiameterMapPath) ? FileHelper.nominalDiameterMapPath : "N/A";
         public string SizeMappingFileName => !string.IsNullOrWhiteSpace(FileHelper.nominalDiameterMapPath) ? Path.GetFileName(FileHelper.nominalDiameterMapPath) : "N/A";
 
-        private string _infoPanelVisibility = "Collapsed";
+        private string _infoPanelVisibility = StatusVisibility.kCollapsed;
         public string InfoPanelVisibility => _infoPanelVisibility;
 
-        public string WarningVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" ? "Visible" : "Collapsed";
-        public string SeparatorVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" && (_selectedRow?.MappedSizeGroups?.Any() == true) ? "Visible" : "Collapsed";
+        public string WarningVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
+        public string SeparatorVisibility => _selectedRow?.Icon == MappingStatus.kWarningIcon && (_selectedRow?.MappedSizeGroups?.Any() == true) ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
 
         //Grouping Box Visibility
-        public string GroupingVisibility => _selectedRow?.Icon == "/Resources/Images/SVG/resolved_dark.svg" || _selectedRow?.Icon == "/Resources/Images/SVG/warning_dark.svg" ? "Visible" : "Collapsed";
+        public string GroupingVisibility => _selectedRow?.Icon == MappingStatus.kResolvedIcon || _selectedRow?.Icon == MappingStatus.kWarningIcon ? StatusVisibility.kVisible : StatusVisibility.kCollapsed;
 
         /// <summary>
         /// Saving is enabled only when both spec files exist on disk. IsAddReferenceCatalogEnabled
