@@ -53,10 +53,3 @@ public static class UiService
         remove => Translator.OnLanguageChanged -= value;
     }
 }
-
-/// <summary>Translation by key with an English default, as the connection rows call it.</summary>
-public static class Localizer
-{
-    public static void e(string key, string defaultText, long translatorId, ref string translation)
-        => Translator.TranslateString(key, defaultText, translatorId, ref translation);
-}

@@ -8,32 +8,32 @@ namespace Welvidex.AIAssistant.WPF.Controls;
 
 internal sealed class ConnectionViewModel
 {
-    private readonly UserStorageConnection _c;
+    private readonly UserStorageConnection _connection;
 
     private string _connectedText        = string.Empty;
     private string _daysText             = string.Empty;
     private string _hoursText            = string.Empty;
     private string _justConnectedText    = string.Empty;
 
-    public ConnectionViewModel(UserStorageConnection c)
+    public ConnectionViewModel(UserStorageConnection connection)
     {
-        _c = c;
-        Localizer.e(StringDecryptor.DecodeString("", 63526), StringDecryptor.DecodeString("", 58610), 10000L, ref _connectedText);
-        Localizer.e(StringDecryptor.DecodeString("", 63577), StringDecryptor.DecodeString("", 62054), 10000L, ref _daysText);
-        Localizer.e(StringDecryptor.DecodeString("", 61780), StringDecryptor.DecodeString("", 58196), 10000L, ref _hoursText);
-        Localizer.e(StringDecryptor.DecodeString("", 60885), StringDecryptor.DecodeString("", 59490), 10000L, ref _justConnectedText);
+        _connection = connection;
+        Translator.TranslateString(StringDecryptor.DecodeString("", 63526), StringDecryptor.DecodeString("", 58610), 10000L, ref _connectedText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 63577), StringDecryptor.DecodeString("", 62054), 10000L, ref _daysText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 61780), StringDecryptor.DecodeString("", 58196), 10000L, ref _hoursText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 60885), StringDecryptor.DecodeString("", 59490), 10000L, ref _justConnectedText);
     }
 
-    public string SourceType   => ConnectionProviderGetter.e(_c);
+    public string SourceType   => _connection.SourceType;
     public string DisplayName  => StringDecryptor.DecodeString("", 57521);
-    public string Status       => ConnectionStatusGetter.e(_c).ToString();
+    public string Status       => _connection.Status.ToString();
 
     public string StatusText
     {
         get
         {
-            if (LastConnectedReader.e(_c) == default) return string.Empty;
-            TimeSpan elapsed = GaleGateway.e() - LastConnectedReader.e(_c);
+            if (_connection.ConnectedAt == default) return string.Empty;
+            TimeSpan elapsed = DateTime.UtcNow - _connection.ConnectedAt;
             if (elapsed.TotalDays >= 1) {
 	            string prefix = _connectedText;
 	            var builder = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(2, 1);
@@ -54,7 +54,7 @@ internal sealed class ConnectionViewModel
         }
     }
 
-    public string StatusColor => ConnectionStatusGetter.e(_c) switch
+    public string StatusColor => _connection.Status switch
     {
         ConnectionStatus.Active       => StringDecryptor.DecodeString("ut", 60005),
         ConnectionStatus.Error        => StringDecryptor.DecodeString("straiten", 58864),
