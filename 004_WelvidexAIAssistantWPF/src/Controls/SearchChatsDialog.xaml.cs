@@ -14,6 +14,8 @@ namespace Welvidex.AIAssistant.WPF.Controls;
 
 public partial class SearchChatsDialog : CustomWindow
 {
+    private const long TranslatorCore = (long)TranslatorId.eUpdaterCore;
+
     private readonly ObservableCollection<SearchResultViewModel> _results = [];
     private readonly ConversationStorageService _storageService;
     private readonly DispatcherTimer _debounceTimer;
@@ -51,9 +53,9 @@ public partial class SearchChatsDialog : CustomWindow
 
     private void TranslateStrings()
     {
-        Translator.Cache("search.title", "Search chats", 10000L, ref _windowTitle);
-        Translator.Cache("search.placeholder", "Search...", 10000L, ref _searchPlaceholder);
-        Translator.Cache("search.noresults", "No results", 10000L, ref _noResultsText);
+        Translator.Cache("search.title", "Search chats", TranslatorCore, ref _windowTitle);
+        Translator.Cache("search.placeholder", "Search...", TranslatorCore, ref _searchPlaceholder);
+        Translator.Cache("search.noresults", "No results", TranslatorCore, ref _noResultsText);
 
         OnPropertyChanged(nameof(WindowTitle));
         OnPropertyChanged(nameof(SearchPlaceholder));

@@ -14,6 +14,8 @@ namespace Welvidex.AIAssistant.WPF.Controls
 {
     public partial class SettingsDialog : Window, INotifyPropertyChanged
     {
+        private const long TranslatorCore = (long)TranslatorId.eUpdaterCore;
+
         private readonly ConversationStorageService _storageService;
         private readonly SummarizingChatHistoryProvider? _chatHistoryProvider;
         private readonly AssistantService? _assistantService;
@@ -115,33 +117,33 @@ namespace Welvidex.AIAssistant.WPF.Controls
 
         private void TranslateStrings()
         {
-            Translator.TranslateString(nameof(Strings_en_GB.settingsAre_you_sure_you_want_to_erase_Hesiod_s_memory_), Strings_en_GB.settingsAre_you_sure_you_want_to_erase_Hesiod_s_memory_, 10000, ref settingsEraseMemoryBtnConfirmationText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all_previous_discussions_and_files_you_shared_in_this_assistant__Are_you_sure_you_want_to_do_it_), Strings_en_GB.settingsDelete_all_previous_discussions_and_files_you_shared_in_this_assistant__Are_you_sure_you_want_to_do_it_, 10000, ref settingsDeleteHistoryBtnConfirmationText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsingConfirmation), Strings_en_GB.settingsingConfirmation, 10000, ref settingsDeleteHistoryBtnConfirmationTitle);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsAre_you_sure_you_want_to_erase_Hesiod_s_memory_), Strings_en_GB.settingsAre_you_sure_you_want_to_erase_Hesiod_s_memory_, TranslatorCore, ref settingsEraseMemoryBtnConfirmationText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all_previous_discussions_and_files_you_shared_in_this_assistant__Are_you_sure_you_want_to_do_it_), Strings_en_GB.settingsDelete_all_previous_discussions_and_files_you_shared_in_this_assistant__Are_you_sure_you_want_to_do_it_, TranslatorCore, ref settingsDeleteHistoryBtnConfirmationText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsingConfirmation), Strings_en_GB.settingsingConfirmation, TranslatorCore, ref settingsDeleteHistoryBtnConfirmationTitle);
 
-            Translator.TranslateString(nameof(Strings_en_GB.settingsSettings), Strings_en_GB.settingsSettings, 10000, ref _windowTitle);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsChat), Strings_en_GB.settingsChat, 10000, ref _navChatText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsSkills), Strings_en_GB.settingsSkills, 10000, ref _navSkillsText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsConnected_storage), Strings_en_GB.settingsConnected_storage, 10000, ref _navConnectedStorageText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsUsage), Strings_en_GB.settingsUsage, 10000, ref _navUsageText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsAbout), Strings_en_GB.settingsAbout, 10000, ref _navAboutText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsChat), Strings_en_GB.settingsChat, 10000, ref _chatHeaderText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsEnable_assistant_for_hesiod), Strings_en_GB.settingsEnable_assistant_for_hesiod, 10000, ref _enableAssistantLabel);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all_previous_discussions__files_you_shared_in_this_assistant), Strings_en_GB.settingsDelete_all_previous_discussions__files_you_shared_in_this_assistant, 10000, ref _deleteHistoryLabel);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all), Strings_en_GB.settingsDelete_all, 10000, ref _deleteAllBtnText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_memory), Strings_en_GB.settingsDelete_memory, 10000, ref _deleteMemoryLabel);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete), Strings_en_GB.settingsDelete, 10000, ref _deleteBtnText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsSkills), Strings_en_GB.settingsSkills, 10000, ref _skillsHeaderText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsConnected_storage), Strings_en_GB.settingsConnected_storage, 10000, ref _connectedStorageHeader);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsManage_connections_to_storage_solutions), Strings_en_GB.settingsManage_connections_to_storage_solutions, 10000, ref _manageStorageLabel);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsManage), Strings_en_GB.settingsManage, 10000, ref _manageBtnText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsUsage), Strings_en_GB.settingsUsage, 10000, ref _usageHeaderText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsToken_usage), Strings_en_GB.settingsToken_usage, 10000, ref _tokenUsageLabel);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsQuota_information_not_available), Strings_en_GB.settingsQuota_information_not_available, 10000, ref _quotaInfoUnavailable);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsremaining), Strings_en_GB.settingsremaining, 10000, ref _quotaRemaining);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsın_limit), Strings_en_GB.settingsın_limit, 10000, ref _quotaLimit);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsAbout), Strings_en_GB.settingsAbout, 10000, ref _aboutHeaderText);
-            Translator.TranslateString(nameof(Strings_en_GB.settingsHesiod__welvidex_s_ai_assistant), Strings_en_GB.settingsHesiod__welvidex_s_ai_assistant, 10000, ref _aboutAppName);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsSettings), Strings_en_GB.settingsSettings, TranslatorCore, ref _windowTitle);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsChat), Strings_en_GB.settingsChat, TranslatorCore, ref _navChatText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsSkills), Strings_en_GB.settingsSkills, TranslatorCore, ref _navSkillsText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsConnected_storage), Strings_en_GB.settingsConnected_storage, TranslatorCore, ref _navConnectedStorageText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsUsage), Strings_en_GB.settingsUsage, TranslatorCore, ref _navUsageText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsAbout), Strings_en_GB.settingsAbout, TranslatorCore, ref _navAboutText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsChat), Strings_en_GB.settingsChat, TranslatorCore, ref _chatHeaderText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsEnable_assistant_for_hesiod), Strings_en_GB.settingsEnable_assistant_for_hesiod, TranslatorCore, ref _enableAssistantLabel);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all_previous_discussions__files_you_shared_in_this_assistant), Strings_en_GB.settingsDelete_all_previous_discussions__files_you_shared_in_this_assistant, TranslatorCore, ref _deleteHistoryLabel);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_all), Strings_en_GB.settingsDelete_all, TranslatorCore, ref _deleteAllBtnText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete_memory), Strings_en_GB.settingsDelete_memory, TranslatorCore, ref _deleteMemoryLabel);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsDelete), Strings_en_GB.settingsDelete, TranslatorCore, ref _deleteBtnText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsSkills), Strings_en_GB.settingsSkills, TranslatorCore, ref _skillsHeaderText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsConnected_storage), Strings_en_GB.settingsConnected_storage, TranslatorCore, ref _connectedStorageHeader);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsManage_connections_to_storage_solutions), Strings_en_GB.settingsManage_connections_to_storage_solutions, TranslatorCore, ref _manageStorageLabel);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsManage), Strings_en_GB.settingsManage, TranslatorCore, ref _manageBtnText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsUsage), Strings_en_GB.settingsUsage, TranslatorCore, ref _usageHeaderText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsToken_usage), Strings_en_GB.settingsToken_usage, TranslatorCore, ref _tokenUsageLabel);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsQuota_information_not_available), Strings_en_GB.settingsQuota_information_not_available, TranslatorCore, ref _quotaInfoUnavailable);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsremaining), Strings_en_GB.settingsremaining, TranslatorCore, ref _quotaRemaining);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsın_limit), Strings_en_GB.settingsın_limit, TranslatorCore, ref _quotaLimit);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsAbout), Strings_en_GB.settingsAbout, TranslatorCore, ref _aboutHeaderText);
+            Translator.TranslateString(nameof(Strings_en_GB.settingsHesiod__welvidex_s_ai_assistant), Strings_en_GB.settingsHesiod__welvidex_s_ai_assistant, TranslatorCore, ref _aboutAppName);
 
             OnPropertyChanged(nameof(WindowTitle));
             OnPropertyChanged(nameof(NavChatText));

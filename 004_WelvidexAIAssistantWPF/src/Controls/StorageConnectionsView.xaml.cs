@@ -8,6 +8,8 @@ namespace Welvidex.AIAssistant.WPF.Controls;
 
 internal sealed class ConnectionViewModel
 {
+    private const long TranslatorCore = (long)TranslatorId.eUpdaterCore;
+
     private readonly UserStorageConnection _connection;
 
     private string _connectedText        = string.Empty;
@@ -18,10 +20,10 @@ internal sealed class ConnectionViewModel
     public ConnectionViewModel(UserStorageConnection connection)
     {
         _connection = connection;
-        Translator.TranslateString(StringDecryptor.DecodeString("", 63526), StringDecryptor.DecodeString("", 58610), 10000L, ref _connectedText);
-        Translator.TranslateString(StringDecryptor.DecodeString("", 63577), StringDecryptor.DecodeString("", 62054), 10000L, ref _daysText);
-        Translator.TranslateString(StringDecryptor.DecodeString("", 61780), StringDecryptor.DecodeString("", 58196), 10000L, ref _hoursText);
-        Translator.TranslateString(StringDecryptor.DecodeString("", 60885), StringDecryptor.DecodeString("", 59490), 10000L, ref _justConnectedText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 63526), StringDecryptor.DecodeString("", 58610), TranslatorCore, ref _connectedText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 63577), StringDecryptor.DecodeString("", 62054), TranslatorCore, ref _daysText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 61780), StringDecryptor.DecodeString("", 58196), TranslatorCore, ref _hoursText);
+        Translator.TranslateString(StringDecryptor.DecodeString("", 60885), StringDecryptor.DecodeString("", 59490), TranslatorCore, ref _justConnectedText);
     }
 
     public string SourceType   => _connection.SourceType;

@@ -26,8 +26,7 @@ namespace Welvidex.AIAssistant.WPF.ViewModels
         {
             get
             {
-                string translation = string.Empty;
-                TranslationCatalog.GetTranslation("Core", "removeAttachmentTooltip", 10000, out translation);
+                TranslationCatalog.GetTranslation("Core", "removeAttachmentTooltip", (long)TranslatorId.eUpdaterCore, out string translation);
                 return translation;
             }
         }
