@@ -184,8 +184,7 @@ internal sealed class ChartControl : Border
         if (sweepDeg >= 359.99)
         {
             var circle = new EllipseGeometry(center, radius, radius);
-            var circlePath = new System.Windows.Shapes.Path { Data = circle, Fill = new SolidColorBrush(fill), Stroke = Brushes.White, StrokeThickness = 2 };
-            return circlePath;
+            return new System.Windows.Shapes.Path { Data = circle, Fill = new SolidColorBrush(fill), Stroke = Brushes.White, StrokeThickness = 2 };
         }
 
         var startRad = startDeg * Math.PI / 180;
@@ -202,8 +201,7 @@ internal sealed class ChartControl : Border
         var geometry = new PathGeometry();
         geometry.Figures.Add(figure);
 
-        var path = new System.Windows.Shapes.Path { Data = geometry, Fill = new SolidColorBrush(fill), Stroke = Brushes.White, StrokeThickness = 2 };
-        return path;
+        return new System.Windows.Shapes.Path { Data = geometry, Fill = new SolidColorBrush(fill), Stroke = Brushes.White, StrokeThickness = 2 };
     }
 
     private static void BuildBar(Canvas root, ChartData data, Color[] palette, bool horizontal)
@@ -253,39 +251,39 @@ internal sealed class ChartControl : Border
 
         if (horizontal)
         {
-            var barH = 6;
-            var barW = Math.Min(TitleH, (plotH - (barCount + 1) * barH) / barCount);
-            var totalBarH = barCount * barW + (barCount - 1) * barH;
+            var barGap = 6;
+            var barThickness = Math.Min(TitleH, (plotH - (barCount + 1) * barGap) / barCount);
+            var totalBarH = barCount * barThickness + (barCount - 1) * barGap;
             var startY = plotArea.Top + (plotH - totalBarH) / 2;
 
             for (int i = 0; i < barCount; i++)
             {
                 var barLen = (data.Values[i] / maxVal) * plotW;
-                var barY = startY + i * (barW + barH);
-                var bar = MakeBar(plotArea.Left + 1, barY, barLen, barW, palette[i % palette.Length]);
+                var barY = startY + i * (barThickness + barGap);
+                var bar = MakeBar(plotArea.Left + 1, barY, barLen, barThickness, palette[i % palette.Length]);
                 bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])}";
                 AddHoverEffect(bar);
                 root.Children.Add(bar);
-                AddAxisLabel(root, data.Labels[i], plotArea.Left - 4, barY + barW / 2, HorizontalAlignment.Right, VerticalAlignment.Center);
+                AddAxisLabel(root, data.Labels[i], plotArea.Left - 4, barY + barThickness / 2, HorizontalAlignment.Right, VerticalAlignment.Center);
             }
         }
         else
         {
-            var barW = 6;
-            var barAreaW = Math.Min(AxisLabelW, (plotW - (barCount + 1) * barW) / barCount);
-            var totalBarW = barCount * barAreaW + (barCount - 1) * barW;
+            var barGap = 6;
+            var barWidth = Math.Min(AxisLabelW, (plotW - (barCount + 1) * barGap) / barCount);
+            var totalBarW = barCount * barWidth + (barCount - 1) * barGap;
             var startX = plotArea.Left + (plotW - totalBarW) / 2;
 
             for (int i = 0; i < barCount; i++)
             {
-                var barH2 = (data.Values[i] / maxVal) * plotH;
-                var barX = startX + i * (barAreaW + barW);
-                var barY = plotArea.Bottom - barH2;
-                var bar = MakeBar(barX, barY, barAreaW, barH2, palette[i % palette.Length]);
+                var barHeight = (data.Values[i] / maxVal) * plotH;
+                var barX = startX + i * (barWidth + barGap);
+                var barY = plotArea.Bottom - barHeight;
+                var bar = MakeBar(barX, barY, barWidth, barHeight, palette[i % palette.Length]);
                 bar.ToolTip = $"{data.Labels[i]}: {FormatValue(data.Values[i])}";
                 AddHoverEffect(bar);
                 root.Children.Add(bar);
-                AddAxisLabel(root, data.Labels[i], barX + barAreaW / 2, plotArea.Bottom + 2, HorizontalAlignment.Center, VerticalAlignment.Top);
+                AddAxisLabel(root, data.Labels[i], barX + barWidth / 2, plotArea.Bottom + 2, HorizontalAlignment.Center, VerticalAlignment.Top);
             }
         }
     }
@@ -326,7 +324,7 @@ internal sealed class ChartControl : Border
         root.Children.Add(MakeLine(plotL, plotB, plotR, plotB, axisColor, 1));
 
         var n = data.Values.Length;
-        var lineColor = palette[0 % palette.Length];
+        var lineColor = palette[0];
         var fillBrush = new SolidColorBrush(lineColor);
 
         var points = new Point[n];
