@@ -277,9 +277,8 @@ namespace Welvidex.AIAssistant.WPF.Controls
             {
                 var child = new SkillTreeNode(name, isCategory: false, description: description, displayName: displayName);
                 child.IsChecked = !_initialDisabled.Contains(name);
-                var leaf = child;
-                leaf.PropertyChanged += Child_PropertyChanged;
-                category.Children.Add(leaf);
+                child.PropertyChanged += Child_PropertyChanged;
+                category.Children.Add(child);
             }
             category.UpdateFromChildren();
             category.PropertyChanged += Category_PropertyChanged;
