@@ -12,8 +12,8 @@ public sealed class AssemblyResolver: IDisposable
         bool Serverx64 = false;
 
         var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-        var hcTOPPath = Path.Combine(programFiles, "WELVIDEX");
-        var welvidexCtoolsPath = Path.Combine(hcTOPPath, "welvidex-ctools");
+        var welvidexProgramFilesPath = Path.Combine(programFiles, "WELVIDEX");
+        var welvidexCtoolsPath = Path.Combine(welvidexProgramFilesPath, "welvidex-ctools");
 
         paths = new List<string>();
         if (x64)
@@ -21,26 +21,26 @@ public sealed class AssemblyResolver: IDisposable
             paths.Add(welvidexCtoolsPath);
         }
 
-        var programDataWelvidexServer = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        if (programDataWelvidexServer != null)
+        var assemblyDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        if (assemblyDirectory != null)
         {
-            paths.Add(programDataWelvidexServer);
+            paths.Add(assemblyDirectory);
         }
 
-        var programFilesWelvidexServer = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+        var commonProgramFiles = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
 
         if (Serverx64) 
         {
-            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales.net"));
-            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "Welvidex.OpenAccess.PreSales.net"));
+            paths.Add(Path.Combine(commonProgramFiles, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales.net"));
+            paths.Add(Path.Combine(commonProgramFiles, "WELVIDEX", "Welvidex.OpenAccess.PreSales.net"));
         }
         else
         {
-            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales"));
-            paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX", "Welvidex.OpenAccess.PreSales"));
+            paths.Add(Path.Combine(commonProgramFiles, "WELVIDEX", "WelvidexCAD", "Welvidex.OpenAccess.PreSales"));
+            paths.Add(Path.Combine(commonProgramFiles, "WELVIDEX", "Welvidex.OpenAccess.PreSales"));
         }
 
-        paths.Add(Path.Combine(programFilesWelvidexServer, "WELVIDEX"));
+        paths.Add(Path.Combine(commonProgramFiles, "WELVIDEX"));
 
         Initialize();
     }
@@ -92,8 +92,8 @@ public sealed class AssemblyResolver: IDisposable
             if (loadedAssembly == null)
                 continue;
 
-            var eventAssemblyName = loadedAssembly.GetName();
-            var foundAssemblyVersion = eventAssemblyName?.Version?.ToString() ?? string.Empty;
+            var foundAssemblyName = loadedAssembly.GetName();
+            var foundAssemblyVersion = foundAssemblyName?.Version?.ToString() ?? string.Empty;
 
             var eventAssemblyVersion = assemblyInfo[1]
                 .Substring(assemblyInfo[1].IndexOf('=') + 1);
@@ -133,7 +133,7 @@ public sealed class AssemblyResolver: IDisposable
             if (string.IsNullOrEmpty(pathToStore))
                 return;
 
-            // On avoid les doublons
+            // Avoid duplicates
             var exists = false;
             foreach (var p in paths)
             {
