@@ -66,12 +66,12 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
         IChatClient? chatClient = null,
         IChatClient? summarizationClient = null,
         string? userName = null,
-        int checkpointInterval = 10,
-        int maxHistoryTokens = 5000)
+        int checkpointInterval = DefaultCheckpointInterval,
+        int maxHistoryTokens = DefaultMaxHistoryTokens)
         : base(provideOutputMessageFilter: null, storeInputRequestMessageFilter: null, storeInputResponseMessageFilter: null)
     {
-        _checkpointInterval = checkpointInterval > 0 ? checkpointInterval : 10;
-        _maxHistoryTokens = maxHistoryTokens > 0 ? maxHistoryTokens : 5000;
+        _checkpointInterval = checkpointInterval > 0 ? checkpointInterval : DefaultCheckpointInterval;
+        _maxHistoryTokens = maxHistoryTokens > 0 ? maxHistoryTokens : DefaultMaxHistoryTokens;
 
         _memoryStore = new UserMemoryStore(userName);
 
@@ -285,11 +285,11 @@ public class SummarizingChatHistoryProvider : ChatHistoryProvider
 
         lock (_bufferLock)
         {
-            if (_conversationHistory.Count <= 10)
+            if (_conversationHistory.Count <= RecentWindowSize)
                 return; // Don't compress if within recent window
 
             // Split: older messages (to summarize) + recent window (keep raw)
-            var recentWindowStart = _conversationHistory.Count - 10;
+            var recentWindowStart = _conversationHistory.Count - RecentWindowSize;
             toSummarize = _conversationHistory[0..recentWindowStart];
             existingSummary = _conversationSummary;
         }
