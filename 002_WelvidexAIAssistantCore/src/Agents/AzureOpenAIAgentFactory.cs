@@ -23,9 +23,9 @@ namespace Welvidex.AIAssistant.Core.Agents
     public class AzureOpenAIAgentFactory : IAgentFactory
     {
         private readonly string _endpoint;
-        private readonly string _sweedenEndpoint;
+        private readonly string _swedenEndpoint;
         private readonly string _apiKey;
-        private readonly string _sweedenApiKey;
+        private readonly string _swedenApiKey;
         private readonly string _modelId;
 
         public SummarizingChatHistoryProvider ChatHistoryProvider { get; private set; }
@@ -57,9 +57,9 @@ namespace Welvidex.AIAssistant.Core.Agents
             _SSEndpoint = DefaultValues.SSEndpoint;
             _SSIndexName = DefaultValues.SSIndexName;
             _SSApiKey = DefaultValues.SSApiKey;
-            _sweedenEndpoint = DefaultValues.sweForEndpoint;
-            _sweedenApiKey = DefaultValues.sweForApiKey;
-            if (string.IsNullOrWhiteSpace(_endpoint) || string.IsNullOrWhiteSpace(_apiKey) || string.IsNullOrWhiteSpace(_modelId) || string.IsNullOrWhiteSpace(_SSEndpoint) || string.IsNullOrWhiteSpace(_SSIndexName) || string.IsNullOrWhiteSpace(_SSApiKey) || string.IsNullOrWhiteSpace(_sweedenEndpoint) || string.IsNullOrWhiteSpace(_sweedenApiKey))
+            _swedenEndpoint = DefaultValues.sweForEndpoint;
+            _swedenApiKey = DefaultValues.sweForApiKey;
+            if (string.IsNullOrWhiteSpace(_endpoint) || string.IsNullOrWhiteSpace(_apiKey) || string.IsNullOrWhiteSpace(_modelId) || string.IsNullOrWhiteSpace(_SSEndpoint) || string.IsNullOrWhiteSpace(_SSIndexName) || string.IsNullOrWhiteSpace(_SSApiKey) || string.IsNullOrWhiteSpace(_swedenEndpoint) || string.IsNullOrWhiteSpace(_swedenApiKey))
             {
                 throw new InvalidOperationException($"Configuration des paramètres manquante : verifiez la clés d'API !");
             }
@@ -76,9 +76,9 @@ namespace Welvidex.AIAssistant.Core.Agents
         /// </summary>
         internal void CreateAudioClient()
         {
-            if (_sweedenApiKey == null) return;
-            var credential = new ApiKeyCredential(_sweedenApiKey);
-            var client = new AzureOpenAIClient(new Uri(_sweedenEndpoint), credential);
+            if (_swedenApiKey == null) return;
+            var credential = new ApiKeyCredential(_swedenApiKey);
+            var client = new AzureOpenAIClient(new Uri(_swedenEndpoint), credential);
             _audioClient = client.GetAudioClient(Global.WelvidexAIConfig?.AudioModel);
         }
 
@@ -121,7 +121,7 @@ namespace Welvidex.AIAssistant.Core.Agents
             SummarizingChatHistoryProvider summarizingChatHistoryProvider = null;
 
             var azureClient = new AzureOpenAIClient(new Uri(_endpoint), new ApiKeyCredential(_apiKey));
-            var chatClientKw = new Microsoft.Extensions.AI.ChatClientBuilder(
+            var summarizerChatClient = new Microsoft.Extensions.AI.ChatClientBuilder(
                             azureClient.GetChatClient(_modelId).AsIChatClient())
                             .UseOpenTelemetry(
                                 sourceName: "Welvidex.AIAssistant.AzureOpenAI",
@@ -140,7 +140,7 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             summarizingChatHistoryProvider = new SummarizingChatHistoryProvider(
                  chatClient: keywordModelClient,
-                 summarizationClient: chatClientKw,
+                 summarizationClient: summarizerChatClient,
                  null,               // default user
                  checkpointInterval: 10,
                  maxHistoryTokens: 5000
@@ -150,17 +150,17 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             // ─────────────────────────────────────────────────────────────────
 
-            var ResearchAgent = CreateResearchAgent(azureClient);
-            var ActionAgent = CreateActionAgent(azureClient);
-            var PlanningAgent = CreatePlanningAgent(azureClient);
-            var VerificationAgent = CreateVerificationAgent(azureClient);
+            var researchAgent = CreateResearchAgent(azureClient);
+            var actionAgent = CreateActionAgent(azureClient);
+            var planningAgent = CreatePlanningAgent(azureClient);
+            var verificationAgent = CreateVerificationAgent(azureClient);
 
             // Create delegates   
             var delegates = new OrchestratorAgentDelegates(
-                ResearchAgent,
-                ActionAgent,
-                PlanningAgent,
-                VerificationAgent
+                researchAgent,
+                actionAgent,
+                planningAgent,
+                verificationAgent
             );
 
             _delegates = delegates;
@@ -328,8 +328,7 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             // Advanced local functions
             actionTools.Add(AIFunctionFactory.Create(
-                (Func<string, string, string[], double[], string[], string>)
-                global::Welvidex.AIAssistant.Core.Utilities.ChartGenerationTool.GenerateChart,
+                ChartGenerationTool.GenerateChart,
                 new AIFunctionFactoryOptions()
                 {
                     Description = "Generate a chart with the w3-charts open-source library. This tool creates a SVG file with a bar/pie chart. The path is sent in the response."
@@ -488,7 +487,6 @@ namespace Welvidex.AIAssistant.Core.Agents
 
             // Advanced local functions
             tools.Add(AIFunctionFactory.Create(
-                (Func<string, string, string[], double[], string[], string>)
                 ChartGenerationTool.GenerateChart,
                 new AIFunctionFactoryOptions()
                 {
