@@ -142,11 +142,10 @@ public class ProxyAgentFactory : IAgentFactory
         ChatOptions researchChatOptions = new();
         researchChatOptions.Instructions = "You are a search specialist. Use the knowledge base search to find relevant information.";
         researchAgentOptions.ChatOptions = researchChatOptions;
-        List<AIContextProvider> aIContextProviders = [];
-        aIContextProviders.Add(knowledgeBaseContextProvider);
-        researchAgentOptions.AIContextProviders = aIContextProviders;
-        ChatClientAgent researchAgent = new(researchChatClient, researchAgentOptions);
-        return researchAgent;
+        List<AIContextProvider> contextProviders = [];
+        contextProviders.Add(knowledgeBaseContextProvider);
+        researchAgentOptions.AIContextProviders = contextProviders;
+        return new ChatClientAgent(researchChatClient, researchAgentOptions);
     }
 
     private AIAgent CreatePlanningAgent(IChatClient chatClient)
@@ -156,8 +155,7 @@ public class ProxyAgentFactory : IAgentFactory
         ChatOptions planningChatOptions = new();
         planningChatOptions.Instructions = "You are a task planner. Create detailed, step-by-step action plans.";
         planningAgentOptions.ChatOptions = planningChatOptions;
-        ChatClientAgent planningAgent = new(planningChatClient, planningAgentOptions);
-        return planningAgent;
+        return new ChatClientAgent(planningChatClient, planningAgentOptions);
     }
 
     private AIAgent CreateVerificationAgent(IChatClient chatClient)
@@ -181,8 +179,7 @@ public class ProxyAgentFactory : IAgentFactory
         verificationChatOptions.ToolMode = (verificationReadOnlyInvokableTools.Count > 0) ? ChatToolMode.Auto : null;
         verificationChatOptions.Tools = (verificationReadOnlyInvokableTools.Count > 0) ? verificationReadOnlyInvokableTools : null;
         verificationAgentOptions.ChatOptions = verificationChatOptions;
-        ChatClientAgent verificationAgent = new(verificationChatClient, verificationAgentOptions);
-        return verificationAgent;
+        return new ChatClientAgent(verificationChatClient, verificationAgentOptions);
     }
 
     private AIAgent CreateActionAgent(IChatClient baseClient)
@@ -199,22 +196,17 @@ public class ProxyAgentFactory : IAgentFactory
         {
             fic.MaximumIterationsPerRequest = 60;
             fic.AllowConcurrentInvocation = true;
-        }).Use(inner => new PerUserRateLimitChatClient(inner, _userId, "Orchestration")).Use((inner) =>
-        {
-            TruncatingChatClient truncatingClient = new TruncatingChatClient(inner);
-            return (IChatClient)truncatingClient;
-        }).Build();
+        }).Use(inner => new PerUserRateLimitChatClient(inner, _userId, "Orchestration")).Use(inner => new TruncatingChatClient(inner)).Build();
         ChatClientAgentOptions actionAgentOptions = new();
         ChatOptions actionChatOptions = new();
         actionChatOptions.Instructions = "You are the Action Agent. You are concise, direct, and efficient. Execute the requested task by following the appropriate skill instructions. Use the loaded skills to guide your approach.";
         actionChatOptions.ToolMode = ChatToolMode.Auto;
         actionChatOptions.Tools = tools;
         actionAgentOptions.ChatOptions = actionChatOptions;
-        List<AIContextProvider> aIContextProviders = [];
-        aIContextProviders.Add(actionSkillsProvider);
-        actionAgentOptions.AIContextProviders = aIContextProviders;
-        ChatClientAgent actionAgent = new(actionChatClient, actionAgentOptions);
-        return actionAgent;
+        List<AIContextProvider> contextProviders = [];
+        contextProviders.Add(actionSkillsProvider);
+        actionAgentOptions.AIContextProviders = contextProviders;
+        return new ChatClientAgent(actionChatClient, actionAgentOptions);
     }
 
     private static bool IsReadOnlyTool(AIFunction? function)
@@ -258,8 +250,7 @@ public class ProxyAgentFactory : IAgentFactory
             ChunkingService chunkingService = new(4000, 200);
             OnDemandRagService ragService = new([new Welvidex.AIAssistant.Core.Connectors.SharePointConnector(userStorageStore)], userStorageStore, textExtractionService, chunkingService, 5, 3);
             string azureUserId = B2CAzureUserIdHelper.GetAzureUserId();
-            UserStorageContextProvider provider = new(ragService, userStorageStore, keywordClient, azureUserId);
-            return provider;
+            return new UserStorageContextProvider(ragService, userStorageStore, keywordClient, azureUserId);
         }
         catch (Exception)
         {
