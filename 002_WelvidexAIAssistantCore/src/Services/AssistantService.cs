@@ -408,7 +408,7 @@ public partial class AssistantService
                   }
                   else if (content is Microsoft.Extensions.AI.FunctionResultContent result)
                   {
-                     string? exceptionMessage = null;
+                     string? outputSummary = null;
                      bool isSuccess;
                      string? errorMessage;
 
@@ -419,18 +419,18 @@ public partial class AssistantService
                      }
                      else if (result.Result is Welvidex.AIAssistant.Core.Models.ToolResult typed)
                      {
-                        isSuccess = string.Equals(typed.Status, "ok", StringComparison.Ordinal);
-                        exceptionMessage = isSuccess ? null : typed.Error;
+                        isSuccess = string.Equals(typed.Status, ToolStatus.Ok, StringComparison.Ordinal);
+                        outputSummary = isSuccess ? null : typed.Error;
                         errorMessage = isSuccess ? null : typed.Error;
                      }
                      else
                      {
                         isSuccess = true;
-                        exceptionMessage = SummarizeOutput(result.Result?.ToString(), _isTrackingCosts);
+                        outputSummary = SummarizeOutput(result.Result?.ToString(), _isTrackingCosts);
                         errorMessage = null;
                      }
 
-                     OnToolCallCompleted(result.CallId ?? string.Empty, exceptionMessage, isSuccess, errorMessage);
+                     OnToolCallCompleted(result.CallId ?? string.Empty, outputSummary, isSuccess, errorMessage);
                   }
                }
             }
@@ -684,19 +684,19 @@ public partial class AssistantService
 
             if (root.TryGetProperty("usage", out var usage))
             {
-               if (usage.TryGetProperty("prompt_tokens", out var pt))
-                  rawInputTokens = pt.GetInt64();
+               if (usage.TryGetProperty("prompt_tokens", out var promptTokens))
+                  rawInputTokens = promptTokens.GetInt64();
 
-               if (usage.TryGetProperty("prompt_tokens_details", out var ptd))
+               if (usage.TryGetProperty("prompt_tokens_details", out var promptDetails))
                {
-                  if (ptd.TryGetProperty("audio_tokens", out var au))
-                     rawInputTokens = au.GetInt64();
-                  if (ptd.TryGetProperty("cached_tokens", out var ct))
-                     cachedTokens = ct.GetInt64();
+                  if (promptDetails.TryGetProperty("audio_tokens", out var audioTokens))
+                     rawInputTokens = audioTokens.GetInt64();
+                  if (promptDetails.TryGetProperty("cached_tokens", out var cached))
+                     cachedTokens = cached.GetInt64();
                }
 
-               if (usage.TryGetProperty("completion_tokens", out var ct2))
-                  rawOutputTokens = ct2.GetInt64();
+               if (usage.TryGetProperty("completion_tokens", out var completionTokens))
+                  rawOutputTokens = completionTokens.GetInt64();
             }
          }
          catch
