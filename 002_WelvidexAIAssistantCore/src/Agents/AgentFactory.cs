@@ -47,10 +47,6 @@ namespace Welvidex.AIAssistant.Core.Agents
             if (String.IsNullOrEmpty(instructions))
                 throw new ArgumentNullException(nameof(instructions));
 
-            var credential = new ApiKeyCredential(_apiKey);
-
-            var option = new OpenAIClientOptions();
-
             ChatClient chatClient = new(_model, _apiKey);
             IChatClient client = chatClient.AsIChatClient();
             ChatClientAgent agent = new ChatClientAgent(client, instructions, name);

@@ -52,8 +52,7 @@ internal sealed class KnowledgeBaseContextProvider : AIContextProvider
 
         try
         {
-            string queryStr = query ?? "";
-            string results = await _searchService.SearchAsync(queryStr, _topResults);
+            string results = await _searchService.SearchAsync(query, _topResults);
             AIContext ragContext = new AIContext();
             ragContext.Instructions = $"{Translator.t("UseSourceWithAnswer")}:\n\n{results}";
             return ragContext;

@@ -139,10 +139,8 @@ namespace Welvidex.AIAssistant.Core.Resources
                 ? toolList.ToString().TrimEnd()
                 : "        (no skills registered)";
 
-            var template = _coordinatorInstructionsTemplate;
-
             // Substitute {0} = app name, {1} = skill list
-            return string.Format(template, _appName, skillSection);
+            return string.Format(_coordinatorInstructionsTemplate, _appName, skillSection);
         }
         #endregion
 

@@ -99,9 +99,7 @@ public class AzureSearchService(string searchServiceEndpoint, string indexName, 
 				};
 			});
 
-			var outputJson = System.Text.Json.JsonSerializer.Serialize(extractedResults ?? Enumerable.Empty<object>(), new System.Text.Json.JsonSerializerOptions { WriteIndented = false, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
-
-			return outputJson;
+			return System.Text.Json.JsonSerializer.Serialize(extractedResults ?? Enumerable.Empty<object>(), new System.Text.Json.JsonSerializerOptions { WriteIndented = false, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
 		}
 		catch (Exception ex)
 		{
